@@ -139,7 +139,7 @@ internal class Sprite {
     /// n is the longer axis span, so the line gets one th×th square per step, anchored at its
     /// top-left. Clamping n to 1 makes a zero-length line still stamp a square.
     /// </summary>
-    public void Line(float x0, float y0, float x1, float y1, int c, int th) {
+    public void Line(float x0, float y0, float x1, float y1, int c, int th = 1) {
         float n = Math.Max(Math.Abs(x1 - x0), Math.Abs(y1 - y0));
         if (n < 1f) n = 1f;
         for (int i = 0; i <= n; i++) {

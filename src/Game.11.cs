@@ -467,7 +467,7 @@ namespace GasyCity
         }
 
         //sprite blit with transparency and shade
-        private void Blit(Sprite s, int x, int y, bool flip, float shade)
+        private void Blit(Sprite s, int x, int y, bool flip = false, float shade = 1f)
         {
             // x, y are screen coordinates; the target rectangle is clipped to the buffer, si
             // indexes the source row, value 0 is transparent and flip mirrors the source columns.
@@ -521,7 +521,7 @@ namespace GasyCity
             }
         }
 
-        private void Add(float sortY, Sprite s, int x, int y, bool flip, float shade)
+        private void Add(float sortY, Sprite s, int x, int y, bool flip = false, float shade = 1f)
         {
             DI d;
             // Draw items are pooled: the object at index dlN is reused when it exists, and a new

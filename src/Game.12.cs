@@ -43,21 +43,7 @@ namespace GasyCity
         /// entries of dl are live in the current frame.
         /// </summary>
         bool planeOn; float plX, plY, plAlt; int dlN; byte[] cloud; public static bool NoClouds;
-        public float jetAlt; bool jetMoving; public int rideState, pasOf; public int[] look; public float paim;
-        List<Bullet> bullets;
-        public World w; Random rnd;
-        /// <summary>
-        /// buf holds the 480x270 frame as packed 0xAARRGGBB ints at row*480+x; lm is a per-pixel
-        /// light level read at the same index by Lighting.
-        /// </summary>
-        public int[] buf; byte[] lm;
-        public bool title; public float time;
-        public List<Car> cars; public List<Ped> peds; List<Pickup> picks; List<Part> parts;
-        /// <summary>
-        /// helis collects helicopters during the vehicle pass so they can be drawn after the sorted
-        /// queue.
-        /// </summary>
-        List<DI> dl; List<Car> helis= new List<Car>();
+        public float jetAlt; bool jetMoving; public int rideState, pasOf;
         // dl draw queue with y-sort
         void RenderWorld()
         {

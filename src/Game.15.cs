@@ -327,7 +327,7 @@ namespace GasyCity {
         /// Appends a furniture piece to the room and records its position in that list as idx, so
         /// idx matches the list index.
         /// </summary>
-        Furn F(Interior I,int type,int x,int y,int fw,int fh,bool solid,int pal){
+        Furn F(Interior I,int type,int x,int y,int fw,int fh,bool solid,int pal=0){
             Furn f=new Furn(); f.type=type; f.x=x; f.y=y; f.w=fw; f.h=fh;
             f.solid=solid; f.pal=pal; f.idx=I.furn.Count; I.furn.Add(f); return f;
         }

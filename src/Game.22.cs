@@ -17,7 +17,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace GasyCity {
-  internal class Game {
+  internal partial class Game {
     // ---------- bourse et trading fantome ----------
     private void StepMarket() {
       // Each step starts from a tiny positive drift plus Gauss noise scaled by 0.004, so Gauss() =
@@ -205,8 +205,8 @@ namespace GasyCity {
         // Pedestrians of kind 3, passengers and purposes 1 and 2 are left out of both counts.
         if (p.kind == 3 || p.passenger || p.purpose == 1 || p.purpose == 2) continue;
         tot++;
-        // Pixel positions are divided by World.T to get the tile that is tested.
-        if (World.IsRoad(w.At((int)(p.x / World.T), (int)(p.y / World.T)))) { onRoad++; if (p.kind != 0) animals++; }
+        // Pixel positions are divided by 16 to get the tile that is tested.
+        if (World.IsRoad(w.At((int)(p.x / 16), (int)(p.y / 16)))) { onRoad++; if (p.kind != 0) animals++; }
       }
       return onRoad + " / " + tot + " pietons-animaux libres sur la chaussee (dont " + animals + " animaux)";
     }
@@ -384,14 +384,15 @@ namespace GasyCity {
         // copied as is.
         SetStretchBltMode(hdc, 3);
         StretchDIBits(hdc, dx, dy, dw, dh, 0, 0, 480, 270, buf, ref h, 0, 0x00CC0020u);
-      } finally { g.ReleaseHdc(hdc); }
+      } catch (DllNotFoundException) { fastBlit = false; return false; } // no gdi32.dll (Mono): the caller draws
+      finally { g.ReleaseHdc(hdc); }
       return true;
     }
     private List<Dest> Destinations() {
       List<Dest> d = new List<Dest>();
       // pos gives the point one tile below a building's bottom edge at its horizontal centre, in
       // pixels. For example, X 10, width 4 and bottom 20 give (12 * T, 21 * T).
-      Func<Rectangle, PointF> pos = r => new PointF((r.X + r.Width / 2f) * World.T, (r.Bottom + 1) * World.T);
+      Func<Rectangle, PointF> pos = r => new PointF((r.X + r.Width / 2f) * 16, (r.Bottom + 1) * 16);
       d.Add(new Dest("Ta maison (Ampitatafika)", pos(w.homeB).X, pos(w.homeB).Y));
       d.Add(new Dest("Cencotrincs (Ankorondrano)", pos(w.cencoB).X, pos(w.cencoB).Y));
       d.Add(new Dest("Tour Redland (Ankorondrano)", pos(w.redB).X, pos(w.redB).Y));
@@ -403,7 +404,7 @@ namespace GasyCity {
       d.Add(new Dest("Hopitaly HJRA", w.hosp.X, w.hosp.Y));
       d.Add(new Dest("Aeroport d'Ivato", pos(w.terminal).X, pos(w.terminal).Y));
       // Towns use their rectangle's centre and the first word of their name.
-      foreach (TownArea t in w.towns) d.Add(new Dest(t.name.Split(' ')[0], (t.r.X + t.r.Width / 2f) * World.T, (t.r.Y + t.r.Height / 2f) * World.T));
+      foreach (TownArea t in w.towns) d.Add(new Dest(t.name.Split(' ')[0], (t.r.X + t.r.Width / 2f) * 16, (t.r.Y + t.r.Height / 2f) * 16));
       return d;
     }
     public void OpenPhone() {
@@ -419,7 +420,7 @@ namespace GasyCity {
           foreach (Dest dd in Destinations()) {
             // Copying into d gives each lambda its own destination. The distance is a straight
             // line from the player, truncated to whole tiles.
-            Dest d = dd; int tiles = (int)(U.Dist(d.p.X, d.p.Y, px, py) / World.T);
+            Dest d = dd; int tiles = (int)(U.Dist(d.p.X, d.p.Y, px, py) / 16);
             // Destinations closer than PLOT_W tiles are skipped.
             if (tiles < PLOT_W) continue; // quasiment sur place
             int price = RidePrice(tiles);

@@ -7,7 +7,6 @@
  * kbCode and kbChat select, through KbText. The Dbg begin/end pairs must bracket each update and
  * each render.
  */
-using GasyCity.source;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

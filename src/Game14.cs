@@ -23,7 +23,9 @@ namespace GasyCity
         void Say(string s){Say(s,Color.White);}
         // appui net lu dans la grille : ni un maintien ni le tour d'avant
         bool Hit(int k){return hit[k];}
+        bool Hit(System.Windows.Forms.Keys k){return hit[(int)k];}
         bool Key(int k){return kd[k];}
+        bool Key(System.Windows.Forms.Keys k){return kd[(int)k];}
 
     /// <summary>
     /// DbgUpdateEnd sits in finally, so timing is closed even when UpdateCore throws.

@@ -31,8 +31,9 @@ namespace GasyCity {
    WindowState=FormWindowState.Maximized;
    game.fastBlit=true; Game.HasKeyChars=true; // WinForms delivers real typed chars
    // Requests 1 ms timer resolution so the Sleep(1) in Frame waits close to one millisecond rather
-   // than a coarser system tick.
-   timeBeginPeriod(1);
+   // than a coarser system tick. Without winmm.dll (Mono) a timer drives the frames instead.
+   try { timeBeginPeriod(1); }
+   catch(Exception) { timer=new Timer(); timer.Interval=1; timer.Tick+=delegate { if(!IsDisposed) Frame(); }; timer.Start(); }
    // Runs frames only while the message queue is empty, so input and paint messages are still
    // handled between frames; the IsDisposed check ends the loop after Close.
    Application.Idle+=delegate {
@@ -41,8 +42,9 @@ namespace GasyCity {
   }
   /// <summary>
   /// PeekMessage without a remove flag only inspects the queue; false means nothing is waiting.
+  /// Without user32.dll (Mono) it answers false and the timer runs the frames.
   /// </summary>
-  static bool AppIdle() { NativeMsg m; return !PeekMessage(out m,IntPtr.Zero,0,0,0); }
+  static bool AppIdle() { NativeMsg m; try { return !PeekMessage(out m,IntPtr.Zero,0,0,0); } catch(Exception) { return false; } }
   void Frame() {
    double now=sw.Elapsed.TotalSeconds;
    // Before a frame interval has passed, yields the thread: a 1 ms sleep when far from the next

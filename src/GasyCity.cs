@@ -39,6 +39,8 @@ namespace GasyCity {
         /// Field order and sizes follow the Windows BITMAPINFOHEADER.
         /// </summary>
         struct BMIH { public int biSize; public int biWidth; public int biHeight; public short biPlanes; public short biBitCount; public int biCompression; public int biSizeImage; public int biXPelsPerMeter; public int biYPelsPerMeter; public int biClrUsed; public int biClrImportant; }
+        /// <summary>The game and the mechanic a RepairJob reports through.</summary>
+        private sealed class aj { public Game abm; public Ped p; }
         private sealed class RepairJob {
             public Game.aj outer;
             public Car c;

@@ -481,7 +481,7 @@ namespace GasyCity
                     for(int k=0;k<3;k++) for(int i=3;i<W-4;i+=2) if(rnd.Next(4)!=0) s.Set(i,7+k*2, k==1?U.C(80,220,110):U.C(250,200,40)); }
                     break;
                 case 49: // coche centrado
-                    { int bdy = Art.Car[1][pal % Art.Car[1].Length][0];
+                    { Sprite bdy = Art.Car[1][pal % Art.Car[1].Length][0];
                     // Centering uses integer halves. A body larger than the canvas gives negative
                     // offsets, and the bounds check on sx and sy then drops every pixel that falls
                     // outside.
