@@ -295,7 +295,7 @@ namespace GasyCity {
     }
 
     // Texte cache con contorno - a escala real, no escalado por el Graphics.
-    private void Txt(Graphics g, string s, Font f, Color c, float x, float y, int align) {
+    private void Txt(Graphics g, string s, Font f, Color c, float x, float y, int align = 0) {
       // Draws text at real scale from a cached outlined bitmap. An empty string draws nothing.
       if (string.IsNullOrEmpty(s)) return;
       // Alpha below 250 is rounded down to a multiple of 32, with QF_DOCKER as the floor, so

@@ -80,6 +80,25 @@ internal static class TW {
         { 2,0.8f,0.8f,     0.6f,0,0.8f },
         { 2.5f,1,0.5f,     1.5f,0,1 }
     };
+    /// <summary>
+    /// Sights a driver can point the way to: x and y in pixels, then the name.
+    /// </summary>
+    public static Poi[][] POI = {
+        new Poi[]{ World.Tsingy.X * 16,   World.Tsingy.Y * 16,   "Tsingy de Bemaraha" },
+        new Poi[]{ World.Isalo.X * 16,    World.Isalo.Y * 16,    "Massif de l'Isalo" },
+        new Poi[]{ World.NosyBe.X * 16,   World.NosyBe.Y * 16,   "Nosy Be" },
+        new Poi[]{ World.Ankarana.X * 16, World.Ankarana.Y * 16, "Ankarana" }
+    };
+    /// <summary>
+    /// One field of a POI row: a coordinate reads as a float, the name as text.
+    /// </summary>
+    internal struct Poi {
+        float v; string s;
+        public static implicit operator Poi(float v) { Poi p; p.v = v; p.s = null; return p; }
+        public static implicit operator Poi(string s) { Poi p; p.v = 0; p.s = s; return p; }
+        public static implicit operator float(Poi p) { return p.v; }
+        public override string ToString() { return s ?? v.ToString(); }
+    }
 }
 
 // =========================================================

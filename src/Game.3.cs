@@ -68,7 +68,7 @@ namespace GasyCity
                         int best = -1; float bd = 1e9f;
                         for (int i = 0; i < TW.POI.Length; i++) { float d = U.Dist(px, py, TW.POI[i][0], TW.POI[i][1]); if (d < bd) { bd = d; best = i; } }
                         string where = best >= 0 ? Way(TW.POI[best][0], TW.POI[best][1]) + " : " + TW.POI[best][2] : "au nord-est";
-                        Say("\"Ici " + TW.TownName[AreaOf(px, py)] + ". Fikambanana mpamily! Le plus proche, c'est " + where + ".\"", Color.White); return false;
+                        Say("\"Ici " + TW.Name[AreaOf(px, py)] + ". Fikambanana mpamily! Le plus proche, c'est " + where + ".\"", Color.White); return false;
                     })); break;
                 case 7:
                     if (health < 100) list.Add(new ShopItem("Consultation (vie au maximum)", 4000, () => Work("diag_centre", 30, 0, 2, 3, "{0} ausculte et prescrit un traitement. +{1} Ar")));

@@ -557,11 +557,11 @@ namespace GasyCity
             for (int ty = 0; ty < iv.h; ty++) for (int tx = 0; tx < iv.w; tx++)
                 iv.t[tx, ty] = (byte)(ty == 0 ? TL.WINDOW : ty == 1 ? TL.WALL : TL.WOOD);
             iv.t[iv.doorX, iv.h - 1] = TL.DOOR;
-            F(iv, FA.CARPET, 0, 2, 1, 2, false, 0);                   // tapis
-            F(iv, FA.SIKIDY, 5, 2, 1, 1, true);                       // graines du sikidy
-            F(iv, FA.CHAIR, 6, 2, 1, 1, true);                        // chaise
-            F(iv, FA.HERB, 6, 4, 1, 1, true);                         // fanafody aux coins
-            F(iv, FA.HERB, 0, 4, 1, 1, true, 1);
+            F(iv, FU.CARPET, 0, 2, 1, 2, false, 0);                   // tapis
+            F(iv, FU.BASKET, 5, 2, 1, 1, true);                       // graines du sikidy
+            F(iv, FU.CHAIR, 6, 2, 1, 1, true);                        // chaise
+            F(iv, FU.PLANT, 6, 4, 1, 1, true);                        // fanafody aux coins
+            F(iv, FU.PLANT, 0, 4, 1, 1, true, 1);
             // The healer stands at (3,3) and follows the SK.DAY schedule.
             INpc az = N(iv, 3, 3, NK.DADA, 0, "Dadarabe", new[] { "Mandrosoa, anako. Mipetraha eto amin'ny tany. (Entre, mon enfant. Assieds-toi par terre.)", "Ny fanafody gasy dia avy amin'ny razana. (Les remedes viennent des ancetres.)" });
             az.sched = SK.DAY;

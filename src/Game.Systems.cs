@@ -60,7 +60,7 @@ namespace GasyCity
             if(bt!="")a.Add(bt);
             if(devGod)a.Add("MODE DEV : invincible");
             var b=new List<string>();
-            b.Add("Ecran : "+dw+" x "+dh+"  (monde "+VIEW_W+" x "+VIEW_H+")");
+            b.Add("Ecran : "+dw+" x "+dh+"  (monde "+U.W+" x "+U.H+")");
             b.Add("Memoire : "+mb+" Mo");
             b.Add("Carte : "+World.N+" x "+World.N+" cases, "+blds.Count+" batiments");
             b.Add("");
@@ -233,7 +233,7 @@ namespace GasyCity
             if (!delOn || inside != null) return;
             int dist = (int)(U.Dist(px, py, delX, delY) / 16f);
             Txt(g, "Livraison : " + delWhat + " -> " + delTo + " (" + delAddr + ")  " + dist + " m", fS, Color.Gold, dx + dw / 2, dy + 6 * s, 1);
-            float k = dw / (float)VIEW_W;                                 // facteur monde -> ecran
+            float k = dw / (float)U.W;                                 // facteur monde -> ecran
             // Anchor is in view coordinates: 28 units above the door, bobbing 2 units up and down
             // with game time.
             float sx = delX - ox, sy = delY - oy - 28 + (float)Math.Sin(gt * 6) * 2;  // ancre de la pastille
@@ -242,7 +242,7 @@ namespace GasyCity
             {
                 // Pins within 6 units of the view border are treated as off view, so the pin never
                 // hugs the edge.
-                if (sx > 6 && sx < VIEW_W - 6 && sy > 6 && sy < VIEW_H - 6) { // a l'ecran : pastille
+                if (sx > 6 && sx < U.W - 6 && sy > 6 && sy < U.H - 6) { // a l'ecran : pastille
                     float qx = dx + sx * k, qy = dy + sy * k, r = 5 * k;
                     PointF[] pin = { new PointF(qx - r, qy - r), new PointF(qx + r, qy - r), new PointF(qx, qy + r) };
                     g.FillPolygon(gold, pin); g.DrawPolygon(gp, pin);
@@ -250,7 +250,7 @@ namespace GasyCity
                 }
                 else                                                 // hors ecran : fleche vers le bord
                 {
-                    float hwS = VIEW_W / 2f, hhS = VIEW_H / 2f;                                   // demi-ecran en monde
+                    float hwS = U.W / 2f, hhS = U.H / 2f;                                   // demi-ecran en monde
                     float ddx = sx - hwS, ddy = sy - hhS;
                     // tS scales the offset from the view centre so it lands on a border inset 14
                     // units. For a half view of 160 by 90 and an offset of (400, 100), the factors
