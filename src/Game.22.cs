@@ -384,7 +384,7 @@ namespace GasyCity {
         // copied as is.
         SetStretchBltMode(hdc, 3);
         StretchDIBits(hdc, dx, dy, dw, dh, 0, 0, 480, 270, buf, ref h, 0, 0x00CC0020u);
-      } catch (DllNotFoundException) { fastBlit = false; return false; } // no gdi32.dll (Mono): the caller draws
+      } catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) { fastBlit = false; return false; } // no gdi32 (Mono): the caller draws
       finally { g.ReleaseHdc(hdc); }
       return true;
     }

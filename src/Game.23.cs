@@ -590,10 +590,11 @@ namespace GasyCity {
       // Tracking above runs every tick, but intros and objective checks wait while any menu,
       // dialogue or card is open.
       if (invOpen || paused || shop != null || dlg.Count > 0 || qCard.Count > 0) return;
-      // qIntro is saved, so the first chapter card is queued only once per game.
+      // qIntro is saved, so the first chapter card is queued only once per game; the headless
+      // runs (TestMode) drive menus with keys that a card would take, so they get no card.
       if (!qIntro) {
         qIntro = true;
-        if (qChap < 5) QCardChapter(qChap, false);
+        if (qChap < 5 && !TestMode) QCardChapter(qChap, false);
         return;
       }
       // Objectives are checked every 0.5 s. Every objective of the current chapter must pass

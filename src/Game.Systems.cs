@@ -312,7 +312,19 @@ namespace GasyCity
         /// </summary>
         public string ShopTitleDbg() { return shop != null ? shopTitle : "(aucun)"; }
         // ----------- mode dev -----------
-        void DevCode() { }
+        /// <summary>
+        /// Keeps the last four digits typed (top row or keypad) in devKeys; 4235 opens the developer menu.
+        /// </summary>
+        void DevCode()
+        {
+            if (title || ChatTyping || kbOpen) return;
+            for (int k = 48; k <= 57; k++)
+                if (hit[k] || hit[k + 48])
+                {
+                    devKeys += (char)k; if (devKeys.Length > 4) devKeys = devKeys.Substring(devKeys.Length - 4);
+                    if (devKeys == "4235") { devKeys = ""; OpenDev(); }
+                }
+        }
         /// <summary>
         /// Root developer menu. Every action returns false and many reopen a sub-menu; the money,
         /// wanted and weapon entries change state directly.

@@ -619,7 +619,7 @@ static class Program
         rows.Add(new CatRow { img = new Sprite[] { Art.Person[0][0][0], Art.Person[0][0][1], Art.Person[0][0][3], Art.Person[0][1][0], Art.Person[0][2][0] }, a = "Le joueur", b = "Personnalisable dans le menu (peau, habits...)" });
         Sheet(pre + "2_emplois.png", "EMPLOIS ET PERSONNAGES  (" + 17 + " metiers)", rows, 4);
         // les véhicules (toutes les variantes)
-        int[] cap = { 10, 10, 30, 10, 4, 12, 0, 60, 10, 20, 15, 6 };
+        int[] cap = { 10, 10, 30, 10, 4, 12, 0, 60, 10, 20, 15, 6, 10, 10, 10, 10 };
         // cap holds one cargo capacity per vehicle type and is indexed by type, so it needs at
         // least Game.CT.Length entries.
         rows = new System.Collections.Generic.List<CatRow>(); listing += "\r\n=== VEHICULES ===\r\n";
