@@ -392,7 +392,7 @@ static class Program
         // Enters play, then types the digits 4, 2, 3 and 5 by key index to open the developer
         // menu. The menu is navigated only with repeated presses of key index 40 followed by
         // Enter, so the press counts pick fixed entries: 5 for the submenu, 4 more for a teleport
-        // target, then 8 and 9 for a vehicle.
+        // target, then 9 (the vehicle submenu, after the debug entry) and 9 for a vehicle.
         Game g = new Game(); g.splashT = 0f; g.hit[13] = true; Run(g, 0.2f);   // Jouer
         string r = "";
         // code 4235 : ouvre le menu de développement
@@ -415,7 +415,7 @@ static class Program
         // The zone at the player's new position shows where the teleport landed.
         r += "apres teleport : zone = " + g.w.Zone(g.px, g.py) + "\r\n";
         g.OpenDev();
-        for (int i = 0; i < 8; i++) { g.hit[40] = true; Run(g, 0.02f); }
+        for (int i = 0; i < 9; i++) { g.hit[40] = true; Run(g, 0.02f); }
         g.hit[13] = true; Run(g, 0.02f);
         for (int i = 0; i < 9; i++) { g.hit[40] = true; Run(g, 0.02f); }
         // Comparing the vehicle count before and after the last Enter shows whether a vehicle was
