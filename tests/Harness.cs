@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace GasyCity.Tests
+{
+    /// <summary>
+    /// Runs the program the way its users do: a headless mode as its own process, or a Game stepped
+    /// frame by frame with keys set in hit/kd, as Program.2.cs's Run does.
+    /// </summary>
+    static class H
+    {
+        public static string Exe { get { return typeof(Game).Assembly.Location; } }
+
+        public static string NewDir(string name)
+        {
+            string d = Path.Combine(Path.GetTempPath(), "gasytest_" + name + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(d); return d;
+        }
+
+        /// <summary>Runs `GasyCity.exe --mode PREFIX` and returns PREFIX; fails on CRASH.txt.</summary>
+        public static string Mode(string mode, string extraDir = null)
+        {
+            string pre = NewDir(mode) + "/";
+            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" --" + mode + " " + pre) { UseShellExecute = false, WorkingDirectory = extraDir ?? Path.GetDirectoryName(Exe) };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var p = Process.Start(psi)) Assert.True(p.WaitForExit(20 * 60 * 1000), mode + " did not finish");
+            Assert.False(File.Exists(pre + "CRASH.txt"), File.Exists(pre + "CRASH.txt") ? File.ReadAllText(pre + "CRASH.txt") : "");
+            return pre;
+        }
+
+        /// <summary>A game in test mode with its saves in a folder of its own, past the splash and into play.</summary>
+        public static Game Play()
+        {
+            Game.TestMode = true; Game.SaveRootOverride = NewDir("save");
+            var g = new Game(); g.splashT = 0f; g.hit[13] = true; Run(g, 0.2f);
+            return g;
+        }
+
+        public static void Run(Game g, float sec) { for (int i = 0; i < sec * 60f; i++) g.Update(1f / 60f); }
+        public static void Press(Game g, int key) { g.hit[key] = true; Run(g, 0.02f); }
+        public static void Hold(Game g, int key, float sec) { g.kd[key] = true; Run(g, sec); g.kd[key] = false; Run(g, 0.02f); }
+    }
+}
