@@ -144,8 +144,10 @@ namespace GasyCity
             fScale = s;
             fS = new Font("Consolas", Math.Max(6f, 6.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fM = new Font("Consolas", Math.Max(8f, 8.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
-            fB = new Font("Impact", Math.Max(16f, 30f * s), FontStyle.Regular, GraphicsUnit.Pixel);
-            fT = new Font("Impact", Math.Max(20f, 40f * s), FontStyle.Regular, GraphicsUnit.Pixel);
+            string im = "Impact"; FontStyle st = FontStyle.Regular;
+            using (var t = new Font(im, 10f)) if (t.Name != im) { im = FontFamily.GenericSansSerif.Name; st = FontStyle.Bold; }   // sans Impact (Mono), fontconfig peut donner une police de symboles
+            fB = new Font(im, Math.Max(16f, 30f * s), st, GraphicsUnit.Pixel);
+            fT = new Font(im, Math.Max(20f, 40f * s), st, GraphicsUnit.Pixel);
         }
         /// <summary>
         /// Draws a gauge for a value v on a 0-100 scale. It paints a dark frame s pixels larger on

@@ -608,10 +608,10 @@ namespace GasyCity {
       money += ch.reward;
       Say(ch.title + " termine ! +" + Fmt(ch.reward) + " Ar", Color.Gold);
       Log("Histoire : " + ch.title + " termine (+" + Fmt(ch.reward) + " Ar)");
-      foreach (string s in ch.outro) qCard.Enqueue(s);
-      qCard.Enqueue("RECOMPENSE : +" + Fmt(ch.reward) + " Ar");
+      // Headless runs (TestMode) get no card here either: a card would freeze the world.
+      if (!TestMode) { foreach (string s in ch.outro) qCard.Enqueue(s); qCard.Enqueue("RECOMPENSE : +" + Fmt(ch.reward) + " Ar"); }
       qChap++;
-      if (qChap < 5) QCardChapter(qChap, true);
+      if (qChap < 5 && !TestMode) QCardChapter(qChap, true);
     }
 
     void QCardChapter(int c, bool chain) {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace GasyCity.Tests
@@ -36,6 +37,27 @@ namespace GasyCity.Tests
             Game.TestMode = true; Game.SaveRootOverride = NewDir("save");
             var g = new Game(); g.splashT = 0f; g.hit[13] = true; Run(g, 0.2f);
             return g;
+        }
+
+        /// <summary>Reads or sets a private member of Game, for state the game keeps to itself.</summary>
+        public static T Get<T>(object o, string name)
+        {
+            var f = o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            return (T)f.GetValue(f.IsStatic ? null : o);
+        }
+        public static void Set(object o, string name, object v)
+        {
+            var f = o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            f.SetValue(f.IsStatic ? null : o, v);
+        }
+
+        /// <summary>Selects the open menu's first row starting with text and confirms it with E.</summary>
+        public static void Pick(Game g, string text)
+        {
+            string[] rows = g.TestShopLines().Split(new[] { " | " }, StringSplitOptions.None).Skip(1).ToArray();
+            int i = Array.FindIndex(rows, r => r.StartsWith(text));
+            Assert.True(i >= 0, text + " not in " + g.TestShopLines());
+            Set(g, "shopSel", i); Press(g, 69);
         }
 
         public static void Run(Game g, float sec) { for (int i = 0; i < sec * 60f; i++) g.Update(1f / 60f); }

@@ -80,3 +80,70 @@ namespace GasyCity.Tests
         }
     }
 }
+namespace GasyCity.Tests
+{
+    [Collection("net")]
+    public class PlayTests2
+    {
+        [Fact]
+        public void TradeBuysInOneTownAndSellsInAnother()
+        {
+            var g = H.Play();
+            g.money = 500000;
+            g.TestShowTrade(1);
+            int[] cargo = H.Get<int[]>(g, "cargo");
+            H.Pick(g, "Acheter 1 ");
+            int good = Array.FindIndex(cargo, c => c > 0);
+            Assert.True(good >= 0);
+            int paid = 500000 - g.money;
+            Assert.True(paid > 0);
+            g.TestShowTrade(6);
+            int m = g.money;
+            H.Pick(g, "   Vendre 1 ");
+            Assert.Equal(0, cargo[good]);
+            Assert.True(g.money > m);
+        }
+
+        [Fact]
+        public void ZebuRaceTakesTheStakeAndPaysTheWinnerOnly()
+        {
+            var g = H.Play();
+            g.OpenMini(1);
+            g.money = 0; H.Press(g, 69);
+            Assert.Equal(0, g.money);                       // pas assez d'argent : rien ne part
+            g.money = 100000; H.Press(g, 69);
+            int bet = 100000 - g.money;
+            Assert.True(bet > 0);
+            H.Run(g, 20f);
+            int won = g.money - (100000 - bet);
+            Assert.True(won == 0 || won >= bet, "gain " + won);
+            Assert.Equal(2, H.Get<int>(g, "mgPhase"));
+        }
+
+        [Fact]
+        public void StoryChapterOnePaysWhenItsObjectivesAreMet()
+        {
+            var g = H.Play();
+            Assert.Equal(0, H.Get<int>(g, "qChap"));
+            g.AddItem(0, 1);
+            H.Press(g, 73); H.Press(g, 69); H.Press(g, 73);   // sac, manger la mangue
+            g.money = 10000;
+            H.Run(g, 1.5f);
+            Assert.Equal(1, H.Get<int>(g, "qChap"));
+            Assert.Equal(10000 + H.Get<int>(g, "DELIVERY_PAY"), g.money);
+        }
+
+        [Fact]
+        public void ScreensOpenWithTheirKeys()
+        {
+            var g = H.Play();
+            H.Press(g, 77); Assert.True(g.bigMap);
+            H.Press(g, 77); Assert.False(g.bigMap);
+            H.Press(g, 73); Assert.True(g.invOpen);
+            H.Press(g, 73); Assert.False(g.invOpen);
+            H.Press(g, 114); Assert.True(g.dbgOn);
+            foreach (int k in new[] { 52, 50, 51, 53 }) H.Press(g, k);
+            Assert.Equal("MODE DEV  -  4235", g.ShopTitleDbg());
+        }
+    }
+}
