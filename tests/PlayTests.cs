@@ -147,3 +147,60 @@ namespace GasyCity.Tests
         }
     }
 }
+namespace GasyCity.Tests
+{
+    [Collection("net")]
+    public class PlayTests3
+    {
+        [Fact]
+        public void TaxiMissionPicksUpAndPaysAtTheDestination()
+        {
+            var g = H.Play();
+            g.TestCargoNear(0, 20f); H.Press(g, 70);
+            Assert.Equal(0, g.pcar.type);
+            H.Press(g, 69);
+            Assert.Equal(1, H.Get<int>(g, "mState"));
+            for (int leg = 2; leg >= 0; leg -= 2)
+            {
+                g.pcar.x = H.Get<float>(g, "mX"); g.pcar.y = H.Get<float>(g, "mY"); g.pcar.spd = 0;
+                int m = g.money, reward = H.Get<int>(g, "mReward");
+                H.Run(g, 0.1f);
+                Assert.Equal(leg, H.Get<int>(g, "mState"));
+                if (leg == 0) Assert.Equal(m + reward, g.money);
+            }
+        }
+
+        [Fact]
+        public void DevWeatherBringsAStormThenSun()
+        {
+            var g = H.Play();
+            g.OpenDev(); H.Pick(g, "Meteo"); H.Pick(g, "Orage");
+            H.Run(g, 2f);
+            Assert.True(H.Get<float>(g, "rain") > 0.5f);
+            g.OpenDev(); H.Pick(g, "Meteo"); H.Pick(g, "Grand soleil");
+            Assert.Equal(0f, H.Get<float>(g, "rain"));
+        }
+
+        [Fact]
+        public void LanCashGiftReachesTheOtherPlayerOnce()
+        {
+            Game.TestMode = true;
+            Game a = new Game(), b = new Game();
+            foreach (var x in new[] { a, b }) { x.splashT = 0f; x.hit[13] = true; H.Run(x, 0.1f); }
+            a.netName = "Hote"; b.netName = "Invite";
+            Action<int> sync = n => { for (int i = 0; i < n; i++) { a.Update(1f / 60f); b.Update(1f / 60f); System.Threading.Thread.Sleep(4); } };
+            a.hostCode = ""; a.NetHostStart(); b.NetScan(); sync(40);
+            b.NetJoin(a.NetId, ""); sync(40);
+            Assert.True(b.netOn);
+            b.px = a.px + 30; b.py = a.py; sync(40);
+            int ma = a.money, mb = b.money;
+            b.OpenVola(); H.Pick(b, "   -> Hote"); H.Pick(b, "   1 000 Ar");
+            H.Pick(b, ">> ");
+            if (b.TestShopLines().Contains(">> CONFIRMER")) H.Pick(b, ">> CONFIRMER");
+            sync(60);
+            Assert.Equal(ma + 1000, a.money);
+            Assert.True(b.money <= mb - 1000);
+            a.NetStop(); b.NetStop();
+        }
+    }
+}
