@@ -522,17 +522,17 @@ internal class World {
         if (counter >= 0) Counter(x - dy, y - dx, counter);      // beside the root, off the walk line
         int px = x, py = y;
         for (int k = 1; k <= 5; k++) { px = x + dx * k; py = y + dy * k; if (!In(px, py)) break; Set(px, py, 8, 200); Set(px + dy, py + dx, 8, 200); }
-        // boats moored in open water near the end of the pier
-        for (int b = 0, r = 2; b < nboats && r < 10; r++)
+        // boats moored by the end of the pier, within boarding reach, where a boat lying east-west
+        // (as Park lays it) has water under both ends
+        for (int b = 0, r = 1; b < nboats && r < 10; r++)
             for (int j = -r; j <= r && b < nboats; j++) for (int i = -r; i <= r && b < nboats; i++) {
-                if (Math.Max(Math.Abs(i), Math.Abs(j)) != r || !Water3(px + i, py + j)) continue;
+                if (Math.Max(Math.Abs(i), Math.Abs(j)) != r || At(px + i, py + j) != 5 || At(px + i - 1, py + j) != 5 || At(px + i + 1, py + j) != 5) continue;
                 PointF q = Px(px + i, py + j); bool near = false;
                 foreach (PointF o in boats) if (U.Dist(o.X, o.Y, q.X, q.Y) < 64) near = true;
                 if (!near) { boats.Add(q); b++; }
             }
         return stand;
     }
-    bool Water3(int x, int y) { for (int j = -2; j <= 2; j++) for (int i = -2; i <= 2; i++) if (At(x + i, y + j) != 5) return false; return true; }
 
     // ---------- countryside: areas, hamlets, pens, landmarks ----------
     void Country() {
