@@ -144,10 +144,17 @@ namespace GasyCity
             fScale = s;
             fS = new Font("Consolas", Math.Max(6f, 6.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fM = new Font("Consolas", Math.Max(8f, 8.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
-            string im = "Impact"; FontStyle st = FontStyle.Regular;
-            using (var t = new Font(im, 10f)) if (t.Name != im) { im = FontFamily.GenericSansSerif.Name; st = FontStyle.Bold; }   // sans Impact (Mono), fontconfig peut donner une police de symboles
-            fB = new Font(im, Math.Max(16f, 30f * s), st, GraphicsUnit.Pixel);
-            fT = new Font(im, Math.Max(20f, 40f * s), st, GraphicsUnit.Pixel);
+            fB = TitleFont(Math.Max(16f, 30f * s), GraphicsUnit.Pixel);
+            fT = TitleFont(Math.Max(20f, 40f * s), GraphicsUnit.Pixel);
+        }
+        /// <summary>
+        /// Impact where the machine has it, else the sans-serif in bold: without Impact (Mono),
+        /// fontconfig may hand over a symbol font under that name.
+        /// </summary>
+        internal static Font TitleFont(float size, GraphicsUnit unit)
+        {
+            using (var t = new Font("Impact", 10f))
+                return t.Name == "Impact" ? new Font("Impact", size, FontStyle.Regular, unit) : new Font(FontFamily.GenericSansSerif, size, FontStyle.Bold, unit);
         }
         /// <summary>
         /// Draws a gauge for a value v on a 0-100 scale. It paints a dark frame s pixels larger on

@@ -540,7 +540,7 @@ static class Program
             // aligned to whole pixels.
             og.InterpolationMode = InterpolationMode.NearestNeighbor; og.PixelOffsetMode = PixelOffsetMode.Half;
             using (SolidBrush red = new SolidBrush(Color.FromArgb(252, 61, 50))) og.FillRectangle(red, 0, 0, W, 6);
-            og.DrawString(title, new Font("Impact", 30), Brushes.Gold, 20, 18);
+            og.DrawString(title, Game.TitleFont(30, GraphicsUnit.Point), Brushes.Gold, 20, 18);
             Font f1 = new Font("Arial", 15, FontStyle.Bold), f2 = new Font("Arial", 11);
             int y = 90;
             for (int ri = 0; ri < rows.Count; ri++)
