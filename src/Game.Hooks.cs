@@ -67,7 +67,7 @@ namespace GasyCity
             if (IWalk(ipx, ipy + dy)) ipy += dy;
         }
         public bool TestSameRoom(NetPlayer p) { return SameRoom(p); }
-        public string TestInsideName() { return inside != null ? inside.name : "dehors"; }
+        public string TestInsideName() { return inside != null ? inside.name ?? inside.b.name : "dehors"; }
         public string TestOwnedCar() { return ownedCar != null ? CT[ownedCar.type].name : "aucun"; }
 
         // ---------- aeroport et helicoptere ----------
