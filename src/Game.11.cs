@@ -360,6 +360,7 @@ namespace GasyCity
         private void Stats(float dt)
         {
             bool running = pcar == null && CanRun();
+            if (devGod) { health = 100; hunger = 100; thirst = 100; } // mode dev : invincible
             // Hunger drains 0.2 per second and thirst 0.28, multiplied by 1.6 and 1.8 while
             // running on foot; walking, hunger falls from 50 to 0 in 250 s.
             hunger -= 0.2f * dt * (running ? 1.6f : 1f);
