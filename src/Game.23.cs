@@ -590,11 +590,10 @@ namespace GasyCity {
       // Tracking above runs every tick, but intros and objective checks wait while any menu,
       // dialogue or card is open.
       if (invOpen || paused || shop != null || dlg.Count > 0 || qCard.Count > 0) return;
-      // qIntro is saved, so the first chapter card is queued only once per game; the headless
-      // runs (TestMode) drive menus with keys that a card would take, so they get no card.
+      // qIntro is saved, so the first chapter card is queued only once per game.
       if (!qIntro) {
         qIntro = true;
-        if (qChap < 5 && !TestMode) QCardChapter(qChap, false);
+        if (qChap < 5) QCardChapter(qChap, false);
         return;
       }
       // Objectives are checked every 0.5 s. Every objective of the current chapter must pass
@@ -608,13 +607,15 @@ namespace GasyCity {
       money += ch.reward;
       Say(ch.title + " termine ! +" + Fmt(ch.reward) + " Ar", Color.Gold);
       Log("Histoire : " + ch.title + " termine (+" + Fmt(ch.reward) + " Ar)");
-      // Headless runs (TestMode) get no card here either: a card would freeze the world.
+      // Headless runs (TestMode) drive the game with keys that a card would take, and a card
+      // stops the world until it is read: they get no cards.
       if (!TestMode) { foreach (string s in ch.outro) qCard.Enqueue(s); qCard.Enqueue("RECOMPENSE : +" + Fmt(ch.reward) + " Ar"); }
       qChap++;
-      if (qChap < 5 && !TestMode) QCardChapter(qChap, true);
+      if (qChap < 5) QCardChapter(qChap, true);
     }
 
     void QCardChapter(int c, bool chain) {
+      if (TestMode) return;
       qCard.Enqueue("~ " + QC[c].title.ToUpper() + " ~\n" + QC[c].sub);
       foreach (string s in QC[c].intro) qCard.Enqueue(s);
     }
