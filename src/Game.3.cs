@@ -254,7 +254,7 @@ namespace GasyCity
             // from the pay argument.
             time += minutes; hunger = Math.Max(0, hunger - hungerCost); thirst = Math.Max(0, thirst - thirstCost);
             int got = Pay(pay); money += got;
-            Say(thanks + " +" + Fmt(got) + " Ar  (petits boulots aujourd'hui : " + oddCount + "/" + 4 + ")", Color.LightGreen);
+            Say(string.Format(thanks, p.pname, Fmt(got)) + "  (petits boulots aujourd'hui : " + oddCount + "/" + 4 + ")", Color.LightGreen);
             return false;
         }
 

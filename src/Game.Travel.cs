@@ -39,9 +39,8 @@ namespace GasyCity
 
         /// <summary>
         /// A citizen's job or service from CitizenMenu; key names the workplace. With pay above 0
-        /// it is a paid job under the odd-job rules (once per citizen a day, 4 a day, hunger and
-        /// thirst of at least the costs plus 5), paid through Pay; a paid entry with no cost is the
-        /// sale of a mango. With pay 0 it is a service the player pays for: the time and costs
+        /// it is a paid job that OddJob runs under the odd-job rules; a paid entry with no cost is
+        /// the sale of a mango. With pay 0 it is a service the player pays for: the time and costs
         /// apply and true is returned so ShopInput charges the entry's price. thanks is formatted
         /// with {0} the citizen's name and {1} the amount.
         /// </summary>
@@ -52,25 +51,12 @@ namespace GasyCity
             if (pay > 0 && hungerCost <= 0 && thirstCost <= 0)
             {
                 if (inv[0] <= 0) return false;
-                inv[0]--; time += minutes;
-                int got0 = Pay(pay); money += got0;
-                Say(string.Format(thanks, who, Fmt(got0)), Color.LightGreen);
+                inv[0]--; time += minutes; money += pay;
+                Say(string.Format(thanks, who, Fmt(pay)), Color.LightGreen);
                 return false;
             }
-            if (pay > 0)
-            {
-                // Same checks, in the same order, as OddJob.
-                OddReset();
-                if (p != null && oddDone.Contains(OddKey(p))) { Say(who + " : \"Efa ampy ho anio, misaotra ! Miverena rahampitso.\" (Ca suffit pour aujourd'hui, reviens demain.)", Color.Silver); return false; }
-                if (oddCount >= 4) { Say("Tu as deja fait " + 4 + " petits boulots aujourd'hui : tu es epuise. Reviens demain !", Color.Salmon); return false; }
-                if (hunger < hungerCost + 5 || thirst < thirstCost + 5) { Say("Tu as trop faim ou trop soif pour travailler. Mange et bois d'abord !", Color.Salmon); return false; }
-                if (p != null) oddDone.Add(OddKey(p));
-                oddCount++;
-                time += minutes; hunger = Math.Max(0, hunger - hungerCost); thirst = Math.Max(0, thirst - thirstCost);
-                int got = Pay(pay); money += got;
-                Say(string.Format(thanks, who, Fmt(got)) + "  (petits boulots aujourd'hui : " + oddCount + "/" + 4 + ")", Color.LightGreen);
-                return false;
-            }
+            // A paid job runs under the odd-job rules.
+            if (pay > 0) return p != null && OddJob(p, minutes, pay, hungerCost, thirstCost, thanks);
             int price = shop != null && shopSel >= 0 && shopSel < shop.Count ? shop[shopSel].price : 0;
             time += minutes; hunger = Math.Max(0, hunger - hungerCost); thirst = Math.Max(0, thirst - thirstCost);
             // The consultation puts the health back to the maximum.
