@@ -60,6 +60,15 @@ namespace GasyCity.Tests
             Set(g, "shopSel", i); Press(g, 69);
         }
 
+        /// <summary>Parks a vehicle of the type 20 px right of the player, with no other car within reach.</summary>
+        public static Car ParkBeside(Game g, int type)
+        {
+            g.TestCargoNear(type, 20f);
+            Car car = g.cars[g.cars.Count - 1];
+            g.cars.RemoveAll(c => c != car && Math.Abs(c.x - g.px) + Math.Abs(c.y - g.py) < 200);
+            return car;
+        }
+
         public static void Run(Game g, float sec) { for (int i = 0; i < sec * 60f; i++) g.Update(1f / 60f); }
         public static void Press(Game g, int key) { g.hit[key] = true; Run(g, 0.02f); }
         public static void Hold(Game g, int key, float sec) { g.kd[key] = true; Run(g, sec); g.kd[key] = false; Run(g, 0.02f); }

@@ -55,12 +55,12 @@ namespace GasyCity.Tests
             float x0 = g.px;
             H.Hold(g, 39, 0.5f);
             Assert.True(g.px > x0 + 20);
-            g.TestCargoNear(1, 20f);
+            Car car = H.ParkBeside(g, 1);
             H.Press(g, 70);
-            Assert.NotNull(g.pcar);
-            float cx = g.pcar.x, cy = g.pcar.y;
+            Assert.Same(car, g.pcar);
+            float cx = car.x, cy = car.y;
             H.Hold(g, 38, 1f);
-            Assert.True(Math.Abs(g.pcar.x - cx) + Math.Abs(g.pcar.y - cy) > 20);
+            Assert.True(Math.Abs(car.x - cx) + Math.Abs(car.y - cy) > 20);
         }
 
         [Fact]
@@ -156,8 +156,8 @@ namespace GasyCity.Tests
         public void TaxiMissionPicksUpAndPaysAtTheDestination()
         {
             var g = H.Play();
-            g.TestCargoNear(0, 20f); H.Press(g, 70);
-            Assert.Equal(0, g.pcar.type);
+            Car taxi = H.ParkBeside(g, 0); H.Press(g, 70);
+            Assert.Same(taxi, g.pcar);
             H.Press(g, 69);
             Assert.Equal(1, H.Get<int>(g, "mState"));
             for (int leg = 2; leg >= 0; leg -= 2)

@@ -75,8 +75,7 @@ namespace GasyCity.Tests
         public void StealingADrivenCarBringsThePolice()
         {
             var g = H.Play();
-            g.TestCargoNear(1, 20f);
-            var c = g.cars.OrderBy(x => Math.Abs(x.x - g.px - 20) + Math.Abs(x.y - g.py)).First();
+            Car c = H.ParkBeside(g, 1);
             c.driver = 1;
             Assert.Equal(0, g.wanted);
             H.Press(g, 70);
