@@ -9,7 +9,8 @@
  * tree, 16 jacaranda, 17 stone needles, 18 fence.
  * M: building roof 0-2 / wall 3-5 / 128 door; road lane marks 1,2 (row) 4,8 (column); counters name
  * their trade (0-19 food, 20-28 weapons, 40 ferry, 41 cockfight, 43 Gasy Express, 44 Dadarabe, 45/46
- * games, 47 customs, 48 docker, 50+town trade post); 200 pier; 204 football pitch; M_WALL on walls.
+ * games, 47 customs, 48 docker, 50+town trade post); 200 pier; 202 repair bay; 204 football pitch; 205 zebra
+ * crossing; M_WALL on walls.
  */
 using System;
 using System.Collections.Generic;
@@ -49,7 +50,7 @@ internal class World {
     /// <summary>Tana's street grid: roads on columns LX..LX+1 and rows LY..LY+1, blocks of 14 in between.</summary>
     public static readonly int[] LX = { 308, 324, 340, 356, 372, 388, 404 }, LY = { 230, 246, 262, 278, 294, 310, 326 };
     /// <summary>Landmarks, in tiles.</summary>
-    public static readonly PointF Tsingy = new PointF(236, 284), Isalo = new PointF(296, 472), NosyBe = new PointF(306, 80), Ankarana = new PointF(378, 82);
+    public static readonly PointF Tsingy = new PointF(236, 284), Isalo = new PointF(296, 472), NosyBe = new PointF(296, 70), Ankarana = new PointF(378, 82);
     /// <summary>Extra solid tiles (key tx*4096+ty), honoured by SolidPx while ExtraOn.</summary>
     public static HashSet<int> Extra = new HashSet<int>();
     public static bool ExtraOn = true;
@@ -425,6 +426,7 @@ internal class World {
                 case 15: // Materauto: workshop, yellow bay, car park
                     materB = b; House(X + 1, Y + 1, 7, 5, 4, 5, X + 4);
                     materBay = new PointF((X + 4) * 16 + 8, (Y + 8) * 16); materLot = new PointF((X + 10) * 16 + 8, (Y + 4) * 16);
+                    Fill(X + 3, Y + 7, 3, 2, 8, 202);
                     break;
                 case 20: // fuel station
                     House(X + 1, Y + 1, 12, 3, Roof(X, Y, false), 3, -1);
@@ -455,6 +457,7 @@ internal class World {
                     Fill(r.X, r.Y, 12, 12, 0, 0);
                     House(X + 1, Y + 1, 5, 4, 3, 1, -1); House(X + 7, Y + 1, 6, 4, 1, 5, -1);
                     homeB = House(X + 4, Y + 8, 6, 5, 0, 2, X + 6);
+                    Fill(homeB.X + 1, homeB.Bottom + 1, 4, 2, 2, 205);   // the zebra crossing in front of the home
                     start = new PointF((X + 6) * 16 + 8, (Y + 13) * 16 + 12);
                     break;
                 case 45: // fairground: zebu race and moraingy
@@ -640,7 +643,7 @@ internal class World {
 
     // ---------- pickups ----------
     void Spots() {
-        int[][] chest = { new[]{230,281}, new[]{296,466}, new[]{300,74}, new[]{370,22}, new[]{421,516}, new[]{402,440} };
+        int[][] chest = { new[]{230,281}, new[]{296,466}, new[]{290,64}, new[]{370,22}, new[]{421,516}, new[]{402,440} };
         foreach (int[] c in chest) Spot(c[0], c[1], 10);
         int[][] wpn = { new[]{313,309,1}, new[]{360,290,2}, new[]{340,372,3}, new[]{182,146,4}, new[]{366,450,6},
                         new[]{374,50,7}, new[]{262,262,8}, new[]{440,270,9} };

@@ -199,7 +199,6 @@ namespace GasyStubs
         static readonly List<Tx> pending = new List<Tx>();                                 // sent, not yet confirmed
         static readonly HashSet<string> volaIds = new HashSet<string>();                   // every transfer id taken
         static readonly Dictionary<string, int> sentToday = new Dictionary<string, int>(); // "day|name" -> Ar sent
-        static readonly Dictionary<string, List<DateTime>> recent = new Dictionary<string, List<DateTime>>();
 
         static Prof P(string name) { Prof p; profs.TryGetValue((name ?? "").Trim().ToLowerInvariant(), out p); return p; }
         // A name belongs to the device that created its profile.
@@ -255,11 +254,8 @@ namespace GasyStubs
                 var tp = P(to);
                 if (tp == null) return R(404, "inconnu");
                 if (string.Equals(tp.name, from, StringComparison.OrdinalIgnoreCase)) return R(400, "a soi-meme");
-                List<DateTime> rc; if (!recent.TryGetValue(from.ToLowerInvariant(), out rc)) recent[from.ToLowerInvariant()] = rc = new List<DateTime>();
-                rc.RemoveAll(t => (DateTime.UtcNow - t).TotalSeconds > 60);
-                if (rc.Count >= 10) return R(429, "attends");
                 if (amt > Left(from)) return R(402, "plafond|" + Left(from));
-                rc.Add(DateTime.UtcNow); volaIds.Add(id);
+                volaIds.Add(id);
                 sentToday[DayKey(from)] = VOLA_DAY - Left(from) + amt;
                 pending.Add(new Tx { id = id, from = P(from).name, to = tp.name, amt = amt });
                 return R(200, "ok|" + Left(from));
