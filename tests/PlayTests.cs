@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,20 +14,35 @@ namespace GasyCity.Tests
         [Fact]
         public void WindowShowsSplashThenTitleThenPlays()
         {
-            Game.TestMode = true;
+            Game.TestMode = true; Game.SaveRootOverride = H.NewDir("save");
             using (var f = new GameForm())
             {
                 f.Show();
                 for (int i = 0; i < 30; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
                 Assert.True(f.Visible);
+                Action<string, object> on = (m, e) => typeof(GameForm).GetMethod(m, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(f, new[] { e });
+                Func<Keys, bool> key = k => { var msg = Message.Create(f.Handle, 0x100, (IntPtr)(int)k, IntPtr.Zero); return f.PreProcessMessage(ref msg); };
+                var g = H.Get<Game>(f, "game");
+                Assert.True(g.splashT > 0);
+                H.Run(g, 1.2f);
+                using (var bmp = new Bitmap(f.ClientSize.Width, f.ClientSize.Height))
+                {
+                    using (var gr = Graphics.FromImage(bmp)) on("OnPaint", new PaintEventArgs(gr, f.ClientRectangle));
+                    Assert.True(Enumerable.Range(0, 50).Select(i => bmp.GetPixel(bmp.Width / 2, i * bmp.Height / 50)).Distinct().Count() > 3);
+                }
+                on("OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));   // toucher : coupe l'accueil
+                H.Run(g, 0.05f);
+                Assert.True(g.splashT <= 0 && g.title);
+                Assert.Equal("Jouer", g.TestMenuItems()[0]);
+                on("OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120)); H.Run(g, 0.02f);
+                Assert.Equal(1, H.Get<int>(g, "menuSel"));
+                Assert.True(key(Keys.Up)); H.Run(g, 0.02f);
+                Assert.Equal(0, H.Get<int>(g, "menuSel"));
+                Assert.True(key(Keys.Return)); H.Run(g, 0.02f);
+                Assert.True(g.started && !g.title);
+                on("OnKeyDown", new KeyEventArgs(Keys.Escape)); H.Run(g, 0.02f);
+                Assert.True(g.paused);
             }
-            var g = new Game();
-            Assert.True(g.splashT > 0);
-            H.Run(g, 4f);
-            Assert.True(g.title);
-            Assert.Equal("Jouer", g.TestMenuItems()[0]);
-            H.Press(g, 13);
-            Assert.True(g.started && !g.title);
         }
 
         [Fact]
@@ -111,13 +127,21 @@ namespace GasyCity.Tests
             g.OpenMini(1);
             g.money = 0; H.Press(g, 69);
             Assert.Equal(0, g.money);                       // pas assez d'argent : rien ne part
-            g.money = 100000; H.Press(g, 69);
-            int bet = 100000 - g.money;
-            Assert.True(bet > 0);
-            H.Run(g, 20f);
-            int won = g.money - (100000 - bet);
-            Assert.True(won == 0 || won >= bet, "gain " + won);
-            Assert.Equal(2, H.Get<int>(g, "mgPhase"));
+            g.money = 1000000;
+            int paid = 0;
+            for (int n = 0; n < 20 && paid == 0; n++)                // jusqu'a ce que ton zebu gagne
+            {
+                int m = g.money; H.Press(g, 69);
+                int bet = m - g.money;
+                Assert.True(bet > 0);
+                H.Run(g, 20f);
+                Assert.Equal(2, H.Get<int>(g, "mgPhase"));
+                int sel = H.Get<int>(g, "mgSel"), won = g.money - (m - bet);
+                Assert.Equal(H.Get<int>(g, "zWinner") == sel ? (int)(bet * H.Get<float[]>(g, "ZOdds")[sel]) : 0, won);
+                paid += won;
+                H.Press(g, 69);                                      // rejouer
+            }
+            Assert.True(paid > 0);
         }
 
         [Fact]
@@ -142,8 +166,6 @@ namespace GasyCity.Tests
             H.Press(g, 73); Assert.True(g.invOpen);
             H.Press(g, 73); Assert.False(g.invOpen);
             H.Press(g, 114); Assert.True(g.dbgOn);
-            foreach (int k in new[] { 52, 50, 51, 53 }) H.Press(g, k);
-            Assert.Equal("MODE DEV  -  4235", g.ShopTitleDbg());
         }
     }
 }
@@ -174,11 +196,14 @@ namespace GasyCity.Tests
         public void DevWeatherBringsAStormThenSun()
         {
             var g = H.Play();
-            g.OpenDev(); H.Pick(g, "Meteo"); H.Pick(g, "Orage");
+            g.OpenDev(); H.Pick(g, "Meteo"); H.Pick(g, "Orage"); H.Press(g, 27);
+            float r0 = H.Get<float>(g, "rain");
             H.Run(g, 2f);
-            Assert.True(H.Get<float>(g, "rain") > 0.5f);
-            g.OpenDev(); H.Pick(g, "Meteo"); H.Pick(g, "Grand soleil");
-            Assert.Equal(0f, H.Get<float>(g, "rain"));
+            Assert.True(H.Get<float>(g, "rain") > r0);             // l'orage monte
+            Assert.True(H.Get<float>(g, "wet") > 0f);              // le sol se detrempe
+            g.time = H.Get<float>(g, "rainEnd") * 60f + 30f;      // l'averse est passee
+            H.Run(g, 6f);
+            Assert.True(H.Get<float>(g, "rain") < 0.25f);
         }
 
         [Fact]

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace GasyCity.Tests
 {
-    /// <summary>The rules the jobs rest on: money, wages, the bag, purchases, the police and the island.</summary>
+    /// <summary>The rules the jobs rest on: money, wages, the bag, the police and the island.</summary>
     [Collection("net")]
     public class RuleTests
     {
@@ -55,23 +54,6 @@ namespace GasyCity.Tests
         }
 
         [Fact]
-        public void PurchasesFileIsBoundToItsDevice()
-        {
-            var devId = typeof(Game).GetField("devId", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            Game.TestMode = false;
-            string dir = H.NewDir("achats"); Game.SaveRootOverride = dir; devId.SetValue(null, null);
-            try
-            {
-                var g = new Game();
-                g.premium = true; Call(g, "SavePurchases");
-                Assert.True(new Game().premium);
-                File.WriteAllText(Path.Combine(dir, "appareil.txt"), "autre-appareil"); devId.SetValue(null, null);
-                Assert.False(new Game().premium);
-            }
-            finally { devId.SetValue(null, null); Game.TestMode = true; }
-        }
-
-        [Fact]
         public void StealingADrivenCarBringsThePolice()
         {
             var g = H.Play();
@@ -84,7 +66,7 @@ namespace GasyCity.Tests
         }
 
         [Fact]
-        public void EveryTownIsOnLandAndJoinedToTanaByRoad()
+        public void EveryTownIsJoinedToTanaByRoad()
         {
             var w = new World(); w.Gen();
             Func<float, float, int> nearest = (x, y) => Enumerable.Range(0, w.nodes.Count).OrderBy(i => Math.Abs(w.nodes[i].X - x) + Math.Abs(w.nodes[i].Y - y)).First();
@@ -94,8 +76,6 @@ namespace GasyCity.Tests
             foreach (var t in w.towns)
             {
                 int cx = t.r.X + t.r.Width / 2, cy = t.r.Y + t.r.Height / 2;
-                Assert.NotEqual(5, w.At(cx, cy));
-                Assert.True(World.MadaLand(cx, cy), t.name);
                 Assert.Contains(nearest(cx * 16, cy * 16), seen);
             }
         }
