@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GasyCity.Tests
 {
-    /// <summary>The rules the jobs rest on: money, wages, the bag, the police and the island.</summary>
+    /// <summary>The rules the jobs rest on: money, wages, the bag, the police, the ferry and the island.</summary>
     [Collection("net")]
     public class RuleTests
     {
@@ -63,6 +63,18 @@ namespace GasyCity.Tests
             H.Press(g, 70);
             Assert.Same(c, g.pcar);
             Assert.Equal(1, g.wanted);
+        }
+
+        [Fact]
+        public void FerryCrossesFromAnkifyToNosyBeAndBack()
+        {
+            var g = H.Play(); g.money = 20000;
+            System.Drawing.Point ankify = g.w.docks[0];
+            g.TestGoto(ankify.X * 16 + 8, ankify.Y * 16 + 8);
+            g.OpenFerry(); H.Pick(g, "Traversee vers Nosy Be");
+            Assert.True(U.Dist(g.px / 16f, g.py / 16f, World.NosyBe.X, World.NosyBe.Y) < 20);
+            g.OpenFerry(); H.Pick(g, "Retour vers Ankify");
+            Assert.True(U.Dist(g.px / 16f, g.py / 16f, ankify.X, ankify.Y) < 3);
         }
 
         [Fact]
