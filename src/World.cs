@@ -9,8 +9,8 @@
  * tree, 16 jacaranda, 17 stone needles, 18 fence.
  * M: building roof 0-2 / wall 3-5 / 128 door; road lane marks 1,2 (row) 4,8 (column); counters name
  * their trade (0-19 food, 20-28 weapons, 40 ferry, 41 cockfight, 43 Gasy Express, 44 Dadarabe, 45/46
- * games, 47 customs, 48 docker, 50+town trade post); 200 pier; 202 repair bay; 204 football pitch; 205 zebra
- * crossing; M_WALL on walls.
+ * games, 47 customs, 48 docker, 50+town trade post); 200 pier; 202 repair bay; 204 football pitch;
+ * 205 zebra crossing; M_WALL on walls.
  */
 using System;
 using System.Collections.Generic;
