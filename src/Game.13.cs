@@ -142,6 +142,7 @@ namespace GasyCity
         {
             if (Math.Abs(s - fScale) < 0.01f) return;   // unchanged scale
             fScale = s;
+            if (fS != null) fS.Dispose(); if (fM != null) fM.Dispose(); if (fB != null) fB.Dispose(); if (fT != null) fT.Dispose();
             fS = new Font("Consolas", Math.Max(6f, 6.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fM = new Font("Consolas", Math.Max(8f, 8.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fB = TitleFont(Math.Max(16f, 30f * s), GraphicsUnit.Pixel);
