@@ -217,7 +217,7 @@ namespace GasyCity
                     foreach (var sg in w.stationSigns)
                         Icon(g, P(sg.X / 16f, sg.Y / 16f), "S", Color.White, Color.FromArgb(210, 40, 40), s);
                     foreach (var pq in w.posts)
-                        Icon(g, P(pq.X, pq.Y), "G", Color.Black, Color.FromArgb(250, 200, DOU_CHEF), s);
+                        Icon(g, P(pq.X, pq.Y), "$", Color.White, Color.FromArgb(40, 120, DOU_CHEF), s);
                     Icon(g, P(w.terminal.X + 10, w.terminal.Y + 2), "I", Color.White, Color.FromArgb(40, 140, 200), s);
                     PointF iv = P(w.terminal.X + 10, w.terminal.Y - PLOT_W);
                     Txt(g, "Aeroport Ivato", fS, Color.White, iv.X, iv.Y, 1);
