@@ -448,9 +448,9 @@ namespace GasyCity {
                 ShowDlg(new string[] { "L'imprimante est encore en panne... classique." });
                 return;
             case 41: {
-                // The opponent's score is 0 to 10, and a separate coin flip decides whether the
+                // The opponent's score is 0 to 9, and a separate coin flip decides whether the
                 // player wins or loses. Either way, 10 minutes pass.
-                int score = rnd.Next(11);
+                int score = rnd.Next(10);
                 if (rnd.Next(2) == 0) {
                     ShowDlg(new string[] { "Tu joues au baby-foot... Tu gagnes 10 a " + score + " ! Ton collegue est vexe." });
                 } else {
