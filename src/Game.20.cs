@@ -182,12 +182,12 @@ namespace GasyCity
                 g.DrawRectangle(fr, bx, y - 8 * s, box, boxH);
             Txt(g, head, fM, Color.Gold, dx + dw / 2, y - 4 * s, 1);
             // The (int)(gt * 2) % 3 term gives 1 to 3 trailing dots, changing every half second
-            // while no host has been found.
+            // while no host has been found; without a socket nothing is searching, so no line.
             string info = mpView == 0 ? "Tu es : " + NetMenuStatus()
                         + "   (nom : " + (netName != "" ? netName : ShownName()) + ")"
                         : mpView == 2 ? (netOnline ? "Donne le code " + netRoom + " a tes amis (meme version du jeu)."
                                                    : "Les autres te trouveront dans \"Rejoindre une partie\".")
-                        : (InWorld ? netHosts.Count == 0 ? "Connexion au serveur" + new string('.', 1 + (int)(gt * 2) % 3)
+                        : netSock == null ? "" : (InWorld ? netHosts.Count == 0 ? "Connexion au serveur" + new string('.', 1 + (int)(gt * 2) % 3)
                                                           : "Le monde tourne sur le serveur, meme quand tu n'es pas la."
                                    : netHosts.Count == 0 ? (netOnline ? "Recherche de la partie " + netRoom + " sur le serveur" : "Recherche des parties sur le Wi-Fi") + new string('.', 1 + (int)(gt * 2) % 3)
                                                           : netHosts.Count + " partie(s) trouvee(s)");
@@ -243,7 +243,10 @@ namespace GasyCity
             if (netOn) NetStop(true);
             netOnline = true;
             netRoom = WORLD_ROOM;
+            joinMsg = "";
             NetScan();                                   // reveille l'ecoute du serveur
+            // Without a socket the connection could not start; the reason stays shown.
+            if (netSock == null) { if (joinMsg == "") joinMsg = "Serveur en ligne injoignable. Verifie ta connexion internet."; return; }
             // worldJoin makes NetTick join the first host that appears, without a choice in the
             // list.
             worldJoin = true;

@@ -59,6 +59,16 @@ namespace GasyCity.Tests
         }
 
         [Fact]
+        public void PublicWorldWithoutARelayKeepsTheReasonShown()
+        {
+            var g = H.Play();
+            File.WriteAllText(Path.Combine(dir, "serveur.txt"), "");
+            g.JoinWorld();
+            H.Run(g, 1f);
+            Assert.Equal("Serveur en ligne pas encore configure.", H.Get<string>(g, "joinMsg"));
+        }
+
+        [Fact]
         public void GiftCodeScreenShowsTheStoreRefusal()
         {
             var g = H.Play();
