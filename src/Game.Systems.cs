@@ -231,7 +231,7 @@ namespace GasyCity
         void DeliveryHUD(Graphics g, float s, int dx, int dy, int dw)
         {
             if (!delOn || inside != null) return;
-            int dist = (int)(U.Dist(px, py, delX, delY) / 16f);
+            int dist = (int)(U.Dist(pcar != null ? pcar.x : px, pcar != null ? pcar.y : py, delX, delY) / 16f);
             Txt(g, "Livraison : " + delWhat + " -> " + delTo + " (" + delAddr + ")  " + dist + " m", fS, Color.Gold, dx + dw / 2, dy + 6 * s, 1);
             float k = dw / (float)U.W;                                 // facteur monde -> ecran
             // Anchor is in view coordinates: 28 units above the door, bobbing 2 units up and down
