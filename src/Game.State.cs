@@ -255,7 +255,7 @@ namespace GasyCity
         double dbgFpsT, dbgLastFrame, dbgUpdStart, dbgRenStart, dbgUpdAcc, dbgRenAcc, dbgUpdMs, dbgRenMs;
         public double pfWorld, pfBlit, pfHud;
         /// <summary>
-        /// Set to -1 in the static constructor (Game.28.cs).
+        /// Set to -1 in the static constructor (Game.StaticInit.cs).
         /// </summary>
         static float spScale;
     }

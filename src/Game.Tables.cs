@@ -1,8 +1,8 @@
 /*
  * Declares the named constants of the Game class and its static tables. The tables are filled once
- * by the static constructor in Game.28.cs; only the few that are set elsewhere (HasKeyChars by the
- * window) start here. Several constants also stand in the tables of Game.28.cs (car stats, prices,
- * bets), so changing one changes those entries too.
+ * by the static constructor in Game.StaticInit.cs; only the few that are set elsewhere
+ * (HasKeyChars by the window) start here. Several constants also stand in the tables of
+ * Game.StaticInit.cs (car stats, prices, bets), so changing one changes those entries too.
  */
 using System;
 
@@ -41,7 +41,7 @@ namespace GasyCity
         /// </summary>
         enum W { WATER = 5 }
 
-        // ---------- tables remplies par le constructeur statique (Game.28.cs) ----------
+        // ---------- tables remplies par le constructeur statique (Game.StaticInit.cs) ----------
         static string[] Riddles;
         static byte[] ChatMagic, HitMagic, NetMagic, JoinMagic, AnsMagic, RelayHello, DropMagic;
         static byte[] PingMagic, PongMagic, ShareMagic, ShareEvMagic, PersMagic, VolaMagic;

@@ -3,17 +3,18 @@
  * they do just what the game's own client code needs, so its online play can run on this machine.
  * One console program (GasyStubs.exe, run with Mono) starts all three on loopback (127.0.0.1) and
  * runs until killed; everything is kept in memory and is gone when it stops.
- *  - Relay (UDP 47777; client side: RelayTick/RelayRead/NetOpen in Game.20.cs, NetRead in
- *    Program.cs): answers each hello "GRH1" with "GRA1", state byte 4 (1 ok, 3 room full) and
+ *  - Relay (UDP 47777; client side: RelayTick/RelayRead/NetOpen in Game.Multiplayer.cs, NetRead in
+ *    Game.NetPeers.cs): answers each hello "GRH1" with "GRA1", state byte 4 (1 ok, 3 room full) and
  *    count byte 5 (players in the room), passes each "GC.." datagram on to the other clients of the
  *    same room key, and echoes pings (GCQ1) back as pongs (GCQ + PVP_DROP_PCT).
  *  - Public world host, inside the relay, for the room "v57:" + WORLD_ROOM: sends the role-1 host
  *    state (world time and day, member ids) that NetRead reads, and answers a join (JoinMagic) with
  *    AnsMagic as JoinRead/AnsRead do; a bye or a silent client leaves the member list.
  *  - API (HTTP on API_PORT; client side: Web/WebCall, Profile*, OpenWorldChest/WorldChestMove in
- *    Game.21.cs, VolaPost/VolaPoll in Game.27.cs): /jeu/profil, /jeu/coffre, /jeu/vola, /jeu/vola/ok.
+ *    Game.OnlineProfile.cs, VolaPost/VolaPoll in Game.TransportVola.cs): /jeu/profil, /jeu/coffre,
+ *    /jeu/vola, /jeu/vola/ok.
  *  - Gift-code store (HTTP on GIFT_PORT; client side: RedeemWork in Game.Purchases.cs, protocol as
- *    the --redeem fake in Program.2.cs): knows no code, so every code is refused.
+ *    the --redeem fake in Program.cs): knows no code, so every code is refused.
  * The game finds them through serveur.txt ("127.0.0.1") and cadeaux.txt ("http://127.0.0.1:47802")
  * beside GasyCity.exe.
  */
@@ -31,8 +32,9 @@ namespace GasyStubs
 {
     static class Stubs
     {
-        // Same values as the game's: Game.Tables.cs (API_PORT, WORLD_ROOM, WORLD_HOST), Game.12.cs
-        // (PVP_DROP_PCT), Game.28.cs (the magic bytes), Game.20.cs (47777, room key prefix "v57:").
+        // Same values as the game's: Game.Tables.cs (API_PORT, WORLD_ROOM, WORLD_HOST),
+        // Game.RenderWorld.cs (PVP_DROP_PCT), Game.StaticInit.cs (the magic bytes),
+        // Game.Multiplayer.cs (47777, room key prefix "v57:").
         const int RELAY_PORT = 47777, API_PORT = 47778, GIFT_PORT = 47802;
         const string WORLD_ROOM = "MONDE";
         const int WORLD_HOST = 1;

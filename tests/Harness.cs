@@ -8,7 +8,7 @@ namespace GasyCity.Tests
 {
     /// <summary>
     /// Runs the program the way its users do: a headless mode as its own process, or a Game stepped
-    /// frame by frame with keys set in hit/kd, as Program.2.cs's Run does.
+    /// frame by frame with keys set in hit/kd, as Program.cs's Run does.
     /// </summary>
     static class H
     {
