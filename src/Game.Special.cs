@@ -181,14 +181,14 @@ partial class Game {
     /// Tile to pixel for 16 px tiles, horizontally centred and 2 px below the vertical centre: tile
     /// (3,5) gives (56,90).
     /// </summary>
-    static PointFx TP(int x, int y) { return new PointFx(x * 16 + 8, y * 16 + 10); }
+    static PointF TP(int x, int y) { return new PointF(x * 16 + 8, y * 16 + 10); }
     /// <summary>
     /// Builds an L-shaped route that leaves out the start tile. It first steps sideways to a
     /// corridor column, then runs along it to the corridor row nearest b. It ends with a horizontal
     /// leg to b, plus a final vertical leg when b's row is not itself a corridor row.
     /// </summary>
-    static List<PointFx> Corridor(Point a, Point b) {
-        var path = new List<PointFx>();
+    static List<PointF> Corridor(Point a, Point b) {
+        var path = new List<PointF>();
         int cx = IsVX(a.X) ? a.X : NearestVX(a.X);
         if (cx != a.X) path.Add(TP(cx, a.Y));
         int cy = IsHY(b.Y) ? b.Y : NearestHY(b.Y);
@@ -276,7 +276,7 @@ partial class Game {
         UpdateBirds(dt, h);
     }
 
-    Ped NewWalker(int purpose, float x, float y, List<PointFx> path) {
+    Ped NewWalker(int purpose, float x, float y, List<PointF> path) {
         var p = NewPed(0, x, y);
         // state 1 marks the ped as walking, and pi = 0 starts it at the first waypoint.
         p.purpose = purpose; p.path = path; p.pi = 0; p.state = 1; p.job = NAME_MAX;
@@ -310,7 +310,7 @@ partial class Game {
     /// </summary>
     void SpawnLeaver() {
         Point hp = RandomHome();
-        var path = new List<PointFx> { TP(cencoCorr.X, cencoCorr.Y) };
+        var path = new List<PointF> { TP(cencoCorr.X, cencoCorr.Y) };
         path.AddRange(Corridor(cencoCorr, hp));
         var q = NewWalker(2, cencoDoor.X * 16 + 8, cencoDoor.Y * 16 + 6, path);
         // An initial downward velocity sets the walker's facing before its first movement update.

@@ -284,7 +284,7 @@ namespace GasyCity {
           p.purpose = (int)Pur.Pump; p.pi = i; p.job = 16;
           p.state = 0; p.dir = 0;
           // The single path entry is the attendant's anchor, which PompisteAI walks back to.
-          p.path = new List<PointFx> { new PointFx(post.X, post.Y) };
+          p.path = new List<PointF> { new PointF(post.X, post.Y) };
           peds.Add(p);
         }
       }
@@ -293,7 +293,7 @@ namespace GasyCity {
     bool PompisteAI(Ped p, float dt) {
       // Returns false for state 2 or above, so this routine does not drive the ped then.
       if (p.state >= 2) return false;
-      PointFx anchor = p.path != null && p.path.Count > 0 ? p.path[0] : new PointFx(p.x, p.y);
+      PointF anchor = p.path != null && p.path.Count > 0 ? p.path[0] : new PointF(p.x, p.y);
       float tx = anchor.X - p.x, ty = anchor.Y - p.y, len = (float)Math.Sqrt(tx * tx + ty * ty);
       if (len > 3f) {
         float sp = 40f;

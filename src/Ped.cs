@@ -3,6 +3,7 @@
  * and job starts at -1.
  */
 using System.Collections.Generic;
+using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Net.Sockets;
@@ -23,7 +24,7 @@ internal class Ped {
     public bool passenger;      // est monté dans un transport public
     public int purpose;
     public int pi;
-    public List<PointFx> path;
+    public List<PointF> path;
     public string pname;
     public bool ghost;
     public bool gPers;
