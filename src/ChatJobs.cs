@@ -40,9 +40,9 @@ namespace GasyCity {
         /// </summary>
         struct BMIH { public int biSize; public int biWidth; public int biHeight; public short biPlanes; public short biBitCount; public int biCompression; public int biSizeImage; public int biXPelsPerMeter; public int biYPelsPerMeter; public int biClrUsed; public int biClrImportant; }
         /// <summary>The game and the mechanic a RepairJob reports through.</summary>
-        private sealed class aj { public Game abm; public Ped p; }
+        private sealed class RepairTalk { public Game game; public Ped p; }
         private sealed class RepairJob {
-            public Game.aj outer;
+            public Game.RepairTalk outer;
             public Car c;
             public RepairJob() {
             }
@@ -52,7 +52,7 @@ namespace GasyCity {
             public bool Repair() {
                 // Restores full health by copying the base hp held in CT for this car's type.
                 c.hp = CT[c.type].hp;
-                outer.abm.Say(string.Concat(outer.p.pname, " : \"Vita ! Mandeha tsara izao.\""), System.Drawing.Color.LightGreen);
+                outer.game.Say(string.Concat(outer.p.pname, " : \"Vita ! Mandeha tsara izao.\""), System.Drawing.Color.LightGreen);
                 return true;
             }
         }
