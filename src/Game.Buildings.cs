@@ -22,7 +22,7 @@ namespace GasyCity {
         /// </summary>
         void DrawMenu(Graphics g,float s,float dx,float dw,float y){
             string[] items=Items();
-            using(SolidBrush bg=new SolidBrush(Color.FromArgb(160,8,10,NAME_MAX)))
+            using(SolidBrush bg=new SolidBrush(Color.FromArgb(160,8,10,14)))
                 g.FillRectangle(bg,dx+dw/2-90*s,y-8*s,180*s,items.Length*17*s+12*s);
             using(Pen pf=new Pen(Color.FromArgb(120,255,220,60),Math.Max(1f,s)))
                 g.DrawRectangle(pf,dx+dw/2-90*s,y-8*s,180*s,items.Length*17*s+12*s);
@@ -63,9 +63,9 @@ namespace GasyCity {
             }
         }
         /// <summary>
-        /// Draws the control and goal lines centred horizontally, one every DROP_KEEP*s pixels.
+        /// Draws the control and goal lines centred horizontally, one every 10*s pixels.
         /// With box set, it first draws a dark panel and a PAUSE title, and the text starts
-        /// PVP_DROP_PCT*s plus 12*s below dy instead of 96*s.
+        /// 50*s plus 12*s below dy instead of 96*s.
         /// </summary>
         void Help(Graphics g,float s,float dx,float dy,float dw,float dh,bool box){
             string[] lines={
@@ -83,15 +83,15 @@ namespace GasyCity {
                 "Ta maison est a Ampitatafika (M) : coffre, lit = dormir + sauvegarder. Telephone (sac) = appeler un taxi.",
                 "E pres d'un animal : caresser, oeufs, viande. Quais (~) : lakana pour Nosy Be.",
                 "Gasy Express (L sur la carte) : livre des colis dans Tana, 5 000 Ar par livraison."};
-            float yy = dy + (box?PVP_DROP_PCT:96)*s;
+            float yy = dy + (box?50:96)*s;
             if(box){
-                using(SolidBrush bg=new SolidBrush(Color.FromArgb(200,10,PLOT_W,18))) g.FillRectangle(bg,dx+50*s,dy+30*s,dw-100*s,150*s);
+                using(SolidBrush bg=new SolidBrush(Color.FromArgb(200,10,12,18))) g.FillRectangle(bg,dx+50*s,dy+30*s,dw-100*s,150*s);
                 Txt(g,"PAUSE",fB,Color.Gold,dx+dw/2,dy+22*s,1);
                 yy+=12*s;
             }
             foreach(string l in lines){
                 Txt(g,l,fS,Color.White,dx+dw/2,yy,1);
-                yy+=DROP_KEEP*s;
+                yy+=10f*s;
             }
         }
         /// <summary>
@@ -153,7 +153,7 @@ namespace GasyCity {
             int yy=y-2-(int)b.z;
             bool armed=b.life<0.6f && ((int)(b.life*16)%2==0);
             FillR(x-2,yy-1,4,4,U.C(56,74,40)); FillR(x-2,yy-1,4,1,U.C(96,120,66));
-            FillR(x-1,yy-3,2,2,armed?U.C(255,70,PVP_DROP_PCT):U.C(150,150,150));
+            FillR(x-1,yy-3,2,2,armed?U.C(255,70,50):U.C(150,150,150));
         }
         /// <summary>
         /// Labels every group of building tiles (T == 9) joined through their four neighbours as
@@ -194,18 +194,18 @@ namespace GasyCity {
                 b.rt=w.M[minx,miny]&7; b.wall=(w.M[minx,miny]>>3)&7;
                 // Owner and roll are hashed from the corner, so the same map always yields the
                 // same owners, kinds and names.
-                b.owner=OWNERS[U.Hash(minx,miny,PLOT_W)%OWNERS.Length];
+                b.owner=OWNERS[U.Hash(minx,miny,12)%OWNERS.Length];
                 int roll=U.Hash(minx,miny,77)%10;
                 // Special places are matched by the first area, in this order, that contains the
                 // top-left corner. If none matches, a named spot comes next, then roof type 2,
                 // where one in six become a hotel by hash. Otherwise roll 0-1 gives a hotel, 2 a
                 // grocery and 3-9 a plain house.
                 if(w.homeB.Contains(minx,miny)){ b.kind=13; b.name="Tranonao (ta maison)"; }
-                else if(w.materB.Contains(minx,miny)){ b.kind=NAME_MAX; b.name="Materauto Ankorondrano"; }
-                else if(w.churchB.Contains(minx,miny)){ b.kind=QF_DOCKER; b.name="Fiangonana Andohalo (Cathedrale)"; }
+                else if(w.materB.Contains(minx,miny)){ b.kind=14; b.name="Materauto Ankorondrano"; }
+                else if(w.churchB.Contains(minx,miny)){ b.kind=16; b.name="Fiangonana Andohalo (Cathedrale)"; }
                 else if(w.depotB.Contains(minx,miny)){ b.kind=15; b.name="Gasy Express (depot de livraison)"; }
-                else if(w.barB.Contains(minx,miny)){ b.kind=TANK; b.name="Bar Kitonotono"; }
-                else if(w.airport.Contains(minx,miny)){ b.kind=PLOT_W; b.name=w.terminal.Contains(minx,miny)?"Aeroport d'Ivato": minx<30?"Hangar d'Ivato":"Tour de controle d'Ivato"; }
+                else if(w.barB.Contains(minx,miny)){ b.kind=11; b.name="Bar Kitonotono"; }
+                else if(w.airport.Contains(minx,miny)){ b.kind=12; b.name=w.terminal.Contains(minx,miny)?"Aeroport d'Ivato": minx<30?"Hangar d'Ivato":"Tour de controle d'Ivato"; }
                 else if(w.cencoB.Contains(minx,miny)){ b.kind=10; b.name="Cencotrincs"; }
                 else if(w.bankB.Contains(minx,miny)){ b.kind=4; b.name="Banky BRED"; }
                 else if(w.hospB.Contains(minx,miny)){ b.kind=5; b.name="Hopitaly HJRA"; }
@@ -371,43 +371,43 @@ namespace GasyCity {
         Interior MakeCenco(Bld b){
             Random rg=new Random(b.id*31+7);
             Func<int> lk=()=>2+rg.Next(Art.NLOOK-3);
-            Interior lobby=Room(b,"Cencotrincs - Accueil",QF_DOCKER,10,2,U.C(196,214,232),8);
+            Interior lobby=Room(b,"Cencotrincs - Accueil",16,10,2,U.C(196,214,232),8);
             F(lobby,10,5,5,6,1,true,0);
-            N(lobby,7,4,PLOT_W,lk(),"Receptionniste",
+            N(lobby,7,4,12,lk(),"Receptionniste",
                 "Tongasoa eto amin'ny Cencotrincs ! (Bienvenue chez Cencotrincs !)");
             F(lobby,27,4,1,1,1,true,0); F(lobby,26,11,1,1,1,true,0); F(lobby,28,15,1,1,1,true,0);
             F(lobby,5,0,2,1,1,true,0); F(lobby,5,15,3,1,1,true,0);
             F(lobby,24,1,7,2,1,true,1); F(lobby,24,13,7,2,1,true,1);
             F(lobby,5,0,8,1,1,true,0); F(lobby,5,15,8,1,1,true,0);
             F(lobby,9,7,7,2,2,false,1);
-            N(lobby,13,5,TANK,lk(),"Visiteur",
+            N(lobby,13,5,11,lk(),"Visiteur",
                 "J'ai un entretien d'embauche... je stresse !");
 
-            Interior bur=Room(b,"Cencotrincs - Bureau (open space)",QF_DOCKER,11,6,U.C(222,226,232),8);
+            Interior bur=Room(b,"Cencotrincs - Bureau (open space)",16,11,6,U.C(222,226,232),8);
             F(bur,16,0,1,1,2,true,0); F(bur,38,15,1,1,2,true,0);
             F(bur,25,3,1,1,1,true,1);
             F(bur,25,5,1,1,1,true,1);
             F(bur,39,7,1,2,1,true,0);
             F(bur,27,10,1,1,1,true,0);
-            F(bur,25,PLOT_W,1,1,1,true,1);
-            { int[] scFy=new int[]{1,4,10,13}; bool[] scAct={false,true,false,false};
+            F(bur,25,12,1,1,1,true,1);
+            { int[] deskX=new int[]{1,4,10,13}; bool[] scAct={false,true,false,false};
             // Places eight type-36 pieces in rows y = 3 and 6 at x = 1, 4, 10 and 13. Only the
             // piece at (4,6) gets palette 5.
             for(int f=3;f<=6;f+=3) for(int s2=0;s2<4;s2++){ bool act=scAct[s2]&&f==6;
-                F(bur,36,scFy[s2],f,2,1,true,act?5:0); } }
-            N(bur,1,4,TANK,lk(),"Collegue",
+                F(bur,36,deskX[s2],f,2,1,true,act?5:0); } }
+            N(bur,1,4,11,lk(),"Collegue",
                 "47 x 3... euh... 141 ! Hehe.",
                 "Chaque calcul juste = 500 Ar. Les erreurs ne paient rien !");
-            N(bur,10,4,TANK,lk(),"Collegue","Vivement la pause kafe...");
-            N(bur,13,7,TANK,lk(),"Collegue",
+            N(bur,10,4,11,lk(),"Collegue","Vivement la pause kafe...");
+            N(bur,13,7,11,lk(),"Collegue",
                 "Moi je suis a 300 calculs ce mois-ci, record de l'etage !");
-            N(bur,1,7,TANK,lk(),"Collegue","Le patron dit que 7 x 8 = 54... chut, ne lui dis pas !");
+            N(bur,1,7,11,lk(),"Collegue","Le patron dit que 7 x 8 = 54... chut, ne lui dis pas !");
             N(bur,8,3,13,lk(),"Directeur",
                 "Mpiasa ! Miasa mafy ! (Travaille dur !)",
                 "Ton poste, c'est celui avec le post-it jaune. Au boulot !");
             F(bur,40,15,9,1,1,true,0); F(bur,5,0,9,1,1,true,0); F(bur,5,6,9,1,1,true,0); F(bur,5,10,9,1,1,true,0);
 
-            Interior cant=Room(b,"Cencotrincs - Cantine",NAME_MAX,9,0,U.C(240,226,190),7);
+            Interior cant=Room(b,"Cencotrincs - Cantine",14,9,0,U.C(240,226,190),7);
             F(cant,8,0,1,1,2,true,0); F(cant,7,4,1,1,2,true,0);
             F(cant,10,0,3,5,1,true,0);
             N(cant,2,2,15,lk(),"Cantiniere","Sakafo mafana ho an'ny mpiasa ! (Repas chaud pour les employes !)");
@@ -419,17 +419,17 @@ namespace GasyCity {
                     F(cant,2,7,ty,2,1,true,0); F(cant,3,6,ty,1,1,true,0); F(cant,3,9,ty,1,1,true,0);
                     F(cant,2,10,ty,2,1,true,0); F(cant,3,12,ty,1,1,true,0);
                 }
-                N(cant,8,4,TANK,lk(),"Collegue","Le vary sy henakisoa du jeudi, c'est le meilleur !");
-                N(cant,11,7,TANK,lk(),"Collegue","Mazotoa homana ! (Bon appetit !)");
+                N(cant,8,4,11,lk(),"Collegue","Le vary sy henakisoa du jeudi, c'est le meilleur !");
+                N(cant,11,7,11,lk(),"Collegue","Mazotoa homana ! (Bon appetit !)");
 
-                Interior cb=Room(b,"Cencotrincs - Salle de pause",PLOT_W,8,1,U.C(200,230,210),6);
+                Interior cb=Room(b,"Cencotrincs - Salle de pause",12,8,1,U.C(200,230,210),6);
                 F(cb,37,0,1,1,2,true,0); F(cb,38,1,1,1,2,true,0);
                 F(cb,4,4,2,1,1,true,0);
                 F(cb,25,6,1,1,1,true,2); F(cb,25,8,1,1,1,true,2);
                 F(cb,26,10,1,1,1,true,0);
                 F(cb,41,8,3,2,1,true,0);
-                N(cb,7,3,TANK,lk(),"Collegue","Une partie de baby-foot ? Je t'explose !");
-                N(cb,10,3,TANK,lk(),"Collegue","Chut, le directeur arrive...");
+                N(cb,7,3,11,lk(),"Collegue","Une partie de baby-foot ? Je t'explose !");
+                N(cb,10,3,11,lk(),"Collegue","Chut, le directeur arrive...");
                 F(cb,24,1,5,2,1,true,2); F(cb,24,8,6,2,1,true,2);
                 F(cb,5,11,2,1,1,true,0); F(cb,5,0,6,1,1,true,0);
 
@@ -437,19 +437,19 @@ namespace GasyCity {
                 F(rh,16,0,1,1,2,true,0); F(rh,16,1,1,1,2,true,0);
                 F(rh,27,3,1,1,1,true,0); F(rh,34,7,1,1,1,true,1); F(rh,28,8,1,1,1,true,0);
                 F(rh,15,4,3,2,1,true,0);
-                N(rh,4,2,NAME_MAX,lk(),"Responsable RH","Bonjour ! Ressources Humaines, je vous ecoute.");
+                N(rh,4,2,14,lk(),"Responsable RH","Bonjour ! Ressources Humaines, je vous ecoute.");
                 F(rh,3,3,5,1,1,true,0); F(rh,3,6,5,1,1,true,0);
                 F(rh,5,9,2,1,1,true,0); F(rh,5,0,6,1,1,true,0);
 
                 // These canteen NPCs are added before the schedule loops below, so they get the
                 // canteen's schedule too.
-                N(cant,10,4,TANK,lk(),"Collegue","Ah, la pause de midi... enfin !");
-                N(cant,7,7,TANK,lk(),"Collegue","Tu as fini tes calculs du matin ?");
-                N(cant,PLOT_W,4,TANK,lk(),"Collegue","Le directeur mange toujours seul dans son bureau.");
+                N(cant,10,4,11,lk(),"Collegue","Ah, la pause de midi... enfin !");
+                N(cant,7,7,11,lk(),"Collegue","Tu as fini tes calculs du matin ?");
+                N(cant,12,4,11,lk(),"Collegue","Le directeur mange toujours seul dans son bureau.");
 
                 // Schedules are set per room by role: the receptionist, director and cook get
                 // their own values, and everyone else gets the room's default.
-                foreach(INpc n in lobby.npcs) n.sched=n.role==PLOT_W?6:1;
+                foreach(INpc n in lobby.npcs) n.sched=n.role==12?6:1;
                 foreach(INpc n in bur.npcs) n.sched=n.role==13?4:1;
                 foreach(INpc n in cant.npcs) n.sched=n.role==15?6:2;
                 foreach(INpc n in cb.npcs) n.sched=5;
@@ -466,30 +466,30 @@ namespace GasyCity {
         // ---------------------------------------------------------------- The Bar Kitonotono
         Interior MakeBar(Bld b){
             // Uses the same seeded look scheme with a different seed mix, then overrides Room's
-            // default kind with TANK.
+            // default kind with 11.
             Random rg=new Random(b.id*17+3);
             Func<int> lk=()=>2+rg.Next(Art.NLOOK-3);
             Interior I=Room(b,"Bar Kitonotono",13,9,1,U.C(84,44,100),6);
-            I.kind=TANK;
+            I.kind=11;
             F(I,42,0,1,2,2,true,0); F(I,42,2,1,2,2,true,1);
             F(I,10,0,4,5,1,true,3);
             N(I,2,3,17,lk(),"Barman","Tongasoa eto Kitonotono ! Inona no sotroinao ? (Tu bois quoi ?)");
             F(I,3,1,5,1,1,true,0); F(I,3,4,5,1,1,true,0);
-            F(I,44,6,1,1,2,true,0); F(I,44,PLOT_W,1,1,2,true,0);
+            F(I,44,6,1,1,2,true,0); F(I,44,12,1,1,2,true,0);
             F(I,46,8,2,2,1,true,0);
             N(I,10,2,18,lk(),"DJ","Ity ny salegy !! (Voici du salegy !)","Apres je mets du tsapiky, tu vas voir !");
             // This is the only non-solid piece here, so its 3x3 area, where the three dancers
             // stand, stays walkable.
             F(I,43,7,3,3,3,false,0);
-            N(I,7,4,QF_DOCKER,lk(),"Danseuse","Mandihiza aminay ! (Viens danser avec nous !)");
-            N(I,9,5,QF_DOCKER,lk(),"Danseur","Ny salegy no tsara indrindra !");
-            N(I,8,3,QF_DOCKER,lk(),"Danseuse","Wouuuh !!");
+            N(I,7,4,16,lk(),"Danseuse","Mandihiza aminay ! (Viens danser avec nous !)");
+            N(I,9,5,16,lk(),"Danseur","Ny salegy no tsara indrindra !");
+            N(I,8,3,16,lk(),"Danseuse","Wouuuh !!");
             F(I,45,10,6,2,1,true,0);
-            N(I,PLOT_W,6,TANK,lk(),"Joueur de billard","Une partie de billard ? On parie !",
+            N(I,12,6,11,lk(),"Joueur de billard","Une partie de billard ? On parie !",
               "(Utilise la table de billard pour parier.)");
             F(I,2,1,7,2,1,true,0); F(I,3,0,7,1,1,true,0); F(I,3,3,7,1,1,true,0);
-            N(I,1,6,TANK,lk(),"Client","Mazotoa ! (Sante !) ... hic !");
-            F(I,5,PLOT_W,8,1,1,true,0);
+            N(I,1,6,11,lk(),"Client","Mazotoa ! (Sante !) ... hic !");
+            F(I,5,12,8,1,1,true,0);
             return I;
         }
     }

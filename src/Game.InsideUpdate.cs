@@ -73,7 +73,7 @@ namespace GasyCity
             // target worked out from the column. Each frame closes min(1, 12·dt) of the gap, so at
             // dt=0.05 it closes 60%.
             if (dy < 0 && gy0 == 2 && gx0 >= 0 && gx0 < I.w && I.t[gx0, 1] == 5)
-                ipx += (gx0 * QF_DOCKER + 8 - ipx) * Math.Min(1f, dt * 12);
+                ipx += (gx0 * 16 + 8 - ipx) * Math.Min(1f, dt * 12);
 
             if (m > 0.1f)
             {
@@ -190,8 +190,8 @@ namespace GasyCity
                         new ShopItem("Vary sy laoka (riz + plat)", 1500, ()=>Eat(50,5,"Vary sy laoka... matsiro be ! (delicieux)")),
                         new ShopItem("Mi-sao (nouilles sautees)", 2000, ()=>Eat(55,0,"Mi-sao bien chaud !")),
                         new ShopItem("Soupe chinoise", 1800, ()=>Eat(40,20,"Une bonne soupe chinoise.")),
-                        new ShopItem("Kafe (cafe)", ATM_FEE, ()=>Eat(0,12,"Un petit kafe bien sucre.")),
-                        new ShopItem("Ranovola (eau de riz)", VOLA_MIN, ()=>Eat(0,30,"Ranovola, rafraichissant !")),
+                        new ShopItem("Kafe (cafe)", 300, ()=>Eat(0,12,"Un petit kafe bien sucre.")),
+                        new ShopItem("Ranovola (eau de riz)", 100, ()=>Eat(0,30,"Ranovola, rafraichissant !")),
                         new ShopItem("Fermer", 0, null) }); break;
                 case 2: // SuperMarket
                     ShowDlg(lines.ToArray()); afterDlg = () => OpenShop("Epicerie - Caisse", () => new List<ShopItem>{
@@ -243,11 +243,11 @@ namespace GasyCity
                     ShowDlg(lines.ToArray());
                     afterDlg = () => OpenShop("Bar Kitonotono", () => new List<ShopItem>{
                         new ShopItem("THB (biere)", 3500, ()=>Drink(35,25,"Une THB bien fraiche ! Mazotoa !")),
-                        new ShopItem("Toaka gasy (rhum local)", 1500, ()=>{ health=Math.Max(1,health-5); return Drink(DROP_KEEP,45,"Ouh ! Le toaka gasy, ca brule !"); }),
+                        new ShopItem("Toaka gasy (rhum local)", 1500, ()=>{ health=Math.Max(1,health-5); return Drink(10f,45,"Ouh ! Le toaka gasy, ca brule !"); }),
                         new ShopItem("Rhum arrange (vanille, litchi)", 2500, ()=>Drink(15,35,"Le rhum arrange maison... delicieux.")),
                         new ShopItem("Jus de fruits frais", 1000, ()=>Drink(40,0,"Un jus de mangue-passion bien frais.")),
                         new ShopItem("Soda", 1200, ()=>Drink(35,0,"Psshhht !")),
-                        new ShopItem("Payer une tournee generale !", 15000, ()=>{ shop=null; ShowDlg("Toi : Tournee generale !!","Tout le bar : WOUUUUH !! Misaotra betsaka !!","Tu es la star de Kitonotono ce soir."); drunkT+=DROP_KEEP; return true; }),
+                        new ShopItem("Payer une tournee generale !", 15000, ()=>{ shop=null; ShowDlg("Toi : Tournee generale !!","Tout le bar : WOUUUUH !! Misaotra betsaka !!","Tu es la star de Kitonotono ce soir."); drunkT+=10f; return true; }),
                         new ShopItem("Fermer", 0, null) }); break;
                 case 18: // DJ
                     ShowDlg(lines.ToArray());
@@ -260,7 +260,7 @@ namespace GasyCity
                     ShowDlg(lines.ToArray());
                     afterDlg = () => OpenShop("Vols Ivato (avion)", () => new List<ShopItem>{
                         new ShopItem("Vol vers Toamasina", 15000, ()=>Fly("Toamasina",OX(212),OY(122))),
-                        new ShopItem("Vol vers Antsiranana (Diego)", JET_REFUEL, ()=>Fly("Antsiranana",371,44)),
+                        new ShopItem("Vol vers Antsiranana (Diego)", 30000, ()=>Fly("Antsiranana",371,44)),
                         new ShopItem("Vol vers Nosy Be", 35000, ()=>Fly("Nosy Be",(int)World.NosyBe.X,(int)World.NosyBe.Y+4)),
                         new ShopItem("Vol vers Mahajanga", 22000, ()=>Fly("Mahajanga",176,152)),
                         new ShopItem("Vol vers Toliara", 28000, ()=>Fly("Toliara",184,472)),
@@ -308,8 +308,8 @@ namespace GasyCity
                         new ShopItem("Vary sy henakisoa (riz + porc)", 800, ()=>Eat(45,5,"Vary sy henakisoa, comme a la maison !")),
                         new ShopItem("Vary sy tsaramaso (riz + haricots)", 600, ()=>Eat(40,5,"Bien nourrissant.")),
                         new ShopItem("Soupe de legumes", 400, ()=>Eat(20,15,"Une soupe bien chaude.")),
-                        new ShopItem("Mofo gasy", 150, ()=>Eat(DROP_KEEP,0,"Un petit mofo gasy.")),
-                        new ShopItem("Jus de goyave", ATM_FEE, ()=>Eat(0,30,"Jus de goyave bien frais !")),
+                        new ShopItem("Mofo gasy", 150, ()=>Eat(10f,0,"Un petit mofo gasy.")),
+                        new ShopItem("Jus de goyave", 300, ()=>Eat(0,30,"Jus de goyave bien frais !")),
                         new ShopItem("Fermer", 0, null) }); break;
                 default: ShowDlg(lines.ToArray()); break;
             }
@@ -346,7 +346,7 @@ namespace GasyCity
         static int OY(int y) { return y + 150; }
         /// <summary>
         /// Refuses when the player is wanted or holds slot 2 or higher. After a successful Travel,
-        /// GREN_VZ is subtracted from time and the result wraps back into range with 1440, and old
+        /// 60 is subtracted from time and the result wraps back into range with 1440, and old
         /// messages are cleared.
         /// </summary>
         bool Fly(string name, int tx, int ty)
@@ -354,7 +354,7 @@ namespace GasyCity
             if (wanted >= 1) { Say("Douane : Tsy afaka ! Tu es recherche par la police.", Color.Salmon); return false; }
             if (curW >= 2) { Say("Douane : Pas d'arme a feu en main dans l'aeroport ! (range-la : touche 1)", Color.Salmon); return false; }
             bool ok = Travel(name, tx, ty, -1);
-            if (ok) { time -= GREN_VZ; if (time < 0) time += 1440; msgs.Clear(); Say("Vol Ivato - " + name + " : atterrissage en douceur. Bienvenue !", Color.Gold); }
+            if (ok) { time -= 60f; if (time < 0) time += 1440; msgs.Clear(); Say("Vol Ivato - " + name + " : atterrissage en douceur. Bienvenue !", Color.Gold); }
             return ok;
         }
 
@@ -372,10 +372,9 @@ namespace GasyCity
         private List<ShopItem> BankMenu()
         {
             var l = new List<ShopItem>();
-            int cash = money;
             // Moves all cash into the bank. The check stops empty or negative cash from being
             // deposited.
-            l.Add(new ShopItem("Deposer tout (" + Fmt(cash) + " Ar)", 0, () => { if (money <= 0) return false; bankMoney += money; Say("Depose : " + Fmt(money) + " Ar", Color.LightGreen); money = 0; return false; }));
+            l.Add(new ShopItem("Deposer tout (" + Fmt(money) + " Ar)", 0, () => { if (money <= 0) return false; bankMoney += money; Say("Depose : " + Fmt(money) + " Ar", Color.LightGreen); money = 0; return false; }));
             // Fixed 10,000 deposit, refused with a message when the player holds less.
             l.Add(new ShopItem("Deposer 10 000 Ar", 0, () => { if (money < 10000) { Say("Tu n'as pas 10 000 Ar sur toi.", Color.Salmon); return false; } money -= 10000; bankMoney += 10000; return false; }));
             // Fixed 10,000 withdrawal, refused when the bank balance is under 10,000.
@@ -405,8 +404,8 @@ namespace GasyCity
             wanted = Math.Max(wanted, 4); wantedT = 0; immuneT = 0;
             shop = null; // ferme le menu en cours
             ShowDlg("Toi : HAUT LES MAINS ! Omeo ahy ny vola !! (Donne l'argent !)", "Guichetier : Aoka ! Aza mitifitra ! (Ne tirez pas !) ... *remplit un sac*", "Tu as vole " + Fmt(loot) + " Ar !  L'ALARME SONNE ! Fuis vite, la police arrive !");
-            // NPCs with role TANK or 4 turn to direction 1.
-            foreach (var p in inside.npcs) if (p.role == TANK || p.role == 4) p.dir = 1;
+            // NPCs with role 11 or 4 turn to direction 1.
+            foreach (var p in inside.npcs) if (p.role == 11 || p.role == 4) p.dir = 1;
             // Sets shake to 4.
             shake = 4f;
         }

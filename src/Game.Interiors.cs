@@ -35,7 +35,7 @@ partial class Game {
     // The church has its own seed multiplier, so a church never shares a random stream with an
     // airport that has the same id.
     Random r=new Random(b.id*41+3);Func<int> look=()=>2+r.Next(Art.NLOOK-3);
-    Interior ro=Room(b,"Fiangonana Andohalo",NAME_MAX,12,5,IArt.WALLS[1],7);ro.kind=16;
+    Interior ro=Room(b,"Fiangonana Andohalo",14,12,5,IArt.WALLS[1],7);ro.kind=16;
     F(ro,51,7,0,1,2,true);
     F(ro,52,2,1,1,1,true);F(ro,52,4,1,1,1,true,1);F(ro,52,10,1,1,1,true,2);F(ro,52,12,1,1,1,true,3);
     F(ro,50,6,2,3,1,true);
@@ -62,7 +62,7 @@ partial class Game {
     // The depot's look values come from a separate seeded stream. Only the two staff members draw
     // from it.
     Random r=new Random(b.id*13+9);Func<int> look=()=>2+r.Next(Art.NLOOK-3);
-    Interior ro=Room(b,"Gasy Express - Depot",PLOT_W,8,0,IArt.WALLS[4],6);ro.kind=15;
+    Interior ro=Room(b,"Gasy Express - Depot",12,8,0,IArt.WALLS[4],6);ro.kind=15;
     F(ro,6,0,1,2,2,true,2);F(ro,6,2,1,2,2,true,3);F(ro,6,9,1,2,2,true,4);
     F(ro,34,5,1,1,1,true);F(ro,27,7,1,1,1,true);
     F(ro,10,4,4,4,1,true,1);
@@ -88,7 +88,7 @@ partial class Game {
   private Interior MakeHome(Bld b){
     // The home builder creates no Random and draws no random values, so every home is furnished
     // the same way.
-    Interior ro=Room(b,"Tranonao - Ampitatafika",NAME_MAX,9,8,U.C(74,88,118),7);ro.kind=13;
+    Interior ro=Room(b,"Tranonao - Ampitatafika",14,9,8,U.C(74,88,118),7);ro.kind=13;
     F(ro,1,0,2,1,2,true,4);F(ro,48,1,2,1,1,true);F(ro,6,2,1,1,2,true);F(ro,34,3,1,1,1,true);
     F(ro,25,4,1,1,1,true,4);F(ro,4,5,1,1,1,true);F(ro,25,6,1,1,1,true,4);F(ro,58,8,1,2,1,true);
     F(ro,27,10,1,1,1,true);F(ro,26,11,1,1,1,true,1);F(ro,8,12,1,1,2,true);F(ro,7,13,1,1,2,true);
@@ -108,11 +108,11 @@ partial class Game {
     wop=rnd.Next(3);
     // wop 0 is addition of two numbers from 2 to 49, giving 4 to 98. wop 1 picks wa from 10 to 99
     // and wb from 1 to wa, so the answer runs from 0 to wa-1 and is never negative. Otherwise wa
-    // runs from 2 to TANK+1 and wb from 2 to 10. For example, wa=37 and wb=12 give 25 for a
+    // runs from 2 to 12 and wb from 2 to 10. For example, wa=37 and wb=12 give 25 for a
     // subtraction.
     if(wop==0){wa=2+rnd.Next(48);wb=2+rnd.Next(48);wAns=wa+wb;}
     else if(wop==1){wa=10+rnd.Next(90);wb=1+rnd.Next(wa);wAns=wa-wb;}
-    else{wa=2+rnd.Next(TANK);wb=2+rnd.Next(9);wAns=wa*wb;}
+    else{wa=2+rnd.Next(11);wb=2+rnd.Next(9);wAns=wa*wb;}
     // The typed answer is cleared so that digits from the last problem do not carry over.
     wInput="";}
   /// <summary>

@@ -60,8 +60,8 @@ void ShopInput(){
 void DrawShop(Graphics g, float s, int dx,int dy,int dw,int dh){
  // Titles starting with Grossiste or Station get a wider minimum panel.
  bool dist=shopTitle.StartsWith("Grossiste")||shopTitle.StartsWith("Station");
- // mx estimates the widest row in characters, adding PLOT_W for priced rows and 4 for an icon.
- int mx=0;foreach(var it in shop)mx=Math.Max(mx,it.name.Length+(it.price>0?PLOT_W:0)+(it.icon>=0?4:0));
+ // mx estimates the widest row in characters, adding 12 for priced rows and 4 for an icon.
+ int mx=0;foreach(var it in shop)mx=Math.Max(mx,it.name.Length+(it.price>0?12:0)+(it.icon>=0?4:0));
  // Width is mx*4.6+24 capped at 300 and floored at 200, or 270 for those titles, then scaled:
  // mx=40 gives 208, or 270.
  float bw2=Math.Max(dist?270:200,Math.Min(300,mx*4.6f+24))*s;

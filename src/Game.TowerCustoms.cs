@@ -44,14 +44,14 @@ namespace GasyCity
 
             // The room title combines the floor number with RedName[k]; themes 4 and 8 pass 5 for
             // the same RRoom argument, theme 5 passes 0 and all others pass 2.
-            Interior I = RRoom(b, k + "e etage - " + RedName[k], QF_DOCKER, TANK,
+            Interior I = RRoom(b, k + "e etage - " + RedName[k], 16, 11,
                 (th == 4 || th == 8) ? 5 : (th == 5 ? 0 : 2), carpet[k % carpet.Length], false);
             // commun : ascenseur + porte de secours, logo du groupe
             F(I, 53, 7, 1, 2, 2, true, 0); // ascenseur
             // RedLogo[k] goes in the last F argument, so this piece changes from floor to floor
             // while the lift and other shared pieces do not.
             F(I, 54, 3, 1, 2, 1, true, RedLogo[k]);   // logo entree
-            F(I, DOU_INSP, TANK, 1, 1, 1, true, 1); F(I, DOU_INSP, 13, 1, 1, 1, true, 1); // jardinieres
+            F(I, 25, 11, 1, 1, 1, true, 1); F(I, 25, 13, 1, 1, 1, true, 1); // jardinieres
             F(I, 27, 1, 1, 1, 1, true, 0); // point propre
 
             // Operateur / fournisseur
@@ -60,15 +60,15 @@ namespace GasyCity
             // " - ", or the whole name when it has no separator.
             if (th == 1)
             {
-                F(I, 10, 2, 5, PLOT_W, 1, true, 0); // banniere service client
-                N(I, 4, 4, TANK, look(), "Conseiller " + brand, new[] {
+                F(I, 10, 2, 5, 12, 1, true, 0); // banniere service client
+                N(I, 4, 4, 11, look(), "Conseiller " + brand, new[] {
                     "Manao ahoana ! Une recharge, une puce, un forfait internet ?",
                     "Nos offres sont affichees au mur. Prenez un ticket !" });
-                N(I, TANK, 4, TANK, look(), "Conseillere " + brand, new[] { "Votre telephone est repare, ca fait 15 000 Ar." });
-                F(I, 19, NAME_MAX, 3, 1, 2, true, 0); F(I, 19, 0, 3, 1, 2, true, 1); // gerbes
-                N(I, 5, 7, TANK, look(), "Client", new[] { "Ma connexion 4G coupe tout le temps a Ambohimanarina..." });
-                N(I, 9, 8, TANK, look(), "Cliente", new[] { "Je viens changer ma carte SIM." });
-                F(I, 13, 2, 9, 3, 1, true, 0); F(I, 13, TANK, 9, 3, 1, true, 0);
+                N(I, 11, 4, 11, look(), "Conseillere " + brand, new[] { "Votre telephone est repare, ca fait 15 000 Ar." });
+                F(I, 19, 14, 3, 1, 2, true, 0); F(I, 19, 0, 3, 1, 2, true, 1); // gerbes
+                N(I, 5, 7, 11, look(), "Client", new[] { "Ma connexion 4G coupe tout le temps a Ambohimanarina..." });
+                N(I, 9, 8, 11, look(), "Cliente", new[] { "Je viens changer ma carte SIM." });
+                F(I, 13, 2, 9, 3, 1, true, 0); F(I, 13, 11, 9, 3, 1, true, 0);
             }
             // Call center
             else if (th == 3)
@@ -97,9 +97,9 @@ namespace GasyCity
                         // thirds are staffed; e.g. on floor 0 the desk at x=1, row=3 gives 10,
                         // which leaves remainder 1, so it gets an agent.
                         if ((x * 7 + row + k) % 3 != 0)
-                            N(I, x, row + 1, TANK, look(), "Teleconseiller", new[] { sc[(si++ + k) % sc.Length] });
+                            N(I, x, row + 1, 11, look(), "Teleconseiller", new[] { sc[(si++ + k) % sc.Length] });
                     }
-                N(I, 7, 8, TANK, look(), "Superviseur", new[] { "Objectif du jour : 300 appels traites ! On est a 214, courage l'equipe !",
+                N(I, 7, 8, 11, look(), "Superviseur", new[] { "Objectif du jour : 300 appels traites ! On est a 214, courage l'equipe !",
                     "Temps d'attente moyen : 47 secondes. Il faut descendre sous 30 !" });
                 F(I, 39, 9, 1, 2, 1, true, 0); // tableau objectifs
                 F(I, 38, 15, 2, 1, 2, true, 0); // machine a cafe
@@ -112,7 +112,7 @@ namespace GasyCity
                 F(I, 3, 7, 8, 1, 1, true, 0); F(I, 3, 8, 8, 1, 1, true, 0);
                 // The name and both dialogue lines depend on k, not on the theme, so every theme-4
                 // floor other than 30 and 31 gets the generic director.
-                N(I, 8, 5, TANK, look(), k == 31 ? "Secretaire de direction" : (k == 30 ? "Chef de la tour" : "Directeur"), new[] {
+                N(I, 8, 5, 11, look(), k == 31 ? "Secretaire de direction" : (k == 30 ? "Chef de la tour" : "Directeur"), new[] {
                     k == 31 ? "M. Randriamanana est a l'etage au-dessus. Il vous recevra si vous avez rendez-vous." : (k == 30 ? "Je suis le chef de la tour Redland : 32 etages, 40 entreprises, et tout doit marcher !" : "Le reseau 4G doit couvrir tout Madagascar, de Diego a Fort-Dauphin !"),
                     k == 30 ? "Les ascenseurs ont ete revises ce matin. Aucune panne cette semaine, record !" : "Asseyez-vous, je vous en prie." });
                 F(I, 24, 1, 7, 2, 1, true, 3);
@@ -120,7 +120,7 @@ namespace GasyCity
                 F(I, 26, 9, 1, 1, 1, true, 0);
                 F(I, 28, 15, 1, 1, 1, true, 0);
                 F(I, 5, 0, 3, 1, 1, true, 0); F(I, 5, 15, 4, 1, 1, true, 0); // pots
-                F(I, QF_DOCKER, 0, 5, 1, 2, true, 0); // armoire secours
+                F(I, 16, 0, 5, 1, 2, true, 0); // armoire secours
                 F(I, 9, 7, 9, 2, 2, false, 1); // tapis
             }
             // Cantine
@@ -128,24 +128,24 @@ namespace GasyCity
             {
                 F(I, 8, 0, 2, 1, 2, true, 0); F(I, 7, 1, 2, 1, 2, true, 0); // feux
                 F(I, 10, 0, 4, 5, 1, true, 0);
-                N(I, 2, 3, TANK, look(), "Chef cuisinier", new[] { "Aujourd'hui : romazava, vary sy henakisoa et mofo gasy en dessert !" });
+                N(I, 2, 3, 11, look(), "Chef cuisinier", new[] { "Aujourd'hui : romazava, vary sy henakisoa et mofo gasy en dessert !" });
                 // Two table rows, at row 4 and row 7, each with chairs at x 7 and 10 on the left
-                // and one chair at NAME_MAX on the right.
+                // and one chair at 14 on the right.
                 foreach (int row in new[] { 4, 7 })
                 {
                     F(I, 2, 8, row, 2, 1, true, 0); F(I, 3, 7, row, 1, 1, true, 0); F(I, 3, 10, row, 1, 1, true, 0);
-                    F(I, 2, PLOT_W, row, 2, 1, true, 0); F(I, 3, NAME_MAX, row, 1, 1, true, 0);
+                    F(I, 2, 12, row, 2, 1, true, 0); F(I, 3, 14, row, 1, 1, true, 0);
                 }
-                N(I, 9, 5, TANK, look(), "Employe d'Orange", new[] { "La vue sur le lac Anosy depuis ici... magnifique !" });
-                N(I, 13, 8, TANK, look(), "Teleconseillere", new[] { "Pause dejeuner de 30 minutes, apres je reprends les appels..." });
+                N(I, 9, 5, 11, look(), "Employe d'Orange", new[] { "La vue sur le lac Anosy depuis ici... magnifique !" });
+                N(I, 13, 8, 11, look(), "Teleconseillere", new[] { "Pause dejeuner de 30 minutes, apres je reprends les appels..." });
             }
             // Local technique (serveurs)
             else if (th == 6)
             {
                 // Six columns of cabinets in two rows, at rows 3 and 6, each piece two tiles tall.
-                foreach (int x in new[] { 1, 3, 5, 10, PLOT_W, NAME_MAX })
-                { F(I, QF_DOCKER, x, 3, 1, 2, true, 1); F(I, QF_DOCKER, x, 6, 1, 2, true, 1); }
-                N(I, 8, 5, TANK, look(), "Technicien reseau", new[] {
+                foreach (int x in new[] { 1, 3, 5, 10, 12, 14 })
+                { F(I, 16, x, 3, 1, 2, true, 1); F(I, 16, x, 6, 1, 2, true, 1); }
+                N(I, 8, 5, 11, look(), "Technicien reseau", new[] {
                     "Ici tournent les serveurs de la moitie des entreprises de la tour.",
                     "Il fait 18 degres, c'est la climatisation. Ne touche a rien !" });
             }
@@ -154,17 +154,17 @@ namespace GasyCity
             {
                 F(I, 2, 4, 5, 8, 1, true, 0); // grand comptoir
                 // Seats go at even x on row 4 and at the next odd x on row 6, stopping before x
-                // reaches PLOT_W.
-                for (int x = 4; x < PLOT_W; x += 2) { F(I, 3, x, 4, 1, 1, true, 0); F(I, 3, x + 1, 6, 1, 1, true, 0); } // postes
+                // reaches 12.
+                for (int x = 4; x < 12; x += 2) { F(I, 3, x, 4, 1, 1, true, 0); F(I, 3, x + 1, 6, 1, 1, true, 0); } // postes
                 F(I, 39, 9, 1, 2, 1, true, 0);
-                N(I, 3, 5, TANK, look(), "Consultant", new[] { "...et donc, au prochain trimestre, on double le chiffre d'affaires !" });
-                N(I, PLOT_W, 5, TANK, look(), "Directrice financiere", new[] { "Avec quel budget, exactement ?" });
+                N(I, 3, 5, 11, look(), "Consultant", new[] { "...et donc, au prochain trimestre, on double le chiffre d'affaires !" });
+                N(I, 12, 5, 11, look(), "Directrice financiere", new[] { "Avec quel budget, exactement ?" });
             }
             // Sommet de la tour : bureau du proprietaire
             else if (th == 8)
             {
                 F(I, 15, 6, 6, 4, 1, true, 0); F(I, 3, 7, 8, 1, 1, true, 0); F(I, 3, 8, 8, 1, 1, true, 0);
-                // This NPC is created with 28 and 0 where other NPCs get TANK and look(), and
+                // This NPC is created with 28 and 0 where other NPCs get 11 and look(), and
                 // TestRedland later finds it by checking role 28.
                 N(I, 8, 5, 28, 0, "M. Haja Randriamanana", new[] {
                     "Bienvenue au sommet de la tour Redland, au 32e etage.",
@@ -192,9 +192,9 @@ namespace GasyCity
                         // floor to floor.
                         F(I, 36, x, row, 2, 1, true, (x + k) % 5);
                         if ((x + row + k) % 2 == 0)
-                            N(I, x, row + 1, TANK, look(), "Employe de " + brand, new[] { office[(x + row * 3 + k) % office.Length] });
+                            N(I, x, row + 1, 11, look(), "Employe de " + brand, new[] { office[(x + row * 3 + k) % office.Length] });
                     }
-                N(I, 7, 9, TANK, look(), "Responsable", new[] { "Bienvenue chez " + brand + " ! Les ascenseurs sont derriere toi." });
+                N(I, 7, 9, 11, look(), "Responsable", new[] { "Bienvenue chez " + brand + " ! Les ascenseurs sont derriere toi." });
                 F(I, 40, 15, 9, 1, 1, true, 0);
                 F(I, 5, 0, 9, 1, 1, true, 0);
                 F(I, 38, 15, 2, 1, 2, true, 0);
@@ -257,25 +257,25 @@ namespace GasyCity
         {
             // A zero-width w.redT means the map has no tower, so nothing is drawn.
             Rectangle t = w.redT; if (t.Width == 0) return;
-            // Skips drawing when the footprint, scaled by QF_DOCKER, lies outside a margin around
+            // Skips drawing when the footprint, scaled by 16, lies outside a margin around
             // the view at ox, oy; the check leaves 160 extra above because the sprite rises high
             // over its base.
-            if (t.X * QF_DOCKER < ox - 140 || t.X * QF_DOCKER > ox + 480 + 40 || t.Bottom * QF_DOCKER < oy - 20 || t.Y * QF_DOCKER - 160 > oy + 270) return;
+            if (t.X * 16 < ox - 140 || t.X * 16 > ox + 480 + 40 || t.Bottom * 16 < oy - 20 || t.Y * 16 - 160 > oy + 270) return;
             Sprite s = Art.RedlandTower();
             // The sprite is centred on x + Width * 8, and its bottom edge sits 2 below the bottom
             // of the footprint.
-            int sx = t.X * QF_DOCKER + t.Width * 8 - s.W / 2, sy = t.Bottom * QF_DOCKER + 2 - s.H;
-            Shadow(t.X * QF_DOCKER + t.Width * 8 + NAME_MAX, t.Bottom * QF_DOCKER - 2, t.Width * 9, 8f);
+            int sx = t.X * 16 + t.Width * 8 - s.W / 2, sy = t.Bottom * 16 + 2 - s.H;
+            Shadow(t.X * 16 + t.Width * 8 + 14, t.Bottom * 16 - 2, t.Width * 9, 8f);
             // The tower's base line minus one is the first argument, and the sprite position is
             // made relative to the view by subtracting ox and oy.
-            Add(t.Bottom * QF_DOCKER - 1, s, sx - ox, sy - oy, false, 1f);
+            Add(t.Bottom * 16 - 1, s, sx - ox, sy - oy, false, 1f);
         }
         private void RedOverlay()
         {
             Rectangle t = w.redT; if (t.Width == 0) return;
             // The sign sits near the foot of the tower, offset 26 to the left of the same centre
             // the sprite uses and 44 above the base.
-            int x = t.X * QF_DOCKER + t.Width * 8 - 26 - ox, y = t.Bottom * QF_DOCKER - 44 - oy; // ecriteau sur le RDC (bas de tour)
+            int x = t.X * 16 + t.Width * 8 - 26 - ox, y = t.Bottom * 16 - 44 - oy; // ecriteau sur le RDC (bas de tour)
             // The sign is skipped when it falls outside a small margin around the screen.
             if (x < -80 || x > 500 || y < -20 || y > 290) return;
             Sign(x, y, "TOUR REDLAND", U.C(196, 34, 44), U.C(255, 255, 255));
@@ -288,13 +288,13 @@ namespace GasyCity
             if (w.redT.Width == 0) return log + "ERREUR : pas de tour\r\n";
             // Puts the player just below the middle of the tower at a fixed time and day, then
             // runs briefly so that the zone and the prompt update before they are logged.
-            TestGoto((w.redT.X + w.redT.Width / 2) * QF_DOCKER + 8, (w.redT.Bottom + 1) * QF_DOCKER + 10);
+            TestGoto((w.redT.X + w.redT.Width / 2) * 16 + 8, (w.redT.Bottom + 1) * 16 + 10);
             time = 660; day = 3; run(0.3f);
             log += "zone : " + w.Zone(px, py) + " ; prompt : " + prompt + "\r\n";
             shot("red_dehors.png");
             // Stands at the door and presses E; if that does not enter, TestEnter(18) is called
             // instead.
-            px = (w.redT.X + w.redT.Width / 2) * QF_DOCKER + 8; py = w.redT.Bottom * QF_DOCKER + 10; hit[(int)Keys.E] = true;
+            px = (w.redT.X + w.redT.Width / 2) * 16 + 8; py = w.redT.Bottom * 16 + 10; hit[(int)Keys.E] = true;
             run(0.05f);
             if (inside == null) TestEnter(18);
             log += "dedans : " + (inside != null ? inside.name : "non") + "\r\n";
@@ -373,9 +373,9 @@ namespace GasyCity
             // time.
             bool suspect = c.contra ? rnd.NextDouble() < 0.75 : rnd.NextDouble() < 0.22;
             c.clue = suspect ? DouSusp[rnd.Next(DouSusp.Length)] : DouCalm[rnd.Next(DouCalm.Length)];
-            // 40% of contraband cases offer a bribe of (5 + Next(QF_DOCKER)) thousand Ar; clean
+            // 40% of contraband cases offer a bribe of (5 + Next(16)) thousand Ar; clean
             // cases never carry one, so bribe stays 0.
-            if (c.contra && rnd.NextDouble() < 0.4) c.bribe = (5 + rnd.Next(QF_DOCKER)) * 1000;
+            if (c.contra && rnd.NextDouble() < 0.4) c.bribe = (5 + rnd.Next(16)) * 1000;
             // dc is the current case, shared by the menu and DouDecide.
             dc = c;
         }
@@ -449,10 +449,10 @@ namespace GasyCity
             else
             {
                 // The bribe goes straight into money, not into the shift gain, and is kept even
-                // when caught; there is a 35% chance of losing PLOT_W points and of AddWanted
+                // when caught; there is a 35% chance of losing 12 points and of AddWanted
                 // being called with 2.
                 money += dc.bribe;
-                if (rnd.NextDouble() < 0.35) { douScore = Math.Max(0, douScore - PLOT_W); Say("Pris la main dans le sac ! Corruption a la douane : la police arrive.", Color.OrangeRed); AddWanted(2, "Corruption a la douane d'Ambovombe !"); }
+                if (rnd.NextDouble() < 0.35) { douScore = Math.Max(0, douScore - 12); Say("Pris la main dans le sac ! Corruption a la douane : la police arrive.", Color.OrangeRed); AddWanted(2, "Corruption a la douane d'Ambovombe !"); }
                 else Say("Tu empoches " + Fmt(dc.bribe) + " Ar... et " + dc.what + " passent la frontiere.", Color.Khaki);
             }
             // After the sixth control the shift ends without a menu choice.
@@ -486,9 +486,9 @@ namespace GasyCity
             if (hunger < 20 || thirst < 20) { Say("Tu es trop faible pour porter des sacs : mange et bois d'abord !", Color.Salmon); return; }
             // The pay is 2500 to 4500 Ar in steps of 500.
             int pay = 2500 + rnd.Next(5) * 500;
-            // Costs DROP_KEEP hunger and 12 thirst, both floored at 0, and the next boat is ready
+            // Costs 10 hunger and 12 thirst, both floored at 0, and the next boat is ready
             // 45 after now.
-            money += pay; hunger = Math.Max(0, hunger - DROP_KEEP); thirst = Math.Max(0, thirst - 12); dockNext = now + 45;
+            money += pay; hunger = Math.Max(0, hunger - 10f); thirst = Math.Max(0, thirst - 12); dockNext = now + 45;
             Say("Tu decharges un boutre (sacs de riz, caisses de poisson) : +" + Fmt(pay) + " Ar", Color.LightGreen);
             // The quest flag QF_DOCKER is set every time the work succeeds.
             Log("Docker au port de Morombe : +" + Fmt(pay) + " Ar"); QFlag(QF_DOCKER);
@@ -531,7 +531,7 @@ namespace GasyCity
                 MemoryStream ms = new MemoryStream();
                 BinaryWriter bw = new BinaryWriter(ms);
                 // PingRead reads the id at offset 4, the sequence at 8 and the send tick at offset
-                // PLOT_W, so this write order must stay matched with it.
+                // 12, so this write order must stay matched with it.
                 bw.Write(PingMagic); bw.Write(netId); bw.Write(++pingSeq); bw.Write(Environment.TickCount); bw.Flush();
                 byte[] pkt = ms.ToArray();
                 // Online mode uses NetBroadcast; otherwise the packet goes to each peer with a
@@ -549,21 +549,21 @@ namespace GasyCity
         // ping recu : on renvoie l'echo a l'autre joueur, ou on mesure notre propre aller-retour
         private void PingRead(byte[] b, int len, IPEndPoint from)
         {
-            // Packets shorter than QF_DOCKER bytes are dropped before any field is read.
-            if (len < QF_DOCKER) return;
+            // Packets shorter than 16 bytes are dropped before any field is read.
+            if (len < 16) return;
             int id = BitConverter.ToInt32(b, 4);
             // A value of 49 at byte 3 is another player's request: it is sent back to the sender
-            // with byte 3 set to PVP_DROP_PCT, unless it carries our own id or online mode is on.
+            // with byte 3 set to 50, unless it carries our own id or online mode is on.
             if (b[3] == 49)
             {
                 if (id == netId || netOnline) return;
-                b[3] = PVP_DROP_PCT;
+                b[3] = 50;
                 try { netSock.SendTo(b, 0, len, SocketFlags.None, from); NetCountTx(len); } catch { }
                 return;
             }
             // Any other marker is treated as a reply and is only used when it carries our own id.
             if (id != netId) return;
-            int seq = BitConverter.ToInt32(b, 8), sent = BitConverter.ToInt32(b, PLOT_W);
+            int seq = BitConverter.ToInt32(b, 8), sent = BitConverter.ToInt32(b, 12);
             // Replies at or below the last accepted sequence are dropped, so late or duplicate
             // echoes do not change the measurement.
             if (seq <= pingLastOk) return;
@@ -584,10 +584,10 @@ namespace GasyCity
         }
         private static string Ko(float bps)
         {
-            // Below DROP_KEEP Ko/s the value shows one decimal, and from there up a truncated
+            // Below 10 Ko/s the value shows one decimal, and from there up a truncated
             // whole number.
             float k = bps / 1024f;
-            return (k < DROP_KEEP ? k.ToString("0.0") : ((int)k).ToString()) + " Ko/s";
+            return (k < 10f ? k.ToString("0.0") : ((int)k).ToString()) + " Ko/s";
         }
         // panneau reseau (F2) : mode, ping, debits, joueurs
         private void NetPanel(Graphics g, float s, int dx, int dy, int dw)
@@ -598,7 +598,7 @@ namespace GasyCity
             // The panel is anchored to the right edge of the drawing area and moves lower when
             // wanted is above 0.
             float x = dx + dw - pw - 6 * s, y = dy + (wanted > 0 ? 34 : 20) * s;
-            using (SolidBrush br = new SolidBrush(Color.FromArgb(215, 8, NAME_MAX, 24))) g.FillRectangle(br, x, y, pw, ph);
+            using (SolidBrush br = new SolidBrush(Color.FromArgb(215, 8, 14, 24))) g.FillRectangle(br, x, y, pw, ph);
             using (Pen pen = new Pen(Color.FromArgb(150, 120, 200, 255), Math.Max(1f, s * 0.6f))) g.DrawRectangle(pen, x, y, pw, ph);
             float lx = x + 4 * s, ly = y + 2 * s, rx = x + pw - 4 * s;
             Txt(g, "RESEAU  (F2)", fS, Color.FromArgb(120, 200, 255), lx, ly, 0);
