@@ -322,12 +322,12 @@ namespace GasyCity
             Txt(g, "Ar " + money.ToString("N0").Replace(",", " ").Replace("\u00A0", " "),
                 fM, Color.FromArgb(120, 230, 120), cx, cy - 1 * s);
             Txt(g, "+", fS, Color.FromArgb(255, 90, 90), cx, cy + 11 * s);
-            Bar(g, cx + DROP_KEEP * s, cy + 13 * s, 90 * s, 5 * s, health, Color.FromArgb(230, PVP_DROP_PCT, PVP_DROP_PCT), s);
+            Bar(g, cx + 10f * s, cy + 13 * s, 90 * s, 5 * s, health, Color.FromArgb(230, 50, 50), s);
             Txt(g, "Hanina", fS, Color.FromArgb(255, 180, 80), cx, cy + 21 * s);
             Bar(g, cx + 30 * s, cy + 23 * s, 70 * s, 4 * s, hunger, Color.FromArgb(240, 150, 40), s);
             Txt(g, "Rano", fS, Color.FromArgb(120, 190, 255), cx, cy + 30 * s);
             Bar(g, cx + 30 * s, cy + 32 * s, 70 * s, 4 * s, thirst, Color.FromArgb(60, 150, 240), s);
-            Txt(g, DateStr() + "   [I] Sac (" + SlotsUsed() + "/" + QF_DOCKER + ")", fS,
+            Txt(g, DateStr() + "   [I] Sac (" + SlotsUsed() + "/" + 16 + ")", fS,
                 Color.Silver, cx, cy + 40 * s);
             if (bankMoney > 0)
                 Txt(g, "Banky BRED : " + Fmt(bankMoney) + " Ar", fS,
@@ -528,9 +528,9 @@ namespace GasyCity
             //--- Client mission (gold dot) ---------------------------------
             if (mState > 0)
             {
-                var a2 = to(mX, mY);
-                g.FillEllipse(Brushes.Gold, a2.X - 3 * s, a2.Y - 3 * s, 6 * s, 6 * s);
-                g.DrawEllipse(Pens.Black, a2.X - 3 * s, a2.Y - 3 * s, 6 * s, 6 * s);
+                var mp = to(mX, mY);
+                g.FillEllipse(Brushes.Gold, mp.X - 3 * s, mp.Y - 3 * s, 6 * s, 6 * s);
+                g.DrawEllipse(Pens.Black, mp.X - 3 * s, mp.Y - 3 * s, 6 * s, 6 * s);
             }
             if (delOn)                              // delivery depot (gold)
             {
@@ -543,7 +543,7 @@ namespace GasyCity
             // Points d'intérêt
             Icon(g, to(w.hosp.X, w.hosp.Y), "H", Color.White, Color.Crimson, s);
             Icon(g, to(w.pol.X, w.pol.Y), "P", Color.White, Color.RoyalBlue, s);
-            var pp5 = to(px, py);
+            var me = to(px, py);
             // On foot, the facing comes from pdir: 0 gives +1.57, 1 gives -1.57, 2 gives 3.14, and
             // anything else gives 0. In a car, pcar.ang is used instead.
             float dir = pcar != null ? pcar.ang : (pdir == 0 ? 1.57f :
@@ -553,9 +553,9 @@ namespace GasyCity
             // The tip points along dir. The two rear corners sit 2.4 radians to either side, which
             // gives a narrow pointer.
             var tri = new PointF[] {
-                new PointF(pp5.X + (float)Math.Cos(dir) * ba, pp5.Y + (float)Math.Sin(dir) * ba),
-                new PointF(pp5.X + (float)Math.Cos(dir + 2.4) * ba, pp5.Y + (float)Math.Sin(dir + 2.4) * ba),
-                new PointF(pp5.X + (float)Math.Cos(dir - 2.4) * ba, pp5.Y + (float)Math.Sin(dir - 2.4) * ba) };
+                new PointF(me.X + (float)Math.Cos(dir) * ba, me.Y + (float)Math.Sin(dir) * ba),
+                new PointF(me.X + (float)Math.Cos(dir + 2.4) * ba, me.Y + (float)Math.Sin(dir + 2.4) * ba),
+                new PointF(me.X + (float)Math.Cos(dir - 2.4) * ba, me.Y + (float)Math.Sin(dir - 2.4) * ba) };
             g.FillPolygon(Brushes.White, tri);
             g.DrawPolygon(Pens.Black, tri);
             g.Restore(state);

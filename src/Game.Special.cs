@@ -45,7 +45,7 @@ partial class Game {
             DText(g, stat, fS, w >= 2 && ammo[w] == 0 ? Color.FromArgb(200, 40, 40) : Color.FromArgb(80, 80, 90), bx + 70 * s, yy + 18 * s);
             // The equipped badge follows curW, independently of the highlighted row.
             if (w == curW) {
-                using (var br = new SolidBrush(Color.FromArgb(40, 140, DOU_CHEF))) g.FillRectangle(br, bx + bw - 70 * s, yy + 9 * s, 62 * s, 16 * s);
+                using (var br = new SolidBrush(Color.FromArgb(40, 140, 60))) g.FillRectangle(br, bx + bw - 70 * s, yy + 9 * s, 62 * s, 16 * s);
                 DText(g, "EQUIPEE", fS, Color.White, bx + bw - 62 * s, yy + 12 * s);
             }
         }
@@ -61,30 +61,30 @@ partial class Game {
         if (playerBmp == null) playerBmp = Art.ToBmp(Art.Person[0][0][0]);
         float px0 = x + 16 * s, py0 = y + 14 * s;
         using (var br = new SolidBrush(Color.FromArgb(200, 220, 240))) g.FillRectangle(br, px0, py0, 70 * s, 92 * s);
-        using (var pn = new Pen(Color.FromArgb(DOU_CHEF, DOU_CHEF, 70), Math.Max(1, s))) g.DrawRectangle(pn, px0, py0, 70 * s, 92 * s);
+        using (var pn = new Pen(Color.FromArgb(60, 60, 70), Math.Max(1, s))) g.DrawRectangle(pn, px0, py0, 70 * s, 92 * s);
         g.DrawImage(playerBmp, px0 + 7 * s, py0 + 4 * s, playerBmp.Width * 4 * s, playerBmp.Height * 4 * s);
         DText(g, "Toi", fM, Color.FromArgb(30, 30, 36), px0, py0 + 96 * s);
         // The stat column starts 84·s right of the 70·s wide portrait box, so it clears the box by
         // 14·s.
         float sx = x + 16 * s + 84 * s;
         float sy = y + 14 * s;
-        DText(g, "Vie", fS, Color.FromArgb(200, 30, 40), sx, sy); SmallBar(g, sx + 50 * s, sy + 2 * s, 100 * s, 6 * s, health, Color.FromArgb(220, PVP_DROP_PCT, PVP_DROP_PCT)); sy += 12 * s;
+        DText(g, "Vie", fS, Color.FromArgb(200, 30, 40), sx, sy); SmallBar(g, sx + 50 * s, sy + 2 * s, 100 * s, 6 * s, health, Color.FromArgb(220, 50, 50)); sy += 12 * s;
         DText(g, "Hanina", fS, Color.FromArgb(200, 110, 20), sx, sy); SmallBar(g, sx + 50 * s, sy + 2 * s, 100 * s, 6 * s, hunger, Color.FromArgb(240, 150, 40)); sy += 12 * s;
-        DText(g, "Rano", fS, Color.FromArgb(30, VOLA_MIN, 200), sx, sy); SmallBar(g, sx + 50 * s, sy + 2 * s, 100 * s, 6 * s, thirst, Color.FromArgb(DOU_CHEF, 150, 240)); sy += 16 * s;
-        DText(g, "Argent sur toi : " + Fmt(money) + " Ar", fS, Color.FromArgb(30, 120, PVP_DROP_PCT), sx, sy); sy += DROP_KEEP * s;
-        DText(g, "Banky BRED : " + Fmt(bankMoney) + " Ar", fS, Color.FromArgb(180, 30, 40), sx, sy); sy += DROP_KEEP * s;
+        DText(g, "Rano", fS, Color.FromArgb(30, 100, 200), sx, sy); SmallBar(g, sx + 50 * s, sy + 2 * s, 100 * s, 6 * s, thirst, Color.FromArgb(60, 150, 240)); sy += 16 * s;
+        DText(g, "Argent sur toi : " + Fmt(money) + " Ar", fS, Color.FromArgb(30, 120, 50), sx, sy); sy += 10f * s;
+        DText(g, "Banky BRED : " + Fmt(bankMoney) + " Ar", fS, Color.FromArgb(180, 30, 40), sx, sy); sy += 10f * s;
         // time is split as hours = time/60 and minutes = time%60, so 545 prints "09:05".
-        DText(g, DateStr() + " (jour " + day + ")  -  " + ((int)(time / 60)).ToString("00") + ":" + ((int)(time % 60)).ToString("00"), fS, Color.FromArgb(DOU_CHEF, DOU_CHEF, 70), sx, sy); sy += DROP_KEEP * s;
-        DText(g, "Recherche par la police : " + wanted + " etoile(s)", fS, wanted > 0 ? Color.FromArgb(200, 30, 40) : Color.FromArgb(DOU_CHEF, DOU_CHEF, 70), sx, sy); sy += DROP_KEEP * s;
-        DText(g, "Police : " + DN[diff], fS, Color.FromArgb(DOU_CHEF, DOU_CHEF, 70), sx, sy); sy += 14 * s;
+        DText(g, DateStr() + " (jour " + day + ")  -  " + ((int)(time / 60)).ToString("00") + ":" + ((int)(time % 60)).ToString("00"), fS, Color.FromArgb(60, 60, 70), sx, sy); sy += 10f * s;
+        DText(g, "Recherche par la police : " + wanted + " etoile(s)", fS, wanted > 0 ? Color.FromArgb(200, 30, 40) : Color.FromArgb(60, 60, 70), sx, sy); sy += 10f * s;
+        DText(g, "Police : " + DN[diff], fS, Color.FromArgb(60, 60, 70), sx, sy); sy += 14 * s;
         // emploi (CENCOTRINCS) - droite
         float rx = x + pw - 120 * s, ry = y + 14 * s;
         // The job panel hangs 120·s in from the right edge: filled with earnings when contract is
         // set, otherwise a dashed outline with a hint.
         if (contract) {
-            using (var br = new SolidBrush(Color.FromArgb(30, DOU_CHEF, 140))) g.FillRectangle(br, rx, ry, 106 * s, 64 * s);
+            using (var br = new SolidBrush(Color.FromArgb(30, 60, 140))) g.FillRectangle(br, rx, ry, 106 * s, 64 * s);
             using (var br = new SolidBrush(Color.FromArgb(255, 220, 80))) g.FillRectangle(br, rx, ry, 106 * s, 12 * s);
-            DText(g, "CENCOTRINCS", fS, Color.FromArgb(30, DOU_CHEF, 140), rx + 18 * s, ry + 1 * s);
+            DText(g, "CENCOTRINCS", fS, Color.FromArgb(30, 60, 140), rx + 18 * s, ry + 1 * s);
             // personnage
             g.DrawImage(playerBmp, rx + 6 * s, ry + 16 * s, playerBmp.Width * 2 * s, playerBmp.Height * 2 * s);
             DText(g, "Badge employe", fS, Color.White, rx + 36 * s, ry + 18 * s);
@@ -98,7 +98,7 @@ partial class Game {
         }
         // Today's totals appear only while workDay equals day, so they vanish once the day counter
         // moves on; they sit at the sy left after the stat lines.
-        if (workDay == day && contract) DText(g, "Aujourd'hui : " + solvedToday + " calculs justes, " + Fmt(earnedToday) + " Ar", fS, Color.FromArgb(30, DOU_CHEF, 140), sx, sy);
+        if (workDay == day && contract) DText(g, "Aujourd'hui : " + solvedToday + " calculs justes, " + Fmt(earnedToday) + " Ar", fS, Color.FromArgb(30, 60, 140), sx, sy);
         // The log starts at a fixed y + 140·s, below both the portrait and the job panel.
         AdventureLog(g, s, x + 16 * s, y + 140 * s, pw - 32 * s);
     }
@@ -208,10 +208,10 @@ partial class Game {
         int x0 = World.LX[bi] + 2, x1 = World.LX[bi] + 15;
         int y0 = World.LY[bj] + 2, y1 = World.LY[bj] + 15;
         switch (rnd.Next(4)) {
-            case 0: return new Point(x0 + rnd.Next(NAME_MAX), y0);
-            case 1: return new Point(x0 + rnd.Next(NAME_MAX), y1);
-            case 2: return new Point(x0, y0 + rnd.Next(NAME_MAX));
-            default: return new Point(x1, y0 + rnd.Next(NAME_MAX));
+            case 0: return new Point(x0 + rnd.Next(14), y0);
+            case 1: return new Point(x0 + rnd.Next(14), y1);
+            case 2: return new Point(x0, y0 + rnd.Next(14));
+            default: return new Point(x1, y0 + rnd.Next(14));
         }
     }
 
@@ -251,22 +251,22 @@ partial class Game {
         if (h >= 7.4f && h < 8.95f && !IsWeekend()) {
             commuteT -= dt;
             // On weekdays from 7.4 to 8.95 h, one commuter spawns every 1 to 2.5 s while fewer
-            // than NAME_MAX are walking.
-            if (commuteT <= 0f && commuters < NAME_MAX) { commuteT = 1 + (float)rnd.NextDouble() * 1.5f; SpawnCommuter(); }
+            // than 14 are walking.
+            if (commuteT <= 0f && commuters < 14) { commuteT = 1 + (float)rnd.NextDouble() * 1.5f; SpawnCommuter(); }
         }
         // sorties du bureau a 17h
         if (h >= 17f && h < 18.3f && !IsWeekend() && leftToday < Math.Max(officeCount, 10)) {
             // Every 2 to 4 s between 17 and 18.3 h, one departure is counted and officeCount
             // decremented, up to max(officeCount, 10) a day. A visible leaver spawns only when the
-            // player is within SHARE_NEAR of the door, so the count also drains unseen.
+            // player is within 900 px of the door, so the count also drains unseen.
             leaveT -= dt;
-            if (leaveT <= 0f && leavers < 16) { leaveT = 2.0f + (float)rnd.NextDouble() * 2f; leftToday++; if (officeCount > 0) officeCount--; if (U.Dist(px, py, cencoDoor.X * 16, cencoDoor.Y * 16) < SHARE_NEAR) SpawnLeaver(); }
+            if (leaveT <= 0f && leavers < 16) { leaveT = 2.0f + (float)rnd.NextDouble() * 2f; leftToday++; if (officeCount > 0) officeCount--; if (U.Dist(px, py, cencoDoor.X * 16, cencoDoor.Y * 16) < 900f) SpawnLeaver(); }
         }
         // marchands
         bool marketOpen = h >= 6f && h < 18f;
         // Vendors spawn every 0.3 s only while the market is open and the player is within 520 px
-        // of a point 7 tiles into it, capped at the smaller of PLOT_W and the stall count.
-        if (marketOpen && vendors < Math.Min(PLOT_W, stallSpots.Count) && U.Dist(px, py, (w.market.X + 7) * 16, (w.market.Y + 7) * 16) < 520) {
+        // of a point 7 tiles into it, capped at the smaller of 12 and the stall count.
+        if (marketOpen && vendors < Math.Min(12, stallSpots.Count) && U.Dist(px, py, (w.market.X + 7) * 16, (w.market.Y + 7) * 16) < 520) {
             vendorT -= dt;
             if (vendorT <= 0f) { vendorT = 0.3f; SpawnVendor(); }
         }
@@ -279,7 +279,7 @@ partial class Game {
     Ped NewWalker(int purpose, float x, float y, List<PointF> path) {
         var p = NewPed(0, x, y);
         // state 1 marks the ped as walking, and pi = 0 starts it at the first waypoint.
-        p.purpose = purpose; p.path = path; p.pi = 0; p.state = 1; p.job = NAME_MAX;
+        p.purpose = purpose; p.path = path; p.pi = 0; p.state = 1; p.job = 14;
         peds.Add(p);
         return p;
     }
@@ -290,14 +290,14 @@ partial class Game {
     /// </summary>
     void SpawnCommuter() {
         for (int k = 0; k < 30; k++) {
-            Point hp = RandomHome();
-            if (w.cencoB.Contains(hp)) continue;
-            float x = hp.X * 16 + 8, y = hp.Y * 16 + 10;
+            Point home = RandomHome();
+            if (w.cencoB.Contains(home)) continue;
+            float x = home.X * 16 + 8, y = home.Y * 16 + 10;
             float d = U.Dist(x, y, px, py);
-            if (d < 200 || d > 720 || !OffScreen(x, y) || World.Solid(w.At(hp.X, hp.Y))) continue;
+            if (d < 200 || d > 720 || !OffScreen(x, y) || World.Solid(w.At(home.X, home.Y))) continue;
             // The route runs through the corridor point and ends on the door tile, where LifePed
             // removes the commuter and counts it into the office.
-            var path = Corridor(hp, cencoCorr);
+            var path = Corridor(home, cencoCorr);
             path.Add(TP(cencoDoor.X, cencoDoor.Y));
             var q = NewWalker(1, x, y, path);
             if (rnd.Next(3) == 0) { q.say = rnd.Next(2) == 0 ? "Tara amin'ny asa aho ! (Je suis en retard !)" : "Mankany Cencotrincs aho."; q.sayT = 2.5f; }
@@ -309,9 +309,9 @@ partial class Game {
     /// random home, which is not checked for solidity.
     /// </summary>
     void SpawnLeaver() {
-        Point hp = RandomHome();
+        Point home = RandomHome();
         var path = new List<PointF> { TP(cencoCorr.X, cencoCorr.Y) };
-        path.AddRange(Corridor(cencoCorr, hp));
+        path.AddRange(Corridor(cencoCorr, home));
         var q = NewWalker(2, cencoDoor.X * 16 + 8, cencoDoor.Y * 16 + 6, path);
         // An initial downward velocity sets the walker's facing before its first movement update.
         q.vy = 1;
@@ -329,7 +329,7 @@ partial class Game {
         // Returns quietly when every stall is taken.
         if (spots.Count == 0) return;
         Point sp = spots[rnd.Next(spots.Count)];
-        var seller = NewPed(0, sp.X * 16 + 8, sp.Y * 16 + PLOT_W);
+        var seller = NewPed(0, sp.X * 16 + 8, sp.Y * 16 + 12);
         seller.purpose = 3; seller.state = 0; seller.dir = 0; seller.job = 15; seller.t = (float)rnd.NextDouble() * 8;
         peds.Add(seller);
     }
@@ -339,11 +339,11 @@ partial class Game {
         // Special purposes go to their own handlers first; purpose 13 is handed over whatever its
         // state.
         if (p.state < 2 && p.purpose == 4) return WalkHome(p, dt);
-        if (p.state < 2 && p.purpose == PLOT_W) return WalkToChurch(p, dt);
+        if (p.state < 2 && p.purpose == 12) return WalkToChurch(p, dt);
         if (p.purpose == 13) return PompisteAI(p, dt);
-        if (p.state < 2 && p.purpose == NAME_MAX) return SoldierAI(p, dt);
+        if (p.state < 2 && p.purpose == 14) return SoldierAI(p, dt);
         if (p.state < 2 && p.purpose == 15) return FamGuestAI(p, dt);
-        if (p.state < 2 && (p.purpose == 10 || p.purpose == TANK)) return StadiumPed(p, dt);
+        if (p.state < 2 && (p.purpose == 10 || p.purpose == 11)) return StadiumPed(p, dt);
         // Returning false leaves the ped to the caller, both for state 2 and above and for purpose
         // 7 and above.
         if (p.state >= 2 || p.purpose >= 7) return false;
@@ -412,7 +412,7 @@ partial class Game {
             var b = new Bird();
             bool right = rnd.Next(2) == 0;
             // A right-bound flock starts 300 px left of camX.
-            b.x = camX + (right ? -300 : ATM_FEE);
+            b.x = camX + (right ? -300 : 300);
             b.y = camY + rnd.Next(-120, 120);
             float sp = 45 + (float)rnd.NextDouble() * 25;
             b.vx = right ? sp : -sp;
@@ -460,7 +460,7 @@ partial class Game {
             case 1: return h >= 9f && h < 12f || h >= 13f && h < 17f;
             case 2: return h >= 12f && h < 13f;
             case 4: return h >= 8f && h < 18f;
-            case 5: return h >= DROP_KEEP && h < 10.5f || h >= 15f && h < 15.5f || h >= 12.5f && h < 13f;
+            case 5: return h >= 10f && h < 10.5f || h >= 15f && h < 15.5f || h >= 12.5f && h < 13f;
             case 6: return h >= 7f && h < 19f;
             case 8: return !DadaPrays(h);
             case 7: return IsWeekend() && (h >= 8f && h < 12f || h >= 15f && h < 17f);

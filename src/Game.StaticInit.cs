@@ -3,8 +3,8 @@
  * the small private record classes the rest of the class works with. Most tables are parallel
  * arrays that share one index: cars, weapons, foods, difficulty levels, the C, Z and M groups, and
  * the Red and Dou groups. Adding or removing an entry means editing every array of its group in
- * step. Several entries are named class constants rather than literals, so changing such a
- * constant also changes these tables. The story chapters hold objective predicates that read live
+ * step. A few story objectives test named class constants, so changing such a constant also
+ * changes those objectives. The story chapters hold objective predicates that read live
  * fields of the Game passed to them, so they keep no state of their own.
  */
 using System;
@@ -69,16 +69,16 @@ namespace GasyCity
     // CName, CPow, CHp, CWin, CCd and CDesc are parallel. Index i describes the same one of three
     // choices in every array, so all six must keep three entries in the same order.
     CName = new[] { "Mena (Le Rouge)", "Fotsy (Le Blanc)", "Mainty (Le Noir)" };
-    CPow = new float[] { 12, 8, DROP_KEEP };
+    CPow = new float[] { 12, 8, 10f };
     CHp = new float[] { 100, 115, 125 };
     CWin = new float[] { 0.32f, 0.50f, 0.40f };
-    CCd = new float[] { STARVE_DMG, 0.45f, 0.60f };
+    CCd = new float[] { 0.5f, 0.45f, 0.60f };
     CDesc = new[] { "Puissant mais fragile", "Rapide, frappe souvent, esquive facile", "Equilibre et resistant" };
-    Bets = new int[] { 2000, DELIVERY_PAY, 10000, 25000 };
+    Bets = new int[] { 2000, 5000, 10000, 25000 };
     Owners = new[] { "Rakoto", "Randria", "Dadabe Solo", "Ndriana", "Bebe Lalao", "Ra-Naivo" };
     // BN and BP are parallel ten-entry arrays holding a name and a price. Entry 0 costs nothing.
     BN = new[] { "Demolir", "Mur bois", "Mur brique", "Sol", "Porte", "Fenetre", "Lit", "Table", "Plante", "Toit tole" };
-    BP = new int[] { 0, ATM_FEE, 600, 150, 2000, 900, 8000, 1500, 500, 400 };
+    BP = new int[] { 0, 300, 600, 150, 2000, 900, 8000, 1500, 500, 400 };
     // Four rows of exactly ten characters each form a 4 by 10 grid of 40 keys, and KbSpecial adds
     // four more. A row of a different length would make the grid ragged.
     KbRows = new[] { "ABCDEFGHIJ", "KLMNOPQRST", "UVWXYZ0123", "456789-'._" };
@@ -92,35 +92,34 @@ namespace GasyCity
     HitMagic = new byte[] { (byte)'G', (byte)'C', (byte)'H', (byte)'1' };
     AnimalCries = new[] { "Mooo !", "* Hiii hiii ! *", "* Krr krr *", "Kotkotkot !", "Kokoriko !", "Kotkot !", "* snif snif *", "Groin groin !" };
     // Sixteen vehicle types. Only the first and third set taxi. ai is 0 for the helicopter, the
-    // boat, the tank and the golden car. Several len, wid, max, acc, brake, rad and hp values are
-    // class constants, so these stats shift whenever those constants change.
+    // boat, the tank and the golden car.
     CT = new[]
     {
-      new CarType { name="Taxi 4L", len=24, wid=13, max=190, acc=150, brake=330, rad=DROP_KEEP, hp=100, ai=100, taxi=true },
-      new CarType { name="Voiture", len=24, wid=13, max=240, acc=195, brake=360, rad=DROP_KEEP, hp=110, ai=115 },
+      new CarType { name="Taxi 4L", len=24, wid=13, max=190, acc=150, brake=330, rad=10f, hp=100, ai=100, taxi=true },
+      new CarType { name="Voiture", len=24, wid=13, max=240, acc=195, brake=360, rad=10f, hp=110, ai=115 },
       new CarType { name="Taxi-brousse", len=32, wid=15, max=170, acc=110, brake=280, rad=13, hp=180, ai=110, taxi=true },
-      new CarType { name="Fiaran'ny Polisy", len=DOU_INSP, wid=13, max=255, acc=215, brake=GREN_G, rad=DROP_KEEP, hp=170, ai=130 },
-      new CarType { name="Moto", len=18, wid=8, max=275, acc=270, brake=420, rad=7, hp=GREN_VZ, ai=125 },
-      new CarType { name="Helikoptera", len=30, wid=NAME_MAX, max=AUTO_PERIOD, acc=170, brake=260, rad=11, hp=160, ai=0 },
-      new CarType { name="Lakana (bateau)", len=28, wid=PLOT_W, max=210, acc=120, brake=200, rad=11, hp=140, ai=0 },
-      new CarType { name="Kamiao (camion)", len=40, wid=QF_DOCKER, max=150, acc=80, brake=240, rad=15, hp=260, ai=85 },
-      new CarType { name="Citerne d'essence", len=40, wid=QF_DOCKER, max=145, acc=75, brake=230, rad=15, hp=200, ai=80 },
-      new CarType { name="Taxi-be", len=34, wid=15, max=160, acc=FULL_AT, brake=270, rad=13, hp=200, ai=90 },
+      new CarType { name="Fiaran'ny Polisy", len=25, wid=13, max=255, acc=215, brake=380f, rad=10f, hp=170, ai=130 },
+      new CarType { name="Moto", len=18, wid=8, max=275, acc=270, brake=420, rad=7, hp=60f, ai=125 },
+      new CarType { name="Helikoptera", len=30, wid=14, max=300, acc=170, brake=260, rad=11, hp=160, ai=0 },
+      new CarType { name="Lakana (bateau)", len=28, wid=12, max=210, acc=120, brake=200, rad=11, hp=140, ai=0 },
+      new CarType { name="Kamiao (camion)", len=40, wid=16, max=150, acc=80, brake=240, rad=15, hp=260, ai=85 },
+      new CarType { name="Citerne d'essence", len=40, wid=16, max=145, acc=75, brake=230, rad=15, hp=200, ai=80 },
+      new CarType { name="Taxi-be", len=34, wid=15, max=160, acc=95, brake=270, rad=13, hp=200, ai=90 },
       new CarType { name="Sarety (charrette a zebus)", len=42, wid=18, max=70, acc=40, brake=160, rad=15, hp=150, ai=36 },
       new CarType { name="Tank (char d'assaut)", len=44, wid=24, max=125, acc=70, brake=260, rad=17, hp=1400, ai=0 },
       new CarType { name="4x4 tout-terrain", len=28, wid=15, max=235, acc=180, brake=340, rad=12, hp=190, ai=110 },
-      new CarType { name="Pick-up", len=28, wid=NAME_MAX, max=225, acc=170, brake=330, rad=11, hp=150, ai=110 },
-      new CarType { name="Voiture de sport", len=DOU_INSP, wid=PLOT_W, max=335, acc=AUTO_PERIOD, brake=440, rad=DROP_KEEP, hp=FULL_AT, ai=140 },
-      new CarType { name="FIARA VOLAMENA (voiture en or, indestructible)", len=26, wid=13, max=360, acc=320, brake=470, rad=DROP_KEEP, hp=9999, ai=0 }
+      new CarType { name="Pick-up", len=28, wid=14, max=225, acc=170, brake=330, rad=11, hp=150, ai=110 },
+      new CarType { name="Voiture de sport", len=25, wid=12, max=335, acc=300, brake=440, rad=10f, hp=95, ai=140 },
+      new CarType { name="FIARA VOLAMENA (voiture en or, indestructible)", len=26, wid=13, max=360, acc=320, brake=470, rad=10f, hp=9999, ai=0 }
     };
     // WN, WPrice, WAmmoPrice, WAmmoN, WRate, WDmg, WPel and WSpread are parallel ten-entry arrays
     // indexed by weapon. The first two weapons have zero in every price and ammo column. WDmg is
     // also zero for the bazooka and the grenades. WPel above 1 (5 for the shotgun, 3 for the
     // flamethrower) goes with the widest WSpread values, 0.22 and 0.20.
     WN = new[] { "Totohondry (poings)", "Antsy (coupe-coupe)", "Basy poleta (pistolet)", "Fusil a pompe", "Kalachnikov", "Bazooka (lance-roquettes)", "Uzi (mitraillette)", "Fusil de precision", "Lance-flammes", "Grenades" };
-    WPrice = new int[] { 0, 1500, 8000, 20000, 40000, 150000, JET_REFUEL, 60000, 90000, 25000 };
-    WAmmoPrice = new int[] { 0, 0, 1000, 1500, 3000, 9000, 2500, 4000, DELIVERY_PAY, 6000 };
-    WAmmoN = new int[] { 0, 0, 24, 8, DOU_CHEF, 3, 80, 10, 150, 4 };
+    WPrice = new int[] { 0, 1500, 8000, 20000, 40000, 150000, 30000, 60000, 90000, 25000 };
+    WAmmoPrice = new int[] { 0, 0, 1000, 1500, 3000, 9000, 2500, 4000, 5000, 6000 };
+    WAmmoN = new int[] { 0, 0, 24, 8, 60, 3, 80, 10, 150, 4 };
     WRate = new[] { 0.30f, 0.35f, 0.33f, 0.90f, 0.10f, 1.40f, 0.065f, 1.30f, 0.05f, 1.0f };
     WDmg = new float[] { 0, 0, 16, 11, 13, 0, 9, 70, 4, 0 };
     WPel = new[] { 0, 0, 1, 5, 1, 1, 1, 1, 3, 1 };
@@ -137,26 +136,26 @@ namespace GasyCity
     DChase = new[] { 250f, 320f, 400f };
     DShoot = new[] { 4, 3, 3 };
     DBustFoot = new[] { 1.1f, 0.8f, 0.6f };
-    DBustCar = new float[] { 2.8f, 2.0f, GREN_FUSE };
+    DBustCar = new float[] { 2.8f, 2.0f, 1.6f };
     DCarSpawn = new[] { 9, 5, 4 };
     // FN, FP, FH and FT are parallel nine-entry arrays. FH is zero for the three drinks at indices
     // 5 to 7, and FT is zero for the first four foods.
     FN = new[] { "Mofo gasy", "Koba ravina", "Sambos", "Masikita (brochettes zebu)", "Vary sy romazava", "Ranovola", "Jus de fruits", "Biere THB", "Voankazo (litchis)" };
-    FP = new int[] { 200, 500, ATM_FEE, 1000, 2500, VOLA_MIN, 800, 3000, 400 };
-    FH = new int[] { PLOT_W, 20, NAME_MAX, 30, DOU_CHEF, 0, 0, 0, 10 };
-    FT = new int[] { 0, 0, 0, 0, 10, 30, PVP_DROP_PCT, 35, 10 };
+    FP = new int[] { 200, 500, 300, 1000, 2500, 100, 800, 3000, 400 };
+    FH = new int[] { 12, 20, 14, 30, 60, 0, 0, 0, 10 };
+    FT = new int[] { 0, 0, 0, 0, 10, 30, 50, 35, 10 };
     // A separate array from the six-name Owners table above, despite the similar name. Its
     // contents match the first eighteen FirstNames entries.
     OWNERS = new[] { "Rakoto", "Rabe", "Rasoa", "Ravao", "Randria", "Rafidy", "Haingo", "Fara", "Mamy", "Tiana", "Nirina", "Hery", "Lalao", "Bodo", "Faly", "Voahangy", "Andry", "Soa" };
-    // Unlike the other signatures, the last byte here comes from PVP_DROP_PCT, so changing that
-    // constant also changes this signature. PongMagic works the same way.
-    NetMagic = new byte[] { (byte)'G', (byte)'C', (byte)'L', PVP_DROP_PCT };
+    // Unlike the other signatures, the last byte here is the number 50 rather than a character.
+    // PongMagic works the same way.
+    NetMagic = new byte[] { (byte)'G', (byte)'C', (byte)'L', 50 };
     JoinMagic = new byte[] { (byte)'G', (byte)'C', (byte)'J', (byte)'1' };
     AnsMagic = new byte[] { (byte)'G', (byte)'C', (byte)'A', (byte)'1' };
     RelayHost = "203.0.113.10";
     RelayHello = new byte[] { (byte)'G', (byte)'R', (byte)'H', (byte)'1' };
     ColName = new[] { "rouge", "bleue", "verte", "blanche", "noire", "jaune" };
-    MgBets = new int[] { 1000, DELIVERY_PAY, 10000, 25000, PLOT_PRICE };
+    MgBets = new int[] { 1000, 5000, 10000, 25000, 50000 };
     // ZName, ZOdds, ZBase, ZChance and ZCol are parallel four-entry arrays. ZChance sums to
     // exactly 1 (0.45 + 0.28 + 0.17 + 0.10). ZOdds rises as ZChance falls, from 2 at 0.45 to 8 at
     // 0.10, so reordering one array without the others breaks that pairing.
@@ -169,7 +168,7 @@ namespace GasyCity
     // and MDmg rise across the three, while MWarn and MIdle fall, so the last entry is the hardest
     // on every axis.
     MName = new[] { "Rabe (debutant)", "Kototsara (costaud)", "Ra-Mahery (champion)" };
-    MBet = new int[] { 2000, 10000, JET_REFUEL };
+    MBet = new int[] { 2000, 10000, 30000 };
     MMult = new[] { 2f, 2.3f, 2.8f };
     MHp = new[] { 70f, 105f, 140f };
     MDmg = new[] { 8f, 12f, 16f };
@@ -199,7 +198,7 @@ namespace GasyCity
         obj = new[]{ O("Ouvre ton sac (bouton SAC ou touche I)", (Game g) => (g.qFlags & 1) != 0, null),
                      O("Mange ou bois quelque chose", (Game g) => (g.qFlags & 2) != 0, null),
                      O("Aie 10 000 Ar sur toi", (Game g) => g.money >= 10000, (Game g) => Pr(g.money, 10000)) },
-        reward = DELIVERY_PAY,
+        reward = 5000,
         outro = new[]{"Tu tiens debout dans la grande ville. Mais pour rester, il te faut un vrai travail."} },
       new QChap
       {
@@ -207,7 +206,7 @@ namespace GasyCity
         intro = new[]{"Le depot Gasy Express cherche des livreurs. Et la banque BRED garde ton argent a l'abri des voleurs."},
         obj = new[]{ O("Fais 3 livraisons pour Gasy Express", (Game g) => g.delCount >= 3, (Game g) => Pr(g.delCount, 3)),
                      O("Depose de l'argent a la banque BRED", (Game g) => g.bankMoney > 0, null),
-                     O("Possede 50 000 Ar (poche + banque)", (Game g) => g.money + g.bankMoney >= PLOT_PRICE, (Game g) => Pr(g.money + g.bankMoney, 50000)) },
+                     O("Possede 50 000 Ar (poche + banque)", (Game g) => g.money + g.bankMoney >= 50000, (Game g) => Pr(g.money + g.bankMoney, 50000)) },
         reward = 15000,
         outro = new[]{"Le patron de Gasy Express te serre la main : \"Mahay ianao ! Tu es doue.\" Il est temps d'avoir tes propres roues."} },
       new QChap
@@ -217,7 +216,7 @@ namespace GasyCity
         obj = new[]{ O("Achete ton propre vehicule", (Game g) => g.ownedCar != null, null),
                      O("Fais le plein dans une station", (Game g) => (g.qFlags & 4) != 0, null),
                      O("Roule 5 km avec ton vehicule", (Game g) => g.qDist >= 5000f, (Game g) => (g.qDist / 1000f).ToString("0.0") + " / 5 km") },
-        reward = JET_REFUEL,
+        reward = 30000,
         outro = new[]{"Les routes de Madagascar n'ont plus de secret pour toi. Maintenant, fais travailler ton argent !"} },
       new QChap
       {
@@ -233,7 +232,7 @@ namespace GasyCity
         title = "Chapitre 5 - Olona malaza", sub = "Quelqu'un de connu",
         intro = new[]{"Mets de l'argent de cote a la banque : 300 000 Ar, pour offrir une vraie vie a ta famille.", "Monte au port et a la douane jusqu'a devenir Inspecteur, et vise le million."},
         obj = new[]{ O("Aie 300 000 Ar a la banque", (Game g) => g.bankMoney >= 300000, (Game g) => Pr(g.bankMoney, 300000)),
-                     O("Deviens Inspecteur des douanes (25 points)", (Game g) => g.douScore >= DOU_INSP, (Game g) => Pr(g.douScore, 25)),
+                     O("Deviens Inspecteur des douanes (25 points)", (Game g) => g.douScore >= DOU_INSP, (Game g) => Pr(g.douScore, DOU_INSP)),
                      O("Possede 1 000 000 Ar (poche + banque)", (Game g) => g.money + g.bankMoney >= 1000000, (Game g) => Pr(g.money + g.bankMoney, 1000000)) },
         reward = 250000,
         outro = new[]{"Neny vient te voir en ville. Elle pleure de joie : \"Olona malaza ianao izao ! Tu es devenu quelqu'un.\"", "L'histoire principale est terminee... mais l'ile est grande. Continue a explorer et a faire fortune !"} }
@@ -323,9 +322,9 @@ namespace GasyCity
     DouCalm[3] = "Facture et bon de livraison correspondent.";
     DouCalm[4] = "Le chauffeur montre ses papiers sans qu'on lui demande.";
     // Written as byte values rather than characters. PongMagic differs from it only in the last
-    // byte, which comes from PVP_DROP_PCT.
+    // byte, which is 50.
     PingMagic = new byte[4] { 71, 67, 81, 49 };
-    PongMagic = new byte[4] { 71, 67, 81, PVP_DROP_PCT };
+    PongMagic = new byte[4] { 71, 67, 81, 50 };
     ShareMagic = new byte[4] { 71, 67, 83, 49 };
     ShareEvMagic = new byte[4] { 71, 67, 69, 49 };
     PersMagic = new byte[4] { 71, 67, 80, 49 };
@@ -344,8 +343,8 @@ namespace GasyCity
     VolaMagic = new byte[4] { 71, 67, 86, 49 };
     // Five preset amounts. CashAmounts repeats them with 20000 inserted after 10000, so the two
     // arrays do not share indices beyond the third entry.
-    VolaAmounts = new int[5] { 1000, DELIVERY_PAY, 10000, PLOT_PRICE, MIN_DEPOSIT };
-    CashAmounts = new int[6] { 1000, DELIVERY_PAY, 10000, 20000, PLOT_PRICE, MIN_DEPOSIT };
+    VolaAmounts = new int[5] { 1000, 5000, 10000, 50000, 100000 };
+    CashAmounts = new int[6] { 1000, 5000, 10000, 20000, 50000, 100000 };
     CycNames = new string [8];
     CycNames[0] = "Kalo";
     CycNames[1] = "Tsiory";

@@ -1,8 +1,8 @@
 /*
  * Declares the named constants of the Game class and its static tables. The tables are filled once
  * by the static constructor in Game.StaticInit.cs; only the few that are set elsewhere
- * (HasKeyChars by the window) start here. Several constants also stand in the tables of
- * Game.StaticInit.cs (car stats, prices, bets), so changing one changes those entries too.
+ * (HasKeyChars by the window) start here. DOU_INSP also serves a story objective in
+ * Game.StaticInit.cs, so changing it changes that objective too.
  */
 using System;
 
