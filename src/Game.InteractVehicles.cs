@@ -345,9 +345,9 @@ namespace GasyCity
                     p.t = 20f;
                     // The loot is p.pi when purpose was 8, plus 3000 to 9900 Ar in steps of 100.
                     // Example: pi 5000 with rnd.Next(70) = 20 gives 5000 + 5000 = 10000 Ar.
-                    int dm = (p.purpose == 8 ? p.pi : 0) + (30 + rnd.Next(70)) * 100;
+                    int loot = (p.purpose == 8 ? p.pi : 0) + (30 + rnd.Next(70)) * 100;
                     Pickup dp = new Pickup();
-                    dp.x = p.x; dp.y = p.y + 4; dp.amount = dm;
+                    dp.x = p.x; dp.y = p.y + 4; dp.amount = loot;
                     picks.Add(dp);
                     p.purpose = 9;
                     p.say = "Aaah... miala tsiny ! (Pardon !)"; p.sayT = 2f;
@@ -493,8 +493,8 @@ namespace GasyCity
             float cos = (float)Math.Cos(a), sin = (float)Math.Sin(a);
             for (int i = -1; i <= 1; i++) for (int j = -1; j <= 1; j += 2)
                 {
-                    float px_ = i * hl, py_ = j * hw;
-                    float wx = x + px_ * cos - py_ * sin, wy = y + px_ * sin + py_ * cos;
+                    float lx = i * hl, ly = j * hw;
+                    float wx = x + lx * cos - ly * sin, wy = y + lx * sin + ly * cos;
                     if (c.type == 6)
                     {
                         if (w.At((int)Math.Floor(wx / 16), (int)Math.Floor(wy / 16)) != 5) return false;

@@ -40,7 +40,7 @@ namespace GasyCity
                 // Any stop within 64 horizontally of the tile centre and under 40 on the vertical
                 // check disqualifies the tile.
                 foreach (BusStop st in busStops)
-                    if (Math.Abs(st.sx - (tx * 16 + 8)) < 64 && Math.Abs(st.sy - ty * QF_DOCKER) < 40) { stop = true; break; }
+                    if (Math.Abs(st.sx - (tx * 16 + 8)) < 64 && Math.Abs(st.sy - ty * 16) < 40) { stop = true; break; }
                 if (!stop) cand.Add(new Point(tx, ty));
             }
             // Kept only as a count of possible spots.
@@ -50,16 +50,16 @@ namespace GasyCity
             // True only when every machine already placed is at least 330 px from the candidate's
             // pixel position.
             Func<Point, bool> spaced = p => { foreach (PointF a in atms) if (U.Dist(a.X, a.Y, p.X * 16 + 8, p.Y * 16) < 330) return false; return true; };
-            Point best = Point.Empty; float bb = 1e9f;
+            Point best = Point.Empty; float bestD = 1e9f;
             foreach (Point d in cand) {
                 // Measured in tile units, from the candidate to a point 7 tiles right of bankB's
                 // left edge on its bottom row.
                 float dd = U.Dist(d.X, d.Y, w.bankB.X + 7, w.bankB.Bottom);
-                if (dd < bb) { bb = dd; best = d; }
+                if (dd < bestD) { bestD = dd; best = d; }
             }
             // The first machine is added only if some candidate lies within 12 tiles of the bank;
-            // with no candidates bb stays at 1e9 and nothing is added.
-            if (bb < 12) atms.Add(new PointF(best.X * 16 + 8, best.Y * 16));   // le premier, devant la BRED
+            // with no candidates bestD stays at 1e9 and nothing is added.
+            if (bestD < 12) atms.Add(new PointF(best.X * 16 + 8, best.Y * 16));   // le premier, devant la BRED
             // ensuite, bien espaces : jusqu'a 12 dans Tana et deux par chef-lieu
             for (int tries = 0; tries < cand.Count * 2; tries++) {
                 // Draws with repetition, capped at twice the candidate count; with zero candidates
@@ -76,8 +76,8 @@ namespace GasyCity
                     bool at = inTana ? World.InCity(ax, ay) : !World.InCity(ax, ay) && SameTown(ax, ay, d.X, d.Y);
                     if (at) nearby++;
                 }
-                // The cap is PLOT_W machines for the city and 2 per town.
-                if (nearby < (inTana ? PLOT_W : 2)) atms.Add(new PointF(d.X * 16 + 8, d.Y * 16));
+                // The cap is 12 machines for the city and 2 per town.
+                if (nearby < (inTana ? 12 : 2)) atms.Add(new PointF(d.X * 16 + 8, d.Y * 16));
             }
         }
 
@@ -109,10 +109,10 @@ namespace GasyCity
         bool AtmSolid(float x, float y) {
             // Machines block movement outdoors only.
             if (atms == null || inside != null) return false;   // pas dans les interieurs
-            // The blocking box is under DROP_KEEP horizontally and from 2 px above to 8 px below
+            // The blocking box is under 10 horizontally and from 2 px above to 8 px below
             // the machine point.
             foreach (PointF a in atms)
-                if (Math.Abs(x - a.X) < DROP_KEEP && y - a.Y > -2 && y - a.Y < 8) return true;
+                if (Math.Abs(x - a.X) < 10f && y - a.Y > -2 && y - a.Y < 8) return true;
             return false;
         }
 
@@ -123,8 +123,8 @@ namespace GasyCity
             List<ShopItem> o = new List<ShopItem>();
             // An information row: price 0 and an action that does nothing.
             o.Add(new ShopItem("Solde du compte : " + Fmt(bankMoney) + " Ar   |   sur toi : " + Fmt(money) + " Ar", 0, () => false));
-            // Three fixed withdrawal amounts, with PLOT_PRICE in the middle.
-            foreach (int v in new int[] { 10000, PLOT_PRICE, 200000 }) {
+            // Three fixed withdrawal amounts, with 50000 in the middle.
+            foreach (int v in new int[] { 10000, 50000, 200000 }) {
                 // Each closure captures its own copy of the amount.
                 int vv = v;
                 o.Add(new ShopItem("Retirer " + Fmt(vv) + " Ar  (frais " + ATM_FEE + " Ar)", 0, () => {
@@ -171,9 +171,9 @@ namespace GasyCity
             List<PointF> s = new List<PointF>();
             if (w.helipads.Count >= 2) {
                 PointF h = w.helipads[1];
-                // Two spots 96 px right of the second helipad: one QF_DOCKER above it and one 36
+                // Two spots 96 px right of the second helipad: one 16 above it and one 36
                 // below.
-                s.Add(new PointF(h.X + 96, h.Y - QF_DOCKER));
+                s.Add(new PointF(h.X + 96, h.Y - 16));
                 s.Add(new PointF(h.X + 96, h.Y + 32 + 4));
             }
             return s;
@@ -197,9 +197,9 @@ namespace GasyCity
 
         void TankFire(Car c) {
             if (!Hit(Keys.ControlKey) && !Hit(Keys.Space)) return;
-            // tankNext is an absolute game time, so shells are at least GREN_FUSE apart.
+            // tankNext is an absolute game time, so shells are at least 1.6 apart.
             if (gt < tankNext) { prompt = "Rechargement de l'obus..."; return; }
-            tankNext = gt + GREN_FUSE;
+            tankNext = gt + 1.6f;
             // The shell spawns 30 px ahead along the hull's heading.
             float fx = 30, bx = c.x + (float)Math.Cos(c.ang) * fx, by = c.y + (float)Math.Sin(c.ang) * fx;
             Bullet b = new Bullet(); b.x = bx; b.y = by;
@@ -246,9 +246,9 @@ namespace GasyCity
                 if (st.sx < ox - 50 || st.sx > ox + 480 + 50 || st.sy < oy - 20 || st.sy > oy + 270 + 50) continue;
                 Sprite s = XArt.Shelter(st.vert);
                 Shadow(st.sx + 2, st.sy + 1, st.vert ? 9 : 18, 3);
-                // Vertical shelters are centred on sx, horizontal ones offset by NAME_MAX; depth
+                // Vertical shelters are centred on sx, horizontal ones offset by 14; depth
                 // is sorted by sy.
-                Add(st.sy, s, (int)st.sx - (st.vert ? s.W / 2 : NAME_MAX) - ox, (int)st.sy - s.H + 2 - oy, false);
+                Add(st.sy, s, (int)st.sx - (st.vert ? s.W / 2 : 14) - ox, (int)st.sy - s.H + 2 - oy, false);
             }
             if (atms != null) foreach (PointF a in atms) {
                 if (a.X < ox - 20 || a.X > ox + 480 + 20 || a.Y < oy - 30 || a.Y > oy + 270 + 30) continue;
@@ -259,8 +259,8 @@ namespace GasyCity
             }
             for (int i = 0; i < w.stationSigns.Count; i++) {
                 PointF t = w.stationSigns[i];
-                // The culling margin is DOU_CHEF on three sides and 40 above.
-                if (t.X < ox - DOU_CHEF || t.X > ox + 480 + DOU_CHEF || t.Y < oy - 40 || t.Y > oy + 270 + DOU_CHEF) continue;
+                // The culling margin is 60 on three sides and 40 above.
+                if (t.X < ox - 60 || t.X > ox + 480 + 60 || t.Y < oy - 40 || t.Y > oy + 270 + 60) continue;
                 // The totem style alternates with the sign index, in the same way as
                 // StationBrand's parity.
                 Sprite s = XArt.Totem(i % 2);
@@ -302,9 +302,8 @@ namespace GasyCity
             // A null cause is sent as an empty string.
             wtr.Write(cause ?? "");
             wtr.Flush();
-            byte[] buf = ms.ToArray();
             // Sent to every peer; each receiver checks whether it is the target.
-            NetBroadcast(buf, null);
+            NetBroadcast(ms.ToArray(), null);
         }
 
         void HitRead(byte[] b, int len) {
@@ -357,10 +356,10 @@ namespace GasyCity
                 // Peers linked to this player through pasOf, in either direction, are skipped.
                 if (!PvpTarget(p) || p.id == pasOf || p.pasOf == netId) continue;
                 // A peer in a vehicle is hit within its radius plus 2, except type 5 at altitude 3
-                // or more; on foot, a box ±6 wide around the body 8 px above the feet, DROP_KEEP
+                // or more; on foot, a box ±6 wide around the body 8 px above the feet, 10
                 // tall.
                 bool hit = p.carType >= 0 ? (U.Dist(p.x, p.y, b.x, b.y) < CT[p.carType].rad + 2
-                    && !(p.carType == 5 && p.alt >= 3)) : (Math.Abs(p.x - b.x) < 6 && Math.Abs(p.y - 8 - b.y) < DROP_KEEP);
+                    && !(p.carType == 5 && p.alt >= 3)) : (Math.Abs(p.x - b.x) < 6 && Math.Abs(p.y - 8 - b.y) < 10f);
                 if (!hit) continue;
                 // The weapon-name index is clamped to 2..WN.Length-1.
                 SendHit(p, b.dmg, WN[Math.Max(2, Math.Min(curW, WN.Length - 1))]);
@@ -392,15 +391,15 @@ namespace GasyCity
         void NetBlast(float x, float y, bool tank) { NetBlast(x, y, tank, false); }
         /// <summary>
         /// Every peer in range gets its own hit, with linear falloff: a tank shell deals 110 at the
-        /// centre, 62.5 at half of GREN_VZ and 15 at the edge; other blasts start at 85.
+        /// centre, 62.5 at half of 60 and 15 at the edge; other blasts start at 85.
         /// </summary>
         void NetBlast(float x, float y, bool tank, bool gren) {
             if (!netOn || !pvpOn) return;
             foreach (NetPlayer p in netPeers.Values) {
                 if (!PvpTarget(p) || p.id == pasOf || p.pasOf == netId) continue;
                 float dd = U.Dist(p.x, p.y - 6, x, y);
-                if (dd > GREN_VZ) continue;
-                SendHit(p, (tank ? 95 : 70) * (1 - dd / GREN_VZ) + 15, tank ? "obus de tank" : gren ? "grenade" : "bazooka");
+                if (dd > 60f) continue;
+                SendHit(p, (tank ? 95 : 70) * (1 - dd / 60f) + 15, tank ? "obus de tank" : gren ? "grenade" : "bazooka");
             }
         }
 
@@ -563,8 +562,8 @@ namespace GasyCity
             F(iv, FU.PLANT, 6, 4, 1, 1, true);                        // fanafody aux coins
             F(iv, FU.PLANT, 0, 4, 1, 1, true, 1);
             // The healer stands at (3,3) and follows the SK.DAY schedule.
-            INpc az = N(iv, 3, 3, NK.DADA, 0, "Dadarabe", new[] { "Mandrosoa, anako. Mipetraha eto amin'ny tany. (Entre, mon enfant. Assieds-toi par terre.)", "Ny fanafody gasy dia avy amin'ny razana. (Les remedes viennent des ancetres.)" });
-            az.sched = SK.DAY;
+            INpc healer = N(iv, 3, 3, NK.DADA, 0, "Dadarabe", new[] { "Mandrosoa, anako. Mipetraha eto amin'ny tany. (Entre, mon enfant. Assieds-toi par terre.)", "Ny fanafody gasy dia avy amin'ny razana. (Les remedes viennent des ancetres.)" });
+            healer.sched = SK.DAY;
             return iv;
         }
 

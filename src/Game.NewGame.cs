@@ -108,7 +108,7 @@ namespace GasyCity
         List<PointF> anchors=new List<PointF>();
         string shareNearName="";
         Dictionary<int,float> persSeen=new Dictionary<int,float>();
-        public float splashT=3.2f;
+        public float splashT=SPLASH;
         readonly List<TapZ> tapZones=new List<TapZ>();
         Dictionary<long,List<int>> routeCache=new Dictionary<long,List<int>>();
         string mmTo="";
@@ -134,9 +134,9 @@ namespace GasyCity
             px=w.start.X;py=w.start.Y;pdir=0;paim=1.57f;camX=px;camY=py;
             if(pcar!=null){pcar=null;}
             lastCar=null;
-            // Money restarts at DELIVERY_PAY, not at the field's initial 5000. All 21 inventory
+            // Money restarts at 5000, the same as the field's initial value. All 21 inventory
             // slots are zeroed except slot 16, which is set to 1.
-            health=100;hunger=85;thirst=85;money=DELIVERY_PAY;for(int k=0;k<21;k++)inv[k]=0;inv[16]=1;ride=null;rideState=0;hchest.Clear();ownedCar=null;delOn=false;delCount=0;delEarned=0;tradeBal=0;tradeIn=0;tradeRisk=1;mIdx=1000;lastTick=-1;idxHist.Clear();balHist.Clear();mktNews.Clear();pcOpen=false;invOpen=false;
+            health=100;hunger=85;thirst=85;money=5000;for(int k=0;k<21;k++)inv[k]=0;inv[16]=1;ride=null;rideState=0;hchest.Clear();ownedCar=null;delOn=false;delCount=0;delEarned=0;tradeBal=0;tradeIn=0;tradeRisk=1;mIdx=1000;lastTick=-1;idxHist.Clear();balHist.Clear();mktNews.Clear();pcOpen=false;invOpen=false;
             // nouvelle aventure : missions, journee, flags a remettre a zero
             QuestReset();
             BuildReset();

@@ -361,22 +361,22 @@ namespace GasyCity
         /// <summary>
         /// Returns the bearing from (fx, fy) to the target closest to direction a, within 0.32 rad
         /// (about 18°) and 4..230 px, otherwise a itself. Peds are aimed 9 px above their feet: a
-        /// ped at (fx+100, fy+29) gives dd2 = 20 and a bearing of about 0.197, so with a = 0 it is
+        /// ped at (fx+100, fy+29) gives dy = 20 and a bearing of about 0.197, so with a = 0 it is
         /// chosen.
         /// </summary>
         float AutoAim(float a, float fx, float fy)
         {
             // vise la cible la plus proche de la direction dans le cone
-            float best = 0.32f, ba = a, d, dd2, off2, i;
+            float best = 0.32f, ba = a, dx, dy, off, dist;
             foreach (Ped p in peds)
                 if (p.state != 3 && !p.passenger && p.kind != 2)
-                { d = p.x - fx; dd2 = p.y - 9 - fy;
-                  i = (float)Math.Sqrt(d * d + dd2 * dd2); if (i > 230 || i < 4) continue; off2 = Math.Abs(U.AD((float)Math.Atan2(dd2, d), a)); if (off2 < best) { best = off2; ba = (float)Math.Atan2(dd2, d); } }
+                { dx = p.x - fx; dy = p.y - 9 - fy;
+                  dist = (float)Math.Sqrt(dx * dx + dy * dy); if (dist > 230 || dist < 4) continue; off = Math.Abs(U.AD((float)Math.Atan2(dy, dx), a)); if (off < best) { best = off; ba = (float)Math.Atan2(dy, dx); } }
             // Cars count only if they are driven, not wrecked and not the player's own.
             foreach (Car c in cars)
                 if (c != pcar && !c.wreck && c.driver != 0)
-                { d = c.x - fx; dd2 = c.y - fy;
-                  i = (float)Math.Sqrt(d * d + dd2 * dd2); if (i > 230 || i < 4) continue; off2 = Math.Abs(U.AD((float)Math.Atan2(dd2, d), a)); if (off2 < best) { best = off2; ba = (float)Math.Atan2(dd2, d); } }
+                { dx = c.x - fx; dy = c.y - fy;
+                  dist = (float)Math.Sqrt(dx * dx + dy * dy); if (dist > 230 || dist < 4) continue; off = Math.Abs(U.AD((float)Math.Atan2(dy, dx), a)); if (off < best) { best = off; ba = (float)Math.Atan2(dy, dx); } }
             return ba;
         }
 

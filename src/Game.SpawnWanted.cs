@@ -59,9 +59,9 @@ namespace GasyCity
                     // The last car keeps a much wider 1500 px radius; when it finally goes,
                     // lastCar is cleared so no reference to a removed car remains.
                     if (c == lastCar) { if (dd > 1500) { cars.RemoveAt(i); lastCar = null; } continue; }
-                    // Jammed driver-1 traffic is removed after DROP_KEEP seconds once off-screen,
+                    // Jammed driver-1 traffic is removed after 10 seconds once off-screen,
                     // or after 25 s once more than 110 px away.
-                    if (c.driver == 1 && ((c.jamT > DROP_KEEP && OffScreen(c.x, c.y)) || (c.jamT > 25f && dd > 110f)))
+                    if (c.driver == 1 && ((c.jamT > 10f && OffScreen(c.x, c.y)) || (c.jamT > 25f && dd > 110f)))
                     {
                         // The node lock is released only if lockBy still records this car's id, so
                         // another car's lock is left alone; the ship link is cleared too.
@@ -177,8 +177,8 @@ namespace GasyCity
         private void SpawnCar(int driver, bool init)
         {
             // Each attempt picks a random edge and a point 10 to 90 percent along it; if all
-            // DOU_INSP attempts fail, no car is added.
-            for (int attempt = 0; attempt < DOU_INSP; attempt++)
+            // 25 attempts fail, no car is added.
+            for (int attempt = 0; attempt < 25; attempt++)
             {
                 int[] e = w.edges[rnd.Next(w.edges.Count)];
                 Node A = w.nodes[e[0]], B = w.nodes[e[1]];
@@ -192,7 +192,7 @@ namespace GasyCity
                 // player; the point must lie between the minimum distance and 520 px.
                 float proxD = driver == 1 && shareSending ? U.Dist(fx, fy, spX, spY) : U.Dist(fx, fy, px, py);
                 if (proxD > 520f) continue;
-                if (proxD < (init ? DOU_CHEF : 260)) continue; //nicht im eigenen sichtbereich spawnen - autos ploppen sonst in der nähe auf
+                if (proxD < (init ? 60 : 260)) continue; //nicht im eigenen sichtbereich spawnen - autos ploppen sonst in der nähe auf
                 if (!init && (driver == 1 ? !HiddenFromAll(fx, fy) : !OffScreen(fx, fy))) continue; //never spawn inside someone's view
                 // Any existing car within 40 px rejects the point, so spawns never overlap.
                 bool occ = false; foreach (Car c in cars) if (U.Dist(c.x, c.y, fx, fy) < 40) { occ = true; break; }
@@ -382,14 +382,14 @@ namespace GasyCity
 
         private void StartTaxi()
         {
-            // Tries DOU_CHEF random nodes; the pickup must be 220 px to SHARE_NEAR from the player
+            // Tries 60 random nodes; the pickup must be 220 px to 900 px from the player
             // and on a free pixel. If all fail, nothing starts and mState is unchanged.
-            for (int i = 0; i < DOU_CHEF; i++)
+            for (int i = 0; i < 60; i++)
             {
                 Node n = w.nodes[rnd.Next(w.nodes.Count)];
                 float d = U.Dist(n.X, n.Y, px, py);
                 if (d < 220) continue;
-                if (d > SHARE_NEAR) continue;
+                if (d > 900f) continue;
                 mX = n.X + 22; mY = n.Y + 26;
                 if (w.SolidPx(mX, mY)) continue; //Startpunkt muss frei sein - sonst läuft der passagier in die wand
                 mPassenger = NewPed(0, mX, mY);
@@ -428,7 +428,7 @@ namespace GasyCity
                         if (w.SolidPx(d2x, d2y)) continue; //Zielpunkt muss auch frei sein
                         mX = d2x; mY = d2y;
                         //fare depending on distance
-                        mReward = (int)(d / 16 * 45) / VOLA_MIN * VOLA_MIN + 500;
+                        mReward = (int)(d / 16 * 45) / 100 * 100 + 500;
                         if (pcar.type == 2) mReward *= 2; //higher fare
                         mDest = w.Zone(mX, mY);
                         mState = 2;

@@ -56,24 +56,24 @@ namespace GasyCity
             Drive(c, thr, steer, false, dt);
             // After Drive, speed is capped at CT[3].max times DCarSpd, whatever this car's type.
             c.spd = Math.Min(c.spd, CT[3].max * DCarSpd[diff]);
-            // A car pushing forward below DROP_KEEP gathers stuckT. After 1.1 s it reverses for
+            // A car pushing forward below 10 gathers stuckT. After 1.1 s it reverses for
             // 0.8 s via revT, and any other frame resets the count.
-            if (Math.Abs(c.spd) < DROP_KEEP && thr > 0f) { c.stuckT += dt; if (c.stuckT > 1.1f) { c.revT = 0.8f; c.stuckT = 0; } }
+            if (Math.Abs(c.spd) < 10f && thr > 0f) { c.stuckT += dt; if (c.stuckT > 1.1f) { c.revT = 0.8f; c.stuckT = 0; } }
             else c.stuckT = 0;
-            // hornT gates the shout: a 1-in-ATM_FEE roll per frame, then 2 s before the next roll.
-            if (c.hornT <= 0f && rnd.Next(ATM_FEE) == 0) { c.say = "Ajanony !! (Stop !)"; c.sayT = GREN_FUSE; c.hornT = 2f; }
+            // hornT gates the shout: a 1-in-300 roll per frame, then 2 s before the next roll.
+            if (c.hornT <= 0f && rnd.Next(300) == 0) { c.say = "Ajanony !! (Stop !)"; c.sayT = 1.6f; c.hornT = 2f; }
         }
 
         private void UpdatePlane(float dt)
         {
             planeT -= dt;
             // A flight starts when planeT runs out: on the ground at speed 20, offset 2 from the
-            // runway's X and Y and scaled by QF_DOCKER.
+            // runway's X and Y and scaled by 16.
             if (!planeOn && planeT <= 0)
             {
                 planeOn = true;
-                plX = (w.runway.X + 2) * QF_DOCKER;
-                plY = (w.runway.Y + 2) * QF_DOCKER;
+                plX = (w.runway.X + 2) * 16;
+                plY = (w.runway.Y + 2) * 16;
                 plAlt = 0; plSpd = 20;
             }
             if (!planeOn) return;
@@ -83,10 +83,10 @@ namespace GasyCity
             plX += plSpd * dt;
             // It climbs at 28 per second, to at most 150, once past runway.X + 28 scaled; that
             // takes about 5.4 s from the ground.
-            if (plX > (w.runway.X + 28) * QF_DOCKER) plAlt = Math.Min(150f, plAlt + 28f * dt);
+            if (plX > (w.runway.X + 28) * 16) plAlt = Math.Min(150f, plAlt + 28f * dt);
             // Past the far edge plus 120 the flight ends, and the next one waits 120 plus a random
-            // extra below DOU_CHEF.
-            if (plX > World.N * QF_DOCKER + 120) { planeOn = false; planeT = 120 + rnd.Next(DOU_CHEF); }
+            // extra below 60.
+            if (plX > World.N * 16 + 120) { planeOn = false; planeT = 120 + rnd.Next(60); }
         }
 
         // -- WORLD ------------------------------------------------------------
@@ -114,7 +114,7 @@ namespace GasyCity
                     if (c.wreckT > 0 && rnd.Next(3) == 0)
                         AddPart(c.x + rnd.Next(-6, 7), c.y + rnd.Next(-6, 7), rnd.Next(-8, 9), -30 - rnd.Next(30), 0.6f,
                             rnd.Next(2) == 0 ? U.C(255, 150, 40) : U.C(240, 70, 30), 2);
-                    if (rnd.Next(4) == 0) AddPart(c.x, c.y - 4f, rnd.Next(-6, 7), -25f, 1.2f, U.C(DOU_CHEF, DOU_CHEF, 64), 3);
+                    if (rnd.Next(4) == 0) AddPart(c.x, c.y - 4f, rnd.Next(-6, 7), -25f, 1.2f, U.C(60, 60, 64), 3);
                     continue;
                 }
                 if (c.shGhost) { GhostCar(c, dt); continue; }
@@ -134,8 +134,8 @@ namespace GasyCity
                     byte g = w.At((int)(tx / 16f), (int)(ty / 16f));
                     // Only bytes 3, 1, 6 and 0 give a dust color; any other gives 0, and no
                     // particle is added.
-                    int kD = (g == 3 || g == 1) ? U.C(206, 132, 92) : (g == 6 ? U.C(238, 222, 178) : (g == 0 ? U.C(150, 140, 110) : 0));
-                    if (kD != 0) AddPart(tx + rnd.Next(-4, 5), ty + rnd.Next(-4, 5), rnd.Next(-10, 11), rnd.Next(-14, 2), 0.7f, kD, 3);
+                    int dust = (g == 3 || g == 1) ? U.C(206, 132, 92) : (g == 6 ? U.C(238, 222, 178) : (g == 0 ? U.C(150, 140, 110) : 0));
+                    if (dust != 0) AddPart(tx + rnd.Next(-4, 5), ty + rnd.Next(-4, 5), rnd.Next(-10, 11), rnd.Next(-14, 2), 0.7f, dust, 3);
                 }
                 // Smoke starts below 35% of the type's hp, one puff every 0.08 s, and turns dark
                 // below 15%; with 100 hp, 30 gives grey and 10 gives dark.
@@ -166,10 +166,10 @@ namespace GasyCity
                     // other car takes the full 4. A push is dropped if CarFree rejects the spot.
                     float dist = (float)Math.Sqrt(dd), ov = (ra + rb - dist) / 2f;
                     float nx = dxx / dist, ny = dyy / dist;
-                    float advA = (float)Math.Cos(A.ang) * A.spd, advBa = (float)Math.Sin(A.ang) * A.spd;
-                    float bx2 = (float)Math.Cos(B.ang) * B.spd, by2 = (float)Math.Sin(B.ang) * B.spd;
+                    float avx = (float)Math.Cos(A.ang) * A.spd, avy = (float)Math.Sin(A.ang) * A.spd;
+                    float bvx = (float)Math.Cos(B.ang) * B.spd, bvy = (float)Math.Sin(B.ang) * B.spd;
                     // vrel is U.Dist of the two velocity vectors.
-                    float vrel = U.Dist(advA, advBa, bx2, by2);
+                    float vrel = U.Dist(avx, avy, bvx, bvy);
                     if (A.wreck) ov *= 2;
                     if (B.wreck) ov *= 2;
                     if (!A.wreck && CarFree(A, A.x - nx * ov, A.y - ny * ov, A.ang)) { A.x -= nx * ov; A.y -= ny * ov; }
@@ -180,22 +180,22 @@ namespace GasyCity
                     // aiBumps counts deep overlaps, under 80% of the radius sum, between two AI
                     // cars.
                     if (!anyPlayer && A.driver == 1 && B.driver == 1 && dist < (ra + rb) * 0.8f) aiBumps++;
-                    if (vrel > GREN_VZ)
+                    if (vrel > 60f)
                     {
                         if (anyPlayer)
                         {
-                            // Damage is 0.16 of vrel's excess over GREN_VZ, the same to both cars;
+                            // Damage is 0.16 of vrel's excess over 60, the same to both cars;
                             // an excess of 100 gives 16 each. Both speeds then drop to 55%.
-                            float dmg = (vrel - GREN_VZ) * 0.16f;
+                            float dmg = (vrel - 60f) * 0.16f;
                             Damage(A, dmg); Damage(B, dmg);
                             A.spd *= 0.55f; B.spd *= 0.55f;
                             Burst((A.x + B.x) / 2, (A.y + B.y) / 2, U.C(255, 220, 120), 4);
                             if (A == pcar || B == pcar)
-                                if (pcar.type == 4 && vrel > FULL_AT) fallOff = true;
+                                if (pcar.type == 4 && vrel > 95) fallOff = true;
                             // Shake is vrel/40 capped at 7. An AI car the player hits stops dead
                             // and shouts.
                             if (A == pcar || B == pcar) { shake = Math.Min(7f, vrel / 40f); Car other = (A == pcar ? B : A);
-                                if (other.driver == 1) { other.say = "Eeeh ! Adala !"; other.sayT = GREN_FUSE; other.spd = 0; } }
+                                if (other.driver == 1) { other.say = "Eeeh ! Adala !"; other.sayT = 1.6f; other.spd = 0; } }
                         }
                     }
                 }
@@ -351,8 +351,8 @@ namespace GasyCity
                         // The bullet starts from 9 px above the ped, offset 8 px in x and 6 in y
                         // along the aim. The shooter slows to 25 on that frame.
                         Bullet b = new Bullet { x = p.x + (float)Math.Cos(ang) * 8f,
-                            y = p.y - 9f + (float)Math.Sin(ang) * 6f, vx = (float)Math.Cos(ang) * GREN_G,
-                            vy = (float)Math.Sin(ang) * GREN_G, life = 0.6f, dmg = 7f, owner = 1 };
+                            y = p.y - 9f + (float)Math.Sin(ang) * 6f, vx = (float)Math.Cos(ang) * 380f,
+                            vy = (float)Math.Sin(ang) * 380f, life = 0.6f, dmg = 7f, owner = 1 };
                         bullets.Add(b);
                         AddPart(b.x, b.y, 0, 0, 0.06f, U.C(255, 240, 150), 4);
                         spd = 25;
@@ -364,7 +364,7 @@ namespace GasyCity
                 // Flight runs straight away from the player until t ends, then the ped idles for 1
                 // s.
                 p.t -= dt; p.vx = -dx / dist; p.vy = -dy / dist;
-                spd = p.kind == 1 ? 55 : (p.kind == 2 ? 75 : (p.kind == 5 ? DOU_CHEF : (p.kind == 6 ? 80 : (p.kind == 7 ? 40 : 92))));
+                spd = p.kind == 1 ? 55 : (p.kind == 2 ? 75 : (p.kind == 5 ? 60 : (p.kind == 6 ? 80 : (p.kind == 7 ? 40 : 92))));
                 if (p.t <= 0) { p.state = 0; p.t = 1f; }
             }
             else
@@ -375,12 +375,12 @@ namespace GasyCity
                 if (p.kind == 2 && dist < 45) { p.state = 2; p.t = 1.5f; }
                 if (p.t <= 0)
                 {
-                    // Idles 1 to 3 s with chance 35 in VOLA_MIN, else walks 1 to 4 s. d4 uses
+                    // Idles 1 to 3 s with chance 35 in 100, else walks 1 to 4 s. d4 uses
                     // dir's codes: 0 +y, 1 -y, 2 -x, 3 +x.
-                    if (rnd.Next(VOLA_MIN) < 35) { p.state = 0; p.t = 1f + (float)rnd.NextDouble() * 2f; }
+                    if (rnd.Next(100) < 35) { p.state = 0; p.t = 1f + (float)rnd.NextDouble() * 2f; }
                     else { p.state = 1; p.t = 1f + (float)rnd.NextDouble() * 3f; int d4 = rnd.Next(4); p.vx = d4 == 2 ? -1 : (d4 == 3 ? 1 : 0); p.vy = d4 == 1 ? -1 : (d4 == 0 ? 1 : 0); }
                 }
-                if (p.state == 1) spd = p.kind == 1 ? 14 : (p.kind == 2 ? 40 : (p.kind == 5 ? 20 : (p.kind == 6 ? 34 : (p.kind == 7 ? PLOT_W : 30))));
+                if (p.state == 1) spd = p.kind == 1 ? 14 : (p.kind == 2 ? 40 : (p.kind == 5 ? 20 : (p.kind == 6 ? 34 : (p.kind == 7 ? 12 : 30))));
             }
             if (spd > 0)
             {
@@ -436,8 +436,8 @@ namespace GasyCity
                     {
                         p.x = gx; p.y = gy; p.vx = nx; p.vy = ny;
                         if (p.sayT <= 0 && p.kind == 0 && rnd.Next(4) == 0)
-                        { string[] bb = { "Hoy !! Tandremo !", "Wouah ! Fiara !", "Aiiie !" };
-                          p.say = bb[rnd.Next(bb.Length)]; p.sayT = 1.2f; }
+                        { string[] shouts = { "Hoy !! Tandremo !", "Wouah ! Fiara !", "Aiiie !" };
+                          p.say = shouts[rnd.Next(shouts.Length)]; p.sayT = 1.2f; }
                         else if (p.sayT <= 0 && p.kind >= 5 && rnd.Next(5) == 0) { p.say = AnimalSound(p.kind); p.sayT = 1.0f; }
                         p.animT += dt * spd * 0.2f;
                         if (Math.Abs(p.vx) > Math.Abs(p.vy)) p.dir = p.vx < 0 ? 2 : 3; else p.dir = p.vy < 0 ? 1 : 0;
