@@ -52,8 +52,8 @@ namespace GasyCity
             Func<float, float, PointF> P = (tx, ty) => new PointF(ix + tx * k, iy + ty * k);
             Txt(g, "MADAGASIKARA - Nosy Mena   (M pour fermer)", fM, Color.FromArgb(255, 236, 150),
                 dx + dw / 2, dy + 4f * s, 1);
-            Txt(g, "Canal de", fS, Color.FromArgb(70, 130, 200), P(FULL_AT, 150f).X, P(FULL_AT, 150f).Y, 1);
-            Txt(g, "Mozambique", fS, Color.FromArgb(70, 130, 200), P(FULL_AT, 162f).X, P(FULL_AT, 162f).Y, 1);
+            Txt(g, "Canal de", fS, Color.FromArgb(70, 130, 200), P(95, 150f).X, P(95, 150f).Y, 1);
+            Txt(g, "Mozambique", fS, Color.FromArgb(70, 130, 200), P(95, 162f).X, P(95, 162f).Y, 1);
             Txt(g, "OCEAN", fS, Color.FromArgb(70, 130, 200), P(530, 330).X, P(530, 330).Y, 1);
             Txt(g, "INDIEN", fS, Color.FromArgb(70, 130, 200), P(530, 342).X, P(530, 342).Y, 1);
             // Dashed line spanning the full map width at map row 476, with its pen never thinner
@@ -136,17 +136,17 @@ namespace GasyCity
                     int sp2 = nm.IndexOf(" ("); string sub = sp2 > 0 ? nm.Substring(sp2 + 1) : "";
                     if (sp2 > 0) nm = nm.Substring(0, sp2);
                     if (sub.StartsWith("(capitale")) sub = "";
-                    // The label goes on the left for towns passing the ATM_FEE and row 400 test,
+                    // The label goes on the left for towns passing the column 300 and row 400 test,
                     // and always for Ambovombe.
                     L(a.r.X + a.r.Width / 2, a.r.Y + a.r.Height / 2, nm + (sub != "" ? " " + sub : ""), false,
-                        (a.r.X < ATM_FEE && a.r.Y > 400) || nm == "Ambovombe");
+                        (a.r.X < 300 && a.r.Y > 400) || nm == "Ambovombe");
                 }
                 foreach (var a in w.areas)
                 {
                     // Area names lose "Campagne de " and are centred two map units below the
                     // area's bottom edge.
                     PointF q = P(a.r.X + a.r.Width / 2, a.r.Bottom + 2);
-                    using (var tb = new SolidBrush(Color.FromArgb(DOU_CHEF, 110, 40)))
+                    using (var tb = new SolidBrush(Color.FromArgb(60, 110, 40)))
                     {
                         string nm2 = a.name.Replace("Campagne de ", "");
                         SizeF sz = g.MeasureString(nm2, fS);
@@ -154,12 +154,12 @@ namespace GasyCity
                     }
                 }
                 // A negative X means no arena or games spot, so no icon is drawn.
-                if (w.arena.X >= 0) Icon(g, P(w.arena.X, w.arena.Y), "V", Color.Black, Color.FromArgb(250, 200, DOU_CHEF), s);
+                if (w.arena.X >= 0) Icon(g, P(w.arena.X, w.arena.Y), "V", Color.Black, Color.FromArgb(250, 200, 60), s);
                 if (w.games.X >= 0) Icon(g, P(w.games.X, w.games.Y), "J", Color.Black, Color.FromArgb(120, 220, 120), s);
                 // Positions in the finer units are divided by 16 before P, the same conversion
                 // used below for hosp, pol, ships, signs, ATMs and the player, so all of them
                 // share one screen mapping.
-                GoldMinimap((wx, wy) => P(wx / 16f, wy / 16f), g, s * GREN_FUSE);
+                GoldMinimap((wx, wy) => P(wx / 16f, wy / 16f), g, s * 1.6f);
                 string[] gw = { "Tsingy de Bemaraha", "Massif de l'Isalo", "Nosy Be", "Ankarana" };
                 PointF[] gp = { World.Tsingy, World.Isalo, World.NosyBe, World.Ankarana };
                 for (int i = 0; i < gw.Length; i++)
@@ -168,7 +168,7 @@ namespace GasyCity
                     // square is placed 9*s below the top of the text.
                     PointF q = P(gp[i].X, gp[i].Y + (i == 2 ? -18 : -4));
                     g.FillRectangle(Brushes.Black, q.X - 1.5f * s, q.Y + 9f * s, 3 * s, 3 * s);
-                    using (var tb = new SolidBrush(Color.FromArgb(40, VOLA_MIN, 40)))
+                    using (var tb = new SolidBrush(Color.FromArgb(40, 100, 40)))
                     {
                         SizeF sz = g.MeasureString(gw[i], fS);
                         g.DrawString(gw[i], fS, tb, q.X - sz.Width / 2, q.Y);
@@ -190,7 +190,7 @@ namespace GasyCity
                     Icon(g, P(w.materB.X + 7, w.materB.Y + 7), "R", Color.Black, Color.FromArgb(250, 200, 40), s);
                     Icon(g, P(w.stadeB.X + 7, w.stadeB.Y + 7), "F", Color.White, Color.FromArgb(40, 150, 70), s);
                     foreach (var pp in w.posts)
-                        Icon(g, P(pp.X, pp.Y), "$", Color.White, Color.FromArgb(40, 120, DOU_CHEF), s);
+                        Icon(g, P(pp.X, pp.Y), "$", Color.White, Color.FromArgb(40, 120, 60), s);
                     Icon(g, P(w.homeB.X + w.homeB.Width / 2, w.homeB.Y + w.homeB.Height / 2), "M", Color.Black, Color.FromArgb(120, 230, 120), s);
                     PointF hm = P(w.homeB.X + w.homeB.Width / 2, w.homeB.Bottom + 1);
                     Txt(g, "Ampitatafika", fS, Color.FromArgb(170, 255, 170), hm.X, hm.Y, 1);
@@ -204,7 +204,7 @@ namespace GasyCity
                             int mn2;
                             PointF pos = ShipPos(sh, out mn2);
                             PointF mp2 = P(pos.X / 16f, pos.Y / 16f);
-                            using (var br = new SolidBrush(sh.station >= 0 || sh.g == 5 ? Color.FromArgb(230, PVP_DROP_PCT, PVP_DROP_PCT) : Color.FromArgb(250, 160, 40)))
+                            using (var br = new SolidBrush(sh.station >= 0 || sh.g == 5 ? Color.FromArgb(230, 50, 50) : Color.FromArgb(250, 160, 40)))
                                 g.FillRectangle(br, mp2.X - 2.5f * s, mp2.Y - 2f * s, 5 * s, 4 * s);
                             g.DrawRectangle(Pens.Black, mp2.X - 2.5f * s, mp2.Y - 2f * s, 5 * s, 4 * s);
                         }
@@ -217,9 +217,9 @@ namespace GasyCity
                     foreach (var sg in w.stationSigns)
                         Icon(g, P(sg.X / 16f, sg.Y / 16f), "S", Color.White, Color.FromArgb(210, 40, 40), s);
                     foreach (var pq in w.posts)
-                        Icon(g, P(pq.X, pq.Y), "$", Color.White, Color.FromArgb(40, 120, DOU_CHEF), s);
+                        Icon(g, P(pq.X, pq.Y), "$", Color.White, Color.FromArgb(40, 120, 60), s);
                     Icon(g, P(w.terminal.X + 10, w.terminal.Y + 2), "I", Color.White, Color.FromArgb(40, 140, 200), s);
-                    PointF iv = P(w.terminal.X + 10, w.terminal.Y - PLOT_W);
+                    PointF iv = P(w.terminal.X + 10, w.terminal.Y - 12);
                     Txt(g, "Aeroport Ivato", fS, Color.White, iv.X, iv.Y, 1);
                     // When mState is above zero, a gold dot marks mX, mY. When delOn is set, an
                     // outlined gold dot marks delX, delY.
@@ -246,7 +246,7 @@ namespace GasyCity
                     // yields gets an X. If it yields none, nothing is drawn.
                     foreach (var tk in TankSpots())
                     {
-                        Icon(g, P(tk.X / 16f, tk.Y / 16f), "X", Color.White, Color.FromArgb(80, 96, PVP_DROP_PCT), s);
+                        Icon(g, P(tk.X / 16f, tk.Y / 16f), "X", Color.White, Color.FromArgb(80, 96, 50), s);
                         break;
                     }
                 }

@@ -28,20 +28,20 @@ namespace GasyCity
             switch (p.job)
             {
                 // The resale price of a rice sack is computed as (int)(Price(0,0) * 0.7 / 50),
-                // with the fraction dropped, and then multiplied by PVP_DROP_PCT. For example, a
-                // Price of 1000 gives 700 / 50 = 14, so the entry costs 14 * PVP_DROP_PCT. The
+                // with the fraction dropped, and then multiplied by 50. For example, a
+                // Price of 1000 gives 700 / 50 = 14, so the entry costs 14 * 50. The
                 // sack is only offered while cargo slot 0 holds fewer than 99.
-                case 0: list.Add(new ShopItem("Acheter 3 oeufs (atody)", 900, () => AddItem(TANK, 3))); list.Add(new ShopItem("Acheter des mangues", 600, () => AddItem(0, 3))); list.Add(new ShopItem("L'aider aux rizieres (1 h, +3 000 Ar)" + JobLeft(p), 0, () => Work("rice_field", 60, 3000, 14f, 14f, "Dona Rizo : \"Misaotra {0} ! Voila +{1} Ar pour ta peine.\""))); if (cargo[0] < 99) list.Add(new ShopItem("Acheter 1 sac de riz (a revendre)", (int)(Price(0, 0) * 0.7f / 50) * PVP_DROP_PCT, () => BuyCargo(0))); break;
+                case 0: list.Add(new ShopItem("Acheter 3 oeufs (atody)", 900, () => AddItem(11, 3))); list.Add(new ShopItem("Acheter des mangues", 600, () => AddItem(0, 3))); list.Add(new ShopItem("L'aider aux rizieres (1 h, +3 000 Ar)" + JobLeft(p), 0, () => Work("rice_field", 60, 3000, 14f, 14f, "Dona Rizo : \"Misaotra {0} ! Voila +{1} Ar pour ta peine.\""))); if (cargo[0] < 99) list.Add(new ShopItem("Acheter 1 sac de riz (a revendre)", (int)(Price(0, 0) * 0.7f / 50) * 50, () => BuyCargo(0))); break;
                 // The zebu quarter uses the same truncating formula as the rice sack, but on
                 // Price(3, 2) and with a factor of 0.8.
-                case 1: list.Add(new ShopItem("Acheter de la viande de zebu", 7000, () => AddItem(12, 1))); list.Add(new ShopItem("Garder ses zebus (1 h, +3 500 Ar)" + JobLeft(p), 0, () => Work("cattle_pen", 60, 3500, 14f, 16f, "Tonton Bongo : \"Veloma {0} ! Voila +{1} Ar.\""))); list.Add(new ShopItem("Acheter 1 quartier de zebu (a revendre)", (int)(Price(3, 2) * 0.8f / 50) * PVP_DROP_PCT, () => BuyCargo(2))); break;
-                case 2: list.Add(new ShopItem("Acheter 1 caisse de poisson (a revendre)", (int)(Price(2, 1) * 0.75f / 50) * PVP_DROP_PCT, () => BuyCargo(1))); list.Add(new ShopItem("Acheter un poisson grille (manger)", 1500, () => Eat(30, 0, "Trondro natono... delicieux !"))); list.Add(new ShopItem("Partir a la peche avec lui (1 h)" + JobLeft(p), 0, () => OddJob(p, 60, 4000, 7, 12, "Tonton Vato : \"Arahaba, pecheur. Voici +{1} Ar de poisson fume.\""))); break;
+                case 1: list.Add(new ShopItem("Acheter de la viande de zebu", 7000, () => AddItem(12, 1))); list.Add(new ShopItem("Garder ses zebus (1 h, +3 500 Ar)" + JobLeft(p), 0, () => Work("cattle_pen", 60, 3500, 14f, 16f, "Tonton Bongo : \"Veloma {0} ! Voila +{1} Ar.\""))); list.Add(new ShopItem("Acheter 1 quartier de zebu (a revendre)", (int)(Price(3, 2) * 0.8f / 50) * 50, () => BuyCargo(2))); break;
+                case 2: list.Add(new ShopItem("Acheter 1 caisse de poisson (a revendre)", (int)(Price(2, 1) * 0.75f / 50) * 50, () => BuyCargo(1))); list.Add(new ShopItem("Acheter un poisson grille (manger)", 1500, () => Eat(30, 0, "Trondro natono... delicieux !"))); list.Add(new ShopItem("Partir a la peche avec lui (1 h)" + JobLeft(p), 0, () => OddJob(p, 60, 4000, 7, 12, "Tonton Vato : \"Arahaba, pecheur. Voici +{1} Ar de poisson fume.\""))); break;
                 case 3: case 15:
                     list.Add(new ShopItem("Rano (eau)", 500, () => AddItem(3, 1)));
-                    list.Add(new ShopItem("Mofo gasy", ATM_FEE, () => AddItem(2, 1)));
+                    list.Add(new ShopItem("Mofo gasy", 300, () => AddItem(2, 1)));
                     list.Add(new ShopItem("Koba ravina", 800, () => AddItem(7, 1)));
                     list.Add(new ShopItem("Soda", 1200, () => AddItem(5, 1)));
-                    if (inv[0] > 0) list.Add(new ShopItem("Lui vendre une mangue (+300 Ar)", 0, () => { inv[0]--; money += ATM_FEE; return false; }));
+                    if (inv[0] > 0) list.Add(new ShopItem("Lui vendre une mangue (+300 Ar)", 0, () => { inv[0]--; money += 300; return false; }));
                     break;
                 case 4:
                     // The fine grows with the wanted level. At 2 stars it costs 16 000 Ar and
@@ -89,7 +89,7 @@ namespace GasyCity
                     break;
                 case 9: list.Add(new ShopItem("Apprendre un mot de malgache", 0, () => { Say("\"Veloma = au revoir. Salama tsara = bonjour. Azafady = pardon/merci. Anona aho = je suis la par hasard. Maninona? = comment ca va ? Tsara aho = je vais bien. Misaotra = merci.\" (et sur la route : \"Mandeha! Mandehana ny fiara! Arosoa aty!\")", Color.White); return false; })); list.Add(new ShopItem("Faire un don pour l'ecole", 2000, () => Work("school_main", 10, 0, 2, 2, "{0} sourit. Un mot de plus pour tes compas. (-{1} Ar)"))); break;
                 case 10: list.Add(new ShopItem("Lui offrir un kafe", 500, () => Work("cafe", 15, 0, 2, 2, "{0} sourit et boit tranquillement. Merci pour le kafe."))); list.Add(new ShopItem("Payer des cours particuliers (travail mieux paye)", 0, () => Work("school_annex", 30, 0, 2, 3, "{0} explique patiemment pendant une demi-heure. (-{1} Ar)"))); break;
-                case 11: list.Add(new ShopItem("Visite guidee : indice sur un tresor cache", DELIVERY_PAY, () => { string hint = TreasureHint(); hunger = Math.Min(100, hunger + 2); thirst = Math.Min(100, thirst + 2); Say("Le guide te parleept: \"" + hint + "\" (-" + Fmt(DELIVERY_PAY) + " Ar)", Color.Gold); Money(-DELIVERY_PAY); return false; })); list.Add(new ShopItem("Parler des parcs nationaux", 0, () => { Say("\"L'Isalo est a l'exterieur de la ville. Encore plus beau : l'Andringitra ! Il y a des lemuriens.\"", Color.White); return false; })); break;
+                case 11: list.Add(new ShopItem("Visite guidee : indice sur un tresor cache", 5000, () => { string hint = TreasureHint(); hunger = Math.Min(100, hunger + 2); thirst = Math.Min(100, thirst + 2); Say("Le guide te parleept: \"" + hint + "\" (-" + Fmt(5000) + " Ar)", Color.Gold); Money(-5000); return false; })); list.Add(new ShopItem("Parler des parcs nationaux", 0, () => { Say("\"L'Isalo est a l'exterieur de la ville. Encore plus beau : l'Andringitra ! Il y a des lemuriens.\"", Color.White); return false; })); break;
                 // The offer to sell the whole cargo is added only while at least one unit is
                 // carried. SellAllCargo does the selling.
                 case 12: list.Add(new ShopItem("Decharger un bateau avec lui (1 h, +4 000 Ar)" + JobLeft(p), 0, () => Work("port_dock", 60, 4000, 12, 16, "{0} sourit : \"Misaotra be ! Dors tranquille.\" (+{1} Ar)"))); if (CargoCount() > 0) list.Add(new ShopItem("Lui vendre toute ta cargaison (au prix du port)", 0, () => { SellAllCargo(); return false; })); break;
@@ -321,10 +321,10 @@ namespace GasyCity
             // The door point is the horizontal centre of the building and 6 px below its bottom
             // edge. The building's rectangle is in tiles, so it is scaled by 16.
             foreach (var b in blds) { float hx = (b.r.X + b.r.Width / 2f) * 16, hy = (b.r.Bottom * 16 + 4) + 2; float d = U.Dist(hx, hy, p.x, p.y); if (d < best) { best = d; home = b; } }
-            // The ped is removed when there is no building, when it is within DROP_KEEP of the
+            // The ped is removed when there is no building, when it is within 10 of the
             // door, when it has walked for more than 14 seconds, or when the nearest door is
-            // farther than FOLLOW_IN.
-            if (home == null || best < DROP_KEEP || p.t > 14 || best > FOLLOW_IN) { peds.Remove(p); return true; }   // home reached / walked too long / too far away: removed
+            // farther than 900.
+            if (home == null || best < 10f || p.t > 14 || best > 900f) { peds.Remove(p); return true; }   // home reached / walked too long / too far away: removed
             // Adding 0.001 to the distance keeps the division from ever being by zero. The walking
             // speed is 48 px per second.
             float tx = (home.r.X + home.r.Width / 2f) * 16, ty = (home.r.Bottom * 16 + 4) + 2, dx = tx - p.x, dy = ty - p.y, d2 = (float)Math.Sqrt(dx * dx + dy * dy) + 0.001f, sp = 48f;
@@ -354,8 +354,8 @@ namespace GasyCity
             // The cap is 6 when the player's tile is in town and 2 outside.
             int target = w.InTown(qx, qy) ? 6 : 2;                    // more in town than out in the open; none while inside a building
             // Nothing spawns once the cap is reached, on the title screen, or while the player is
-            // inside a building. Otherwise a spawn happens only when rnd.Next(DOU_INSP) returns 0.
-            if (squad >= target || title || inside != null || rnd.Next(DOU_INSP) != 0) return;
+            // inside a building. Otherwise a spawn happens only when rnd.Next(25) returns 0.
+            if (squad >= target || title || inside != null || rnd.Next(25) != 0) return;
             for (int tries = 0; tries < 10; tries++)
             {
                 // The spawn point is picked in a random direction at a distance of 240 to 400 px.

@@ -15,9 +15,9 @@ using System.Windows.Forms;
 namespace GasyCity {
 partial class Game {
 void EconTick(float dt){
-    // h scales every rate below by dt/GREN_VZ, so production, consumption and harvest growth all
+    // h scales every rate below by dt/60, so production, consumption and harvest growth all
     // advance at the same pace.
-    float h=dt/GREN_VZ;
+    float h=dt/60f;
     // production / consommation partout dans le pays
     for(int t=0;t<13;t++) for(int gd=0;gd<6;gd++){
         float d=TW.Prod[t,gd]*ProdMul(t,gd)-TW.Cons[t,gd]*ConsMul(t,gd);
@@ -25,9 +25,9 @@ void EconTick(float dt){
         // 220 whatever the production minus consumption is.
         stock[t,gd]=U.Cl(stock[t,gd]+d*h,0,220);
     }
-    // Harvest grows by fields*2.5*h but is capped at fields*PVP_DROP_PCT; with no fields the
+    // Harvest grows by fields*2.5*h but is capped at fields*50; with no fields the
     // harvest is left untouched.
-    if(fields>0) harvest=Math.Min(fields*PVP_DROP_PCT, harvest+fields*2.5f*h);
+    if(fields>0) harvest=Math.Min(fields*50, harvest+fields*2.5f*h);
     CheckContract();
     // Iterates backwards so that RemoveAt on an arrived ship does not shift the ships still to be
     // visited.
@@ -104,9 +104,9 @@ void MicroTrade(){
     // When both names come out the same, the second party becomes a neighbour so no one trades
     // with themselves.
     if(a==b) b="un voisin";
-    // The price is truncated to whole hundreds before being multiplied by VOLA_MIN: a price of
-    // 1250 gives 12*VOLA_MIN.
-    int ari = (int)(Price(town,good)/100f)*VOLA_MIN;
+    // The price is truncated to whole hundreds before being multiplied by 100: a price of
+    // 1250 gives 12*100.
+    int ari = (int)(Price(town,good)/100f)*100;
     string verb = new string[]{" achete "," echange "," vend "}[rnd.Next(3)];
     if(verb==" echange ")
         Log(a+" echange "+qty+" "+GD.Short[good]+" contre du riz avec "+b+" ("+TW.Short[town]+")");
@@ -344,7 +344,7 @@ public string TestHeliFuel(){
     var tr=new Car{type=5,x=pad.X,y=pad.Y,hp=100,fuel=20}; cars.Add(tr);
     // money is set high so the cost never blocks the refill, and m0 keeps it so the amount paid
     // can be reported.
-    px=pad.X+20; py=pad.Y+DROP_KEEP; money=1000000; int m0=money;
+    px=pad.X+20; py=pad.Y+10f; money=1000000; int m0=money;
     // reservoirs des helicos a 20
     foreach(var c2 in cars) if(c2.type==5) c2.fuel=20;
     // Simulates a single E press by setting the hit flag around the call and clearing it
@@ -373,9 +373,9 @@ void EconDrawables(){
 }
 void EconSigns(){
     foreach(var pt in w.posts){
-        // Post coordinates are multiplied by QF_DOCKER, with 8 added on x, before the visibility
+        // Post coordinates are multiplied by 16, with 8 added on x, before the visibility
         // test.
-        int cx=pt.X*QF_DOCKER+8, cy=pt.Y*QF_DOCKER;
+        int cx=pt.X*16+8, cy=pt.Y*16;
         if(cx<ox-40||cx>ox+480+40||cy<oy-20||cy>oy+270+20)continue;
         Sign(cx-19-ox, cy-11-oy, "GROSSISTE", U.C(40,90,50), U.C(255,240,150));
     }
@@ -393,7 +393,7 @@ string PriceShout(){
     // Only the first four goods are announced, always with town 0's price, truncated to hundreds
     // like MicroTrade's price.
     int g=rnd.Next(4);
-    return GD.Short[g]+" : "+Fmt((int)(Price(0,g)/100f)*VOLA_MIN)+" Ar ny "+GD.Unit[g]+" !";
+    return GD.Short[g]+" : "+Fmt((int)(Price(0,g)/100f)*100)+" Ar ny "+GD.Unit[g]+" !";
 }
 string PriceRemark(){
     int g=rnd.Next(4);
@@ -406,24 +406,24 @@ string PriceRemark(){
 }
 // ---- page Prix + Convois ----
 void TabEconomy(Graphics g,float s,float x,float y,float pw,float ph){
-    float left=x+DROP_KEEP*s, top=y+DROP_KEEP*s;
+    float left=x+10f*s, top=y+10f*s;
     // The column width is capped at 38*s and also fits 14 columns, 13 towns plus the player's own,
     // after the label column.
     float colW=54*s; float cw=Math.Min(38*s, (pw-20*s-colW)/14f);
     DText(g,"PRIX (Ar)",fS, Color.FromArgb(200,20,40), left, top);
-    for(int t=0;t<13;t++) DText(g,TW.Tiny[t],fS, Color.FromArgb(DOU_CHEF,DOU_CHEF,70), left+colW+t*cw, top);
-    DText(g,"Toi",fS, Color.FromArgb(DOU_CHEF,DOU_CHEF,70), left+colW+13*cw, top);
+    for(int t=0;t<13;t++) DText(g,TW.Tiny[t],fS, Color.FromArgb(60,60,70), left+colW+t*cw, top);
+    DText(g,"Toi",fS, Color.FromArgb(60,60,70), left+colW+13*cw, top);
     for(int gd=0; gd<6; gd++){
-        float yy=top+(gd+1)*TANK*s;
+        float yy=top+(gd+1)*11*s;
         using(var b=new SolidBrush(GD.Col[gd])) g.FillRectangle(b, left, yy+2*s, 5*s, 5*s);
         DText(g,GD.Short[gd],fS, Color.FromArgb(30,30,36), left+8*s, yy);
         for(int t=0;t<13;t++){
             float p=Price(t,gd), r=p/GD.Base[gd];
             // vert = pas cher / rouge = cher
-            Color c=(r>1.25f)? Color.FromArgb(200,30,40) : (r<0.8f)? Color.FromArgb(30,140,60) : Color.FromArgb(PVP_DROP_PCT,PVP_DROP_PCT,DOU_CHEF);
+            Color c=(r>1.25f)? Color.FromArgb(200,30,40) : (r<0.8f)? Color.FromArgb(30,140,60) : Color.FromArgb(50,50,60);
             // Shows -- when stock is below 1; a price of 10000 or more is shown in thousands
             // (12345 gives 12k).
-            string v = stock[t,gd]<1? "--" : (p>=10000? ((int)(p/1000))+"k" : Fmt((int)(p/50)*PVP_DROP_PCT));
+            string v = stock[t,gd]<1? "--" : (p>=10000? ((int)(p/1000))+"k" : Fmt((int)(p/50)*50));
             DText(g,v,fS, c, left+colW+t*cw, yy);
         }
         DText(g,cargo[gd]>0? "x"+cargo[gd] : "-",fS, Color.FromArgb(30,30,36), left+colW+13*cw, yy);
@@ -446,11 +446,11 @@ void TabEconomy(Graphics g,float s,float x,float y,float pw,float ph){
         float pct=100f*(1- sh.left/sh.total);
         // A ship with a station target shows station instead of a town name.
         DText(g,sh.q+" "+GD.Short[sh.g]+"  "+TW.Short[sh.from]+" > "+(sh.station>=0?"station":TW.Short[sh.to]),fS, Color.FromArgb(40,40,50), left, yy);
-        SmallBar(g,left+150*s,yy+2*s,40*s,5*s, pct, Color.FromArgb(DOU_CHEF,150,240));
+        SmallBar(g,left+150*s,yy+2*s,40*s,5*s, pct, Color.FromArgb(60,150,240));
         row++;
     }
     // Only the first four convoys are listed.
-    if(ships.Count==0) DText(g,"(aucun)",fS, Color.DimGray, left, cyy+DROP_KEEP*s);
+    if(ships.Count==0) DText(g,"(aucun)",fS, Color.DimGray, left, cyy+10f*s);
     // activite de la journee
     float lx=x+pw/2+14*s;
     DText(g,"ACTIVITE (les gens echangent)",fS, Color.FromArgb(200,20,40), lx, cyy);
@@ -458,7 +458,7 @@ void TabEconomy(Graphics g,float s,float x,float y,float pw,float ph){
         // Log lines longer than 46 characters are cut to 45 followed by an ellipsis, and only the
         // first five entries are shown.
         string ln=econLog[i]; if(ln.Length>46) ln=ln.Substring(0,45)+"...";
-        DText(g,ln,fS, Color.FromArgb(PVP_DROP_PCT,PVP_DROP_PCT,DOU_CHEF), lx, cyy+(i+1)*10*s);
+        DText(g,ln,fS, Color.FromArgb(50,50,60), lx, cyy+(i+1)*10*s);
     }
 }
 

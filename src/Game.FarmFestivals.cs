@@ -209,9 +209,9 @@ namespace GasyCity
                     }
                 sb.Append(w.pens[e].name + "=" + n + " (hors enclos " + out_ + ")  ");
             }
-            int cars = 0;
-            foreach (Car c in this.cars) if (c.type == 6) cars++;
-            sb.Append("bateaux=" + cars + " pts=" + w.boats.Count + " quais=" + w.docks.Count);
+            int boats = 0;
+            foreach (Car c in this.cars) if (c.type == 6) boats++;
+            sb.Append("bateaux=" + boats + " pts=" + w.boats.Count + " quais=" + w.docks.Count);
             foreach (Point q in w.docks) sb.Append(" [" + q.X + "," + q.Y + "]");
             foreach (PointF b in w.boats)
             {
@@ -389,7 +389,7 @@ namespace GasyCity
                 {
                     Point dest = onNosyBe ? w.docks[0] : w.docks[1];
                     items.Add(new ShopItem(onNosyBe ? "Retour vers Ankify (la grande terre)" : "Traversee vers Nosy Be (45 min)",
-                        DELIVERY_PAY, delegate
+                        5000, delegate
                     {
                         // Travel takes 45 minutes; messages are cleared only when it succeeds, and
                         // its result is passed back to the shop.

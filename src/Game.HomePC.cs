@@ -26,7 +26,7 @@ namespace GasyCity {
       // About one step in 220 brings a market event, and its shock adds to the trend for this step
       // only.
       if (rnd.Next(220) == 0) {
-        bool good = rnd.Next(VOLA_MIN) < 52;
+        bool good = rnd.Next(100) < 52;
         // The shock size is uniform between 3% and 11%, signed by the news direction. For example,
         // NextDouble 0.5 gives 0.07, shown as +7.0 or -7.0.
         double shock = (0.03 + rnd.NextDouble() * 0.08) * (good ? 1 : -1);
@@ -218,7 +218,7 @@ namespace GasyCity {
       using (SolidBrush fond = new SolidBrush(Color.FromArgb(170, 0, 0, 0))) g.FillRectangle(fond, dx, dy, dw, dh);
       float w = 450 * s, h = 232 * s, x0 = dx + (dw - w) / 2, y0 = dy + (dh - h) / 2;
       using (SolidBrush cadre = new SolidBrush(Color.FromArgb(40, 40, 46))) g.FillRectangle(cadre, x0 - 6 * s, y0 - 22 * s, w + 12 * s, h + 30 * s);
-      using (SolidBrush ecran = new SolidBrush(Color.FromArgb(NAME_MAX, 20, 34))) g.FillRectangle(ecran, x0, y0, w, h);
+      using (SolidBrush ecran = new SolidBrush(Color.FromArgb(14, 20, 34))) g.FillRectangle(ecran, x0, y0, w, h);
       using (SolidBrush barre = new SolidBrush(Color.FromArgb(30, 60, 120))) g.FillRectangle(barre, x0, y0 - 16 * s, w, 14 * s);
       DText(g, "GasyOS  -  Ordinateur de ta maison", fS, Color.White, x0 + 4 * s, y0 - 14 * s);
       DText(g, DateStr() + "  " + Clock(), fS, Color.White, x0 + w - 130 * s, y0 - 14 * s);
@@ -238,7 +238,7 @@ namespace GasyCity {
           DText(g, nl, fS, titre ? Color.FromArgb(255, 200, 80) : Color.FromArgb(210, 220, 235), x0 + 8 * s, ty2);
           // Lines sit 9.2 units apart, and drawing stops once the next line passes the bottom
           // margin, so extra news is cut off.
-          ty2 += 9.2f * s; if (ty2 > y0 + h - DROP_KEEP * s) break;
+          ty2 += 9.2f * s; if (ty2 > y0 + h - 10f * s) break;
         }
       } else {
         double profit = tradeBal - tradeIn;
@@ -257,10 +257,10 @@ namespace GasyCity {
         DText(g, "Min. 100 000 Ar  -  retrait a tout moment", fS, Color.FromArgb(150, 160, 180), x0 + 8 * s, ty2 + 132 * s);
         string[] descr = { "Prudent : suit 40% du marche, peu de risque.", "Equilibre : suit le marche (GASY-20).",
           "Agressif : levier x2.4, gros gains... ou grosses pertes !" };
-        DText(g, descr[tradeRisk], fS, Color.FromArgb(240, 200, VOLA_MIN), x0 + 8 * s, ty2 + 142 * s);
+        DText(g, descr[tradeRisk], fS, Color.FromArgb(240, 200, 100), x0 + 8 * s, ty2 + 142 * s);
         // The chart fills the right part of the panel, starting 196 units in.
         float gx = x0 + 196 * s, gy = ty2, gw = w - 204 * s, gh = h - 40 * s;
-        using (SolidBrush gf = new SolidBrush(Color.FromArgb(8, PLOT_W, 22))) g.FillRectangle(gf, gx, gy, gw, gh);
+        using (SolidBrush gf = new SolidBrush(Color.FromArgb(8, 12, 22))) g.FillRectangle(gf, gx, gy, gw, gh);
         using (Pen gp = new Pen(Color.FromArgb(40, 60, 90), 1f))
           for (int i = 1; i < 4; i++) g.DrawLine(gp, gx, gy + gh * i / 4, gx + gw, gy + gh * i / 4);
         bool pf = tradeBal > 0;
@@ -272,7 +272,7 @@ namespace GasyCity {
         DText(g, pf ? "Ton portefeuille (" + Var(h2) + ")" : "Indice GASY-20", fS, Color.FromArgb(200, 210, 230), gx + 4 * s, gy + 3 * s);
         if (h2.Count >= 2) {
           float vmin = float.MaxValue, vmax = float.MinValue;
-          foreach (float v in h2) { float fv = (float)v; vmin = Math.Min(vmin, fv); vmax = Math.Max(vmax, fv); }
+          foreach (float v in h2) { float fv = v; vmin = Math.Min(vmin, fv); vmax = Math.Max(vmax, fv); }
           // A flat series is widened by one on each side, so the scaling below never divides by
           // zero and the line sits mid-chart.
           if (vmax - vmin < 0.001f) { vmax += 1; vmin -= 1; }
@@ -298,9 +298,9 @@ namespace GasyCity {
     private void Txt(Graphics g, string s, Font f, Color c, float x, float y, int align = 0) {
       // Draws text at real scale from a cached outlined bitmap. An empty string draws nothing.
       if (string.IsNullOrEmpty(s)) return;
-      // Alpha below 250 is rounded down to a multiple of 32, with QF_DOCKER as the floor, so
+      // Alpha below 250 is rounded down to a multiple of 32, with 16 as the floor, so
       // fading text reuses a few cache entries instead of one per alpha value.
-      if (c.A < 250) c = Color.FromArgb(Math.Max(QF_DOCKER, Math.Min(255, (c.A + QF_DOCKER) / 32 * 32)), c.R, c.G, c.B);
+      if (c.A < 250) c = Color.FromArgb(Math.Max(16, Math.Min(255, (c.A + 16) / 32 * 32)), c.R, c.G, c.B);
       // The key joins the text, font name, size to two decimals, style and final colour, separated
       // by \x01.
       string key = s + "\x01" + f.Name + f.Size.ToString("0.00") + (int)f.Style + "\x01" + c.ToArgb();
@@ -311,12 +311,12 @@ namespace GasyCity {
         SizeF sz = g.MeasureString(s, f);
         // The outline offset o grows with font size but is at least one pixel, and the bitmap is
         // padded by 2o + 2 each way.
-        float o = Math.Max(1, f.Size / DROP_KEEP);
+        float o = Math.Max(1, f.Size / 10f);
         int bw = (int)Math.Ceiling(sz.Width + o * 2 + 2), bh = (int)Math.Ceiling(sz.Height + o * 2 + 2);
         Bitmap bmp = new Bitmap(Math.Max(1, bw), Math.Max(1, bh), PixelFormat.Format32bppPArgb);
         using (Graphics gb = Graphics.FromImage(bmp)) {
           gb.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-          using (SolidBrush crayon = new SolidBrush(Color.FromArgb(220, 10, 10, PLOT_W))) {
+          using (SolidBrush crayon = new SolidBrush(Color.FromArgb(220, 10, 10, 12))) {
             // The dark brush is drawn at offsets around the centre (o, o), and the text colour
             // goes on top at that centre.
             gb.DrawString(s, f, crayon, 0, o); gb.DrawString(s, f, crayon, o * 2, o);
@@ -421,8 +421,8 @@ namespace GasyCity {
             // Copying into d gives each lambda its own destination. The distance is a straight
             // line from the player, truncated to whole tiles.
             Dest d = dd; int tiles = (int)(U.Dist(d.p.X, d.p.Y, px, py) / 16);
-            // Destinations closer than PLOT_W tiles are skipped.
-            if (tiles < PLOT_W) continue; // quasiment sur place
+            // Destinations closer than 12 tiles are skipped.
+            if (tiles < 12) continue; // quasiment sur place
             int price = RidePrice(tiles);
             // The price is computed when the menu is built, and the lambda captures it.
             L.Add(new ShopItem("  " + d.name, price, () => { shop = null; return CallTaxi(d.name, d.p, price); }));
@@ -433,9 +433,9 @@ namespace GasyCity {
       });
     }
     private static int RidePrice(int tiles) {
-      // Starts from 1500 plus PLOT_W per tile and rounds down to a multiple of VOLA_MIN using
+      // Starts from 1500 plus 12 per tile and rounds down to a multiple of 100 using
       // integer division, with a floor of 2000.
-      return Math.Max(2000, (1500 + tiles * PLOT_W) / VOLA_MIN * VOLA_MIN);
+      return Math.Max(2000, (1500 + tiles * 12) / 100 * 100);
     }
     private int NearestNode(float x, float y) {
       // Nodes with no neighbours are skipped, and -1 comes back when no node qualifies.

@@ -107,7 +107,7 @@ namespace GasyCity
             if (jetSpr != null) return;
             int steel = U.C(150, 156, 168), dk = U.C(64, 68, 80), hi = U.C(214, 220, 230), red = U.C(205, 45, 35);
             // deux réservoirs (vue de dos ou de face)
-            Sprite s0 = new Sprite(10, TANK);
+            Sprite s0 = new Sprite(10, 11);
             s0.Rect(0, 1, 4, 9, steel); s0.Rect(6, 1, 4, 9, steel);
             s0.Rect(0, 1, 1, 9, hi); s0.Rect(6, 1, 1, 9, hi);
             s0.Rect(3, 1, 1, 9, dk); s0.Rect(9, 1, 1, 9, dk);
@@ -116,7 +116,7 @@ namespace GasyCity
             s0.Rect(0, 5, 4, 1, red); s0.Rect(6, 5, 4, 1, red);
             s0.Rect(1, 10, 2, 1, dk); s0.Rect(7, 10, 2, 1, dk);
             // vue de profil : un seul bloc
-            Sprite s1 = new Sprite(5, TANK);
+            Sprite s1 = new Sprite(5, 11);
             s1.Rect(0, 1, 5, 9, steel);
             s1.Rect(0, 1, 1, 9, hi); s1.Rect(4, 1, 1, 9, dk);
             s1.Rect(0, 0, 5, 1, dk);
@@ -177,7 +177,7 @@ namespace GasyCity
             {
                 // Flames start at the bottom of the tank sprite, and particles spawn at the flame
                 // tip fy.
-                int by = dyv + TANK;
+                int by = dyv + 11;
                 Add(sortY + (up ? 0.04f : -0.06f), fl, (int)b - 1 - ox, by - oy, false, 1f);
                 float fy = by + fl.H;
                 // rnd.Next(1) is always 0, so a moving jetpack emits a spark from each nozzle
@@ -367,15 +367,15 @@ namespace GasyCity
             // The draw happens only once, in the frame where the leader first reaches 0.8.
             if (zFated < 0 && lead >= 0.8f)
             {   // les encouragements utilisés augmentent la chance de ton zebu
-                float[] fw = new float[4]; float tw = 0;
+                float[] weight = new float[4]; float tw = 0;
                 // Each boost used adds 9 percent to the chosen zebu's weight, up to 1.27 times
                 // after all three. With equal ZChance values, that makes 1.27 out of 4.27, about
                 // 30 percent instead of 25.
-                for (int i = 0; i < 4; i++) { fw[i] = ZChance[i] * (i == mgSel ? 1f + 0.09f * (3 - zBoosts) : 1f); tw += fw[i]; }
+                for (int i = 0; i < 4; i++) { weight[i] = ZChance[i] * (i == mgSel ? 1f + 0.09f * (3 - zBoosts) : 1f); tw += weight[i]; }
                 // This is a weighted draw. zFated starts at 3 so that rounding, which can leave r
                 // just above 0 after the loop, still picks the last zebu.
                 float r = (float)rnd.NextDouble() * tw; zFated = 3;
-                for (int i = 0; i < 4; i++) { r -= fw[i]; if (r <= 0) { zFated = i; break; } }
+                for (int i = 0; i < 4; i++) { r -= weight[i]; if (r <= 0) { zFated = i; break; } }
             }
             for (int i = 0; i < 4; i++)
             {
@@ -499,11 +499,11 @@ namespace GasyCity
                 DText(g, ZName[i] + " x" + ZOdds[i], fS, i == mgSel ? Color.Gold : Color.White, x + 6 * s, ly + 8 * s);
                 // During the choice phase every zebu is shown at the start. zx is capped at 1, so
                 // overshooting racers stay at the line.
-                float px = mgPhase == 0 ? 0 : Math.Min(1f, zx[i]);
+                float prog = mgPhase == 0 ? 0 : Math.Min(1f, zx[i]);
                 // The bob only applies while racing, and the lane index offsets its phase.
                 float bob = mgPhase == 1 ? (float)Math.Abs(Math.Sin(gt * 12 + i)) * 2 * s : 0;
                 // Subtracting 24*s means a zebu at 1 ends with its body at the finish line.
-                DrawZebu(g, lx + px * (rw - 24 * s), ly + 4 * s - bob, s, ZCol[i], i == mgSel);
+                DrawZebu(g, lx + prog * (rw - 24 * s), ly + 4 * s - bob, s, ZCol[i], i == mgSel);
             }
             if (mgPhase == 0)
             {

@@ -29,7 +29,7 @@ namespace GasyCity
         }
 
         /// <summary>
-        /// h is in game hours (dt/GREN_VZ). Each tank loses 3 to 5 % an hour to the clients; under
+        /// h is in game hours (dt/60). Each tank loses 3 to 5 % an hour to the clients; under
         /// 45 % a tanker is sent, once, from the nearest town holding more than 12 units of fuel.
         /// With no such town the station waits, and the tank can run dry.
         /// </summary>
@@ -177,17 +177,17 @@ namespace GasyCity
         private Interior MakeRedLobby(Bld b)
         {
             Random r = new Random(b.id * 61 + 17); Func<int> look = () => 2 + r.Next(Art.NLOOK - 3);
-            Interior I = RRoom(b, RedName[0], QF_DOCKER, TANK, 2, U.C(232, 228, 222), true);
+            Interior I = RRoom(b, RedName[0], 16, 11, 2, U.C(232, 228, 222), true);
             F(I, 53, 2, 1, 2, 2, true, 0); // ascenseur
             F(I, 54, 7, 1, 2, 1, true, RedLogo[0]); // logo de la tour
             F(I, 27, 5, 1, 1, 1, true, 0); F(I, 26, 11, 1, 1, 1, true, 0); F(I, 28, 14, 1, 1, 1, true, 0);
             F(I, 10, 6, 4, 4, 1, true, 0); // comptoir d'accueil
-            N(I, 7, 3, TANK, look(), "Hotesse d'accueil", new[] {
+            N(I, 7, 3, 11, look(), "Hotesse d'accueil", new[] {
                 "Tongasoa eto amin'ny Tour Redland ! (Bienvenue !)",
                 "32 etages, 40 entreprises. Les ascenseurs sont a gauche." });
             N(I, 12, 8, 4, 1, "Agent de securite", new[] { "Badge, azafady ! ... Bon, visiteur : va a l'accueil." });
             F(I, 24, 12, 5, 2, 1, true, 1); F(I, 24, 12, 7, 2, 1, true, 1); // fauteuils
-            N(I, 14, 6, TANK, look(), "Visiteur", new[] { "J'ai rendez-vous au 16e, a la banque. Je suis en avance..." });
+            N(I, 14, 6, 11, look(), "Visiteur", new[] { "J'ai rendez-vous au 16e, a la banque. Je suis en avance..." });
             F(I, 9, 7, 6, 2, 2, false, 1); // tapis
             F(I, 5, 0, 3, 1, 1, true, 0); F(I, 5, 0, 9, 1, 1, true, 0); F(I, 5, 15, 3, 1, 1, true, 0); F(I, 5, 15, 9, 1, 1, true, 0);
             F(I, 38, 1, 5, 1, 2, true, 0); // fontaine a eau

@@ -45,7 +45,7 @@ namespace GasyCity
             a.Add(((int)dbgFps)+" fps   (min "+(dbgMinFps>99f?"-":((int)dbgMinFps).ToString())+")   image "+dbgFrameMs.ToString("0.0")+" ms");
             a.Add("calcul "+dbgUpdMs.ToString("0.00")+" ms   dessin "+dbgRenMs.ToString("0.00")+" ms (monde "+pfWorld.ToString("0.0")+", agrandi "+pfBlit.ToString("0.0")+", interface "+pfHud.ToString("0.0")+")");
             a.Add("");
-            a.Add("XY : "+pxr.ToString("0.0")+" / "+pyr.ToString("0.0")+"   case : "+((int)(pxr/QF_DOCKER))+" / "+((int)(pyr/QF_DOCKER)));
+            a.Add("XY : "+pxr.ToString("0.0")+" / "+pyr.ToString("0.0")+"   case : "+((int)(pxr/16))+" / "+((int)(pyr/16)));
             // pdir is clamped to 0..3 so it always indexes the four direction names; in a car, the
             // angle is shown in degrees instead.
             a.Add("Direction : "+(pcar!=null?"en vehicule, "+(((int)(pcar.ang*180f/Math.PI))%360)+" deg":cn[Math.Max(0,Math.Min(3,pdir))]));
@@ -134,9 +134,9 @@ namespace GasyCity
             {
                 int by = b.r.Bottom - 1;
                 if (w.T[tx, by] == 9 && (w.M[tx, by] & 128) != 0)
-                    return new PointF(tx * QF_DOCKER + 8, (by + 1) * QF_DOCKER + 10);
+                    return new PointF(tx * 16 + 8, (by + 1) * 16 + 10);
             }
-            return new PointF((b.r.X + b.r.Width / 2f) * 16f, b.r.Bottom * QF_DOCKER + 10);
+            return new PointF((b.r.X + b.r.Width / 2f) * 16f, b.r.Bottom * 16 + 10);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace GasyCity
             // destinations : les portes de la ville (hors la maison du joueur)
             var cand = new List<Bld>();
             // Reference point is 7 tiles right and down from the depot block origin.
-            float ddx = (w.depotB.X + 7) * QF_DOCKER, ddy = (w.depotB.Y + 7) * QF_DOCKER;
+            float ddx = (w.depotB.X + 7) * 16, ddy = (w.depotB.Y + 7) * 16;
             foreach (Bld b in blds)
             {
                 if ((b.kind == 0 || b.kind == 2 || b.kind == 3 || b.kind == 1) && World.InCity(b.r.X, b.r.Y) && !w.homeB.Contains(b.r.X, b.r.Y))
@@ -246,7 +246,7 @@ namespace GasyCity
                     float qx = dx + sx * k, qy = dy + sy * k, r = 5 * k;
                     PointF[] pin = { new PointF(qx - r, qy - r), new PointF(qx + r, qy - r), new PointF(qx, qy + r) };
                     g.FillPolygon(gold, pin); g.DrawPolygon(gp, pin);
-                    Txt(g, "COLIS", fS, Color.Gold, qx, qy - r - DROP_KEEP * s, 1);
+                    Txt(g, "COLIS", fS, Color.Gold, qx, qy - r - 10f * s, 1);
                 }
                 else                                                 // hors ecran : fleche vers le bord
                 {
@@ -281,7 +281,7 @@ namespace GasyCity
         {
             string log = "";
             int m0 = money;
-            px = (w.depotB.X + 10) * QF_DOCKER + 8; py = (w.depotB.Y + 8) * QF_DOCKER + 8; camX = px; camY = py; // depot Gasy Express (Analakely)
+            px = (w.depotB.X + 10) * 16 + 8; py = (w.depotB.Y + 8) * 16 + 8; camX = px; camY = py; // depot Gasy Express (Analakely)
             run(1);
             shot("la_depot.png");
             log += "depot : prompt = " + prompt + "\r\n";
@@ -476,7 +476,7 @@ namespace GasyCity
             c.type = type; c.variant = rnd.Next(Art.Car[type].Length); c.hp = CT[type].hp; c.driver = 0; c.fuel = 100;
             for (int r = 30; r < 200; r += 8)
             {
-                for (int q = 0; q < QF_DOCKER; q++)
+                for (int q = 0; q < 16; q++)
                 {
                     double an = q * Math.PI / 8;
                     float x = px + (float)Math.Cos(an) * r, y = py + (float)Math.Sin(an) * r;

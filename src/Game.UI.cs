@@ -154,8 +154,8 @@ namespace GasyCity
             DText(g, "Victoires " + cfWins + " / Defaites " + cfLosses + "    Ar " + Fmt(money), fS, Color.Silver, px0 + pw - 170 * s, py0 + ph - 12 * s);
             // Nearest-neighbour sampling keeps the scaled pixel-art roosters sharp. Both modes are
             // restored after the roosters are drawn.
-            var oldQ2 = g.InterpolationMode; g.InterpolationMode = InterpolationMode.NearestNeighbor;
-            var oldQ3 = g.PixelOffsetMode; g.PixelOffsetMode = PixelOffsetMode.Half;
+            var oldInterp = g.InterpolationMode; g.InterpolationMode = InterpolationMode.NearestNeighbor;
+            var oldOffset = g.PixelOffsetMode; g.PixelOffsetMode = PixelOffsetMode.Half;
             float sc = 4.2f * s;
             float rowY = py0 + 80 * s;
             if (cfPhase == 0)
@@ -210,7 +210,7 @@ namespace GasyCity
                 }
                 else Txt(g, "E : nouveau combat     Echap : partir", fS, Color.Silver, px0 + pw / 2, py0 + ph - 30 * s, 1);
             }
-            g.InterpolationMode = oldQ2; g.PixelOffsetMode = oldQ3;
+            g.InterpolationMode = oldInterp; g.PixelOffsetMode = oldOffset;
             if (cfShoutT > 0) Txt(g, cfShout, fM, Color.FromArgb(255, 240, 200), px0 + pw / 2, py0 + (cfPhase == 0 ? 30 : 60) * s, 1);
             if (cfMsgT > 0 && cfMsg != "") Txt(g, cfMsg, cfPhase == 2 ? fB : fM, cfMsgC, px0 + pw / 2, py0 + (cfPhase == 2 ? 150 : 170) * s, 1);
         }
@@ -350,13 +350,13 @@ namespace GasyCity
             return n;
         }
         /// <summary>
-        /// A house is done with at least PLOT_W wall-type blocks, one block of type 4 and one of
+        /// A house is done with at least 12 wall-type blocks, one block of type 4 and one of
         /// type 6.
         /// </summary>
         public bool HouseDone()
         {
             if (!hasPlot) return false;
-            if (BCount(BWall) < Game.PLOT_W) return false;
+            if (BCount(BWall) < 12) return false;
             if (BCount(t => t == 4) < 1) return false;
             return BCount(t => t == 6) >= 1;
         }
@@ -365,7 +365,7 @@ namespace GasyCity
             if (!hasPlot) return "pas de terrain";
             // Counts are capped at their targets, so extra blocks never show as more than the
             // goal.
-            return "murs " + Math.Min(Game.PLOT_W, BCount(BWall)) + "/12, porte " + Math.Min(1, BCount(t => t == 4)) + "/1, lit " + Math.Min(1, BCount(t => t == 6)) + "/1";
+            return "murs " + Math.Min(12, BCount(BWall)) + "/12, porte " + Math.Min(1, BCount(t => t == 4)) + "/1, lit " + Math.Min(1, BCount(t => t == 6)) + "/1";
         }
         bool PlotFree(int x0, int y0)
         {

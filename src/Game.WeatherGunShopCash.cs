@@ -15,9 +15,9 @@ using System.Windows.Forms;
 namespace GasyCity {
 	partial class Game {
 		/// <summary>
-		/// True for a ped without gPers that is either kind 3 or within GREN_VZ of the player.
+		/// True for a ped without gPers that is either kind 3 or within 60 of the player.
 		/// </summary>
-		bool no(Ped p){ return !p.gPers && (p.kind == 3 || U.Dist(p.x, p.y, px, py) < GREN_VZ); }
+		bool no(Ped p){ return !p.gPers && (p.kind == 3 || U.Dist(p.x, p.y, px, py) < 60f); }
 		static bool np(Car c){ return c.driver == 3 && !c.gPers; }
 		static bool ua(Pickup p){ return p.wt > 0 && p.wt != 10; }
 		static bool ub(Pickup p){ return p.wt > 0; }
@@ -131,7 +131,7 @@ namespace GasyCity {
 			string v;
 			if(d.TryGetValue("mmSeen", out v))
 				foreach(string id in v.Split(',')) if(id.Length>=6 && !mmSeen.Contains(id)) mmSeen.Add(id);
-			while(mmSeen.Count > DOU_CHEF) mmSeen.RemoveAt(0);
+			while(mmSeen.Count > 60) mmSeen.RemoveAt(0);
 			// An empty or missing saved history leaves the current one alone, and at most 20
 			// non-blank entries load.
 			if(d.TryGetValue("mmh", out v) && v != ""){ mmHist.Clear();
@@ -219,14 +219,14 @@ namespace GasyCity {
 			rain += (target - rain) * Math.Min(1f, dt * 0.25f);   // le ciel monte/descend en douceur
 			// At full rain the ground goes from dry to soaked in 40 seconds. Under 0.2 rain it
 			// only dries.
-			wet = Math.Min(1f, Math.Max(0f, wet + (rain > 0.2f ? rain * dt / 40f : -dt / AUTO_PERIOD)));   // le sol se detrempe sous la pluie, 5 min pour secher
+			wet = Math.Min(1f, Math.Max(0f, wet + (rain > 0.2f ? rain * dt / 40f : -dt / 300)));   // le sol se detrempe sous la pluie, 5 min pour secher
 			// Wind is negative, so it pushes toward lower x: −26 when U.Dist from tile column 450
 			// is under 120, and −14 elsewhere.
 			windX = cyclone ? (U.Dist(px / 16f, 0f, 450f, 0f) < 120f ? -26 : -14) : 0;
 			if(flashT > 0f) flashT -= dt;
 			// The chance per tick is one in the argument to Next, and stronger rain shrinks that
 			// argument, so lightning becomes more frequent.
-			if(rain > 0.6f && inside == null && rnd.Next((int)(SHARE_NEAR - rain * 500f)) == 0){
+			if(rain > 0.6f && inside == null && rnd.Next((int)(900f - rain * 500f)) == 0){
 				flashT = 0.12f; thunderT = 1f + (float)rnd.NextDouble();   // eclair, tonnerre un peu apres
 			}
 			if(thunderT > 0f){ thunderT -= dt; if(thunderT <= 0f) shake = Math.Max(shake, 1.5f); }
@@ -276,17 +276,17 @@ namespace GasyCity {
 			// A cyclone darkens to 0.72. Rain at 1 gives 0.8. A value within 0.01 of 1 skips the
 			// pixel pass.
 			float a = cyclone ? 0.72f : 1f - rain * 0.2f;
-			if(flashT > 0f) a = GREN_FUSE;   // eclair : ecran eclaire
+			if(flashT > 0f) a = 1.6f;   // eclair : ecran eclaire
 			if(Math.Abs(a - 1f) > 0.01f)
 				for(int k = 0; k < buf.Length; k++){
 					int c = buf[k];
-					int rr = Math.Min(255, (int)(((c >> QF_DOCKER) & 255) * a));
+					int rr = Math.Min(255, (int)(((c >> 16) & 255) * a));
 					int gg = Math.Min(255, (int)(((c >> 8) & 255) * a));
 					// Blue gets an extra 0.05 when darkening. For example, at 0.72 blue scales by
 					// 0.77.
 					int b2 = Math.Min(255, (int)((c & 255) * (a < 1f ? a + 0.05f : a)));   // la pluie reste bleutee
 					// Forces an opaque alpha and rebuilds each pixel from the scaled channels.
-					buf[k] = unchecked((int)0xFF000000) | (rr << QF_DOCKER) | (gg << 8) | b2;
+					buf[k] = unchecked((int)0xFF000000) | (rr << 16) | (gg << 8) | b2;
 				}
 			if(rain < 0.05f) return;
 			int drops = (int)(rain * (cyclone ? 420 : 260));
@@ -298,10 +298,10 @@ namespace GasyCity {
 				uint h = (uint)k * 2654435761u;
 				float wx = (h % 1000) / 1000f * 600f;
 				float speed = 260 + ((h >> 10) % 120);
-				float wy = (((h >> 3) % 1000) / 1000f * 270f + gt * speed) % 290f - DROP_KEEP;
+				float wy = (((h >> 3) % 1000) / 1000f * 270f + gt * speed) % 290f - 10f;
 				// The double modulo keeps x non-negative before the offset, and pixels outside
 				// 480x270 are skipped below.
-				float x = ((wx + wy * slX - gt * 20f * slX) % 600f + 600f) % 600f - GREN_VZ;   // deborde des 2 cotes
+				float x = ((wx + wy * slX - gt * 20f * slX) % 600f + 600f) % 600f - 60f;   // deborde des 2 cotes
 				for(int t = 0; t < 6; t++){   // goutte = petit trait descendant
 					int x2 = (int)(x + slX * t), y2 = (int)(wy + t);
 					if(x2 < 0 || y2 < 0 || x2 >= 480 || y2 >= 270) continue;
@@ -312,7 +312,7 @@ namespace GasyCity {
 				// check.
 				if((k & 7) == 0){   // flaque : petit splash au point d'impact
 					int fx = (int)((h >> 5) % 480u), fy = (int)(((h >> 13) + (uint)(gt * 7f)) % 270u);
-					if(((int)(gt * DROP_KEEP) + k) % 5 == 0 && fx > 0 && fx < 479){
+					if(((int)(gt * 10f) + k) % 5 == 0 && fx > 0 && fx < 479){
 						buf[fy * 480 + fx] = colL; buf[fy * 480 + fx - 1] = colR; buf[fy * 480 + fx + 1] = colR;
 					}
 				}
@@ -325,7 +325,7 @@ namespace GasyCity {
 			// fresh forecast afterwards.
 			int d0 = day;
 			float t0 = time;
-			TestGoto((w.market.X + 7) * QF_DOCKER, (w.market.Y + 15) * QF_DOCKER + 8);
+			TestGoto((w.market.X + 7) * 16, (w.market.Y + 15) * 16 + 8);
 			// Setting wxDay equal to day stops WeatherTick from replanning and overwriting the
 			// forced values.
 			day = 2; wxDay = day;
@@ -338,10 +338,10 @@ namespace GasyCity {
 			shot("ma_pluie.png");
 			// piste boueuse : vitesse avec un sol detrempe
 			wet = 1f;
-			Car cAr = new Car(); cAr.type = (int)TransportType.TukTuk; cAr.x = 4800f; cAr.y = 2248f;
-			log += "vitesse max sur piste boueuse : " + (int)(MudMul(cAr) * 100) + " % (charrette : ";
-			cAr.type = (int)TransportType.Rickshaw;
-			log += (int)(MudMul(cAr) * 100) + " %)\r\n";
+			Car car = new Car(); car.type = (int)TransportType.TukTuk; car.x = 4800f; car.y = 2248f;
+			log += "vitesse max sur piste boueuse : " + (int)(MudMul(car) * 100) + " % (charrette : ";
+			car.type = (int)TransportType.Rickshaw;
+			log += (int)(MudMul(car) * 100) + " %)\r\n";
 			day = 3; wxDay = day;   // jour suivant : cyclone a partir de 12h
 			// Setting cycWarned skips the alert message during the run.
 			rainStart = rainEnd = -1; cycStart = 12f; cycEnd = 30f; cycName = "Kalo"; cycWarned = true; cyclone = false;
