@@ -583,15 +583,15 @@ namespace GasyCity
         if (m == null) { lost++; continue; }
         sum += U.Dist(p.x, p.y, m.x, m.y); n++;
       }
-      int ph = 0, pm = 0;
+      int carsFound = 0, carsLost = 0;
       foreach (Car c in cars)
       {
         if (c.shGhost || !SharedCar(c)) continue;
         bool there = false;
         foreach (Car q in f.cars) if (q.shGhost && q.sid == c.id) { there = true; break; }
-        if (there) ph++; else pm++;
+        if (there) carsFound++; else carsLost++;
       }
-      return (n > 0 ? (sum / n).ToString("0.0") : "?") + " px sur " + n + " passants (" + lost + " absents) ; voitures retrouvees " + ph + " / " + (ph + pm);
+      return (n > 0 ? (sum / n).ToString("0.0") : "?") + " px sur " + n + " passants (" + lost + " absents) ; voitures retrouvees " + carsFound + " / " + (carsFound + carsLost);
     }
   }
 }

@@ -171,7 +171,7 @@ namespace GasyCity
                 {
                     p.x = p.tx; p.y = p.ty; p.ang = p.tang;
                     netPeers[id] = p;
-                    if (InWorld && id == netSession) Say("Bienvenue dans le monde public Gasy City ! Il est " + (int)time / DOU_CHEF + "h" + ((int)time % DOU_CHEF).ToString("00") + ".", Color.Gold);
+                    if (InWorld && id == netSession) Say("Bienvenue dans le monde public Gasy City ! Il est " + (int)time / 60 + "h" + ((int)time % 60).ToString("00") + ".", Color.Gold);
                     else if (!IsBot(p)) Say(p.name + (id == netSession ? " (l'hote) est la !" : " a rejoint la partie !"), Color.LightSkyBlue);
                 }
             }
@@ -260,7 +260,7 @@ namespace GasyCity
             foreach (NetPlayer p in netPeers.Values)
             {
                 if (p.inside) continue;
-                if (p.x < ox - DOU_CHEF || p.x > ox + 480 + DOU_CHEF || p.y < oy - DOU_CHEF || p.y > oy + 270 + 90) continue;
+                if (p.x < ox - 60 || p.x > ox + 480 + 60 || p.y < oy - 60 || p.y > oy + 270 + 90) continue;
                 if (p.carType == 5)
                 {
                     if (p.heli == null) p.heli = new Car();
@@ -309,7 +309,7 @@ namespace GasyCity
             foreach (NetPlayer p in netPeers.Values)
             {
                 if (p.inside) continue;
-                int col = p.team == 1 ? U.C(255, 110, VOLA_MIN) : (p.team == 2 ? U.C(110, 150, 255) : U.C(120, 200, 255));
+                int col = p.team == 1 ? U.C(255, 110, 100) : (p.team == 2 ? U.C(110, 150, 255) : U.C(120, 200, 255));
                 float dy = p.carType >= 0 ? p.y - 18 - (p.carType == 5 ? p.alt : 0) : p.y - 30;
                 int sx = (int)p.x - ox, sy = (int)dy - oy;
                 string nm = p.name + (p.id == netSession ? " (HOTE)" : "") + (p.carType >= 0 ? PasNames(p) : "");
@@ -322,22 +322,22 @@ namespace GasyCity
                     {
                         int bw = 20;
                         FillR(sx - bw / 2 - 1, sy + 8, bw + 2, 3, outline);
-                        FillR(sx - bw / 2, sy + 9, (int)(bw * Math.Max(0, Math.Min(VOLA_MIN, p.hp)) / 100f), 1,
-                            p.hp > 35 ? U.C(80, 220, 90) : U.C(240, 70, DOU_CHEF));
+                        FillR(sx - bw / 2, sy + 9, (int)(bw * Math.Max(0, Math.Min(100, p.hp)) / 100f), 1,
+                            p.hp > 35 ? U.C(80, 220, 90) : U.C(240, 70, 60));
                     }
                 }
                 else
                 {
                     float hw = 240, hh = 135;
                     float ex = p.x - ox - hw, ey = p.y - oy - hh;
-                    float k = Math.Max(Math.Abs(ex) / (hw - DROP_KEEP), Math.Abs(ey) / (hh - DROP_KEEP)); if (k < 1) k = 1;
+                    float k = Math.Max(Math.Abs(ex) / (hw - 10f), Math.Abs(ey) / (hh - 10f)); if (k < 1) k = 1;
                     int px2 = (int)(hw + ex / k), py2 = (int)(hh + ey / k);
                     FillR(px2 - 3, py2 - 3, 7, 7, outline);
                     FillR(px2 - 2, py2 - 2, 5, 5, col);
-                    int m = (int)Math.Sqrt(ex * ex + ey * ey) / QF_DOCKER;
+                    int m = (int)Math.Sqrt(ex * ex + ey * ey) / 16;
                     string lab = p.name.ToUpper() + " " + m + "M";
                     int lx = Math.Max(2, Math.Min(480 - lab.Length * 4 - 2, px2 - lab.Length * 2));
-                    int ly = py2 > 135 ? py2 - PLOT_W : py2 + 6;
+                    int ly = py2 > 135 ? py2 - 12 : py2 + 6;
                     FillR(lx - 2, ly - 1, lab.Length * 4 + 3, 7, outline);
                     PText(lx, ly, lab, col);
                 }
@@ -388,7 +388,7 @@ namespace GasyCity
             string mode = netOnline ? "EN LIGNE (code " + netRoom + ")" + (relayState == 4 ? " - serveur injoignable !" : "") : "LAN";
             if (netRole == 1)
                 return mode + " : tu es l'hote" + (hostCode != "" ? " (mdp)" : "") + " - " + (others == 0 ? "en attente de joueurs..." : (others + 1) + " joueurs") + pvpTag;
-            NetPlayer hp; string hn = netPeers.TryGetValue(netSession, out hp) ? hp.name : "...";
+            NetPlayer host; string hn = netPeers.TryGetValue(netSession, out host) ? host.name : "...";
             return mode + " : partie de " + hn + " - " + (others + 1) + " joueurs" + pvpTag;
         }
 
@@ -396,11 +396,11 @@ namespace GasyCity
         {
             if (netRole == 1) return netOnline ? "Hote en ligne, code " + netRoom : "Hote";
             if (netRole == 2 && InWorld) return "Dans le monde public";
-            if (netRole == 2) { NetPlayer hp; return "Partie de " + (netPeers.TryGetValue(netSession, out hp) ? hp.name : "..."); }
+            if (netRole == 2) { NetPlayer host; return "Partie de " + (netPeers.TryGetValue(netSession, out host) ? host.name : "..."); }
             return "Hors ligne";
         }
 
-        static bool RoadCar(int t) { return t < 5 || t >= PLOT_W && t <= NAME_MAX; }
+        static bool RoadCar(int t) { return t < 5 || t >= 12 && t <= 14; }
         void CarBanner(Car c)
         {
             carBanT = 3f; carBan = c.type == 15 ? "* FIARA VOLAMENA *" : CT[c.type].name.ToUpper();
@@ -416,7 +416,7 @@ namespace GasyCity
             {
                 float fade = Math.Min(1f, carBanT / 0.6f);
                 float by = dy + dh * 0.22f;
-                Color col = carBan.StartsWith("*") ? Color.FromArgb((int)(255 * fade), 255, 210, DOU_CHEF) : Color.FromArgb((int)(255 * fade), 255, 255, 255);
+                Color col = carBan.StartsWith("*") ? Color.FromArgb((int)(255 * fade), 255, 210, 60) : Color.FromArgb((int)(255 * fade), 255, 255, 255);
                 using (SolidBrush sh = new SolidBrush(Color.FromArgb((int)(200 * fade), 0, 0, 0)))
                 {
                     SizeF sz = g.MeasureString(carBan, fB);
@@ -487,7 +487,7 @@ namespace GasyCity
             var list = new List<PointF>();
             Rectangle st = w.gare;
             if (st.Width == 0) return list; // pas de gare dans ce monde
-            float x0 = (st.X + 8) * QF_DOCKER, y0 = (st.Y + 1) * QF_DOCKER;
+            float x0 = (st.X + 8) * 16, y0 = (st.Y + 1) * 16;
             for (int r = 0; r < 2; r++) for (int k = 0; k < 3; k++) list.Add(new PointF(x0 + 13 + k * 27, y0 + 26 + r * 52));
             return list;
         }
@@ -500,7 +500,7 @@ namespace GasyCity
             gareT = 1.5f;
             List<PointF> bays = GareBays();
             if (bays.Count == 0) return;
-            if (U.Dist(px, py, bays[2].X, bays[2].Y) > SHARE_NEAR) return;
+            if (U.Dist(px, py, bays[2].X, bays[2].Y) > 900f) return;
             for (int i = 0; i < bays.Count; i++)
             {
                 PointF bay = bays[i];

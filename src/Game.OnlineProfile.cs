@@ -259,7 +259,7 @@ namespace GasyCity
             // In a car the car's position is saved; inside a building, a point derived from the
             // door tile (doorTX, doorTY) is saved, so the restored spot is outdoors.
             if (pcar != null) { px2 = pcar.x; py2 = pcar.y; }         // en voiture : la voiture
-            else if (inside != null) { px2 = doorTX * QF_DOCKER + 8; py2 = (doorTY + 1) * QF_DOCKER + TANK; }
+            else if (inside != null) { px2 = doorTX * 16 + 8; py2 = (doorTY + 1) * 16 + 11; }
             L("v", 1); L("zone", w.Zone(px2, py2)); L("px", (int)px2); L("py", (int)py2);
             L("health", (int)health); L("hunger", (int)hunger); L("thirst", (int)thirst);
             L("money", money); L("bank", bankMoney); L("wanted", wanted);
@@ -333,9 +333,9 @@ namespace GasyCity
             if (d.TryGetValue("ammo", out s)) { var p = s.Split(','); for (int i = 0; i < 10 && i < p.Length; i++) { int.TryParse(p[i], out ammo[i]); ammo[i] = Math.Max(0, ammo[i]); } }
             // Falls back to slot 0 when the chosen weapon is out of range or not owned.
             curW = In(d, "curW", 0); if (curW < 0 || curW >= 10 || !hasW[curW]) curW = 0;
-            // Fuel is clamped to [0, VOLA_MIN], and flight state is reset so the player never
+            // Fuel is clamped to [0, 100], and flight state is reset so the player never
             // loads in mid-air.
-            hasJet = In(d, "jet", 0) == 1; jetFuel = Math.Max(0, Math.Min(VOLA_MIN, In(d, "jetFuel", (int)VOLA_MIN))); jetOn = false; jetAlt = 0;
+            hasJet = In(d, "jet", 0) == 1; jetFuel = Math.Max(0, Math.Min(100, In(d, "jetFuel", 100))); jetOn = false; jetAlt = 0;
             totalSolved = In(d, "totalSolved", totalSolved); totalEarned = In(d, "totalEarned", totalEarned);
             delCount = In(d, "delCount", delCount);
             delEarned = In(d, "delEarned", delEarned);
@@ -346,7 +346,7 @@ namespace GasyCity
             float lx = Fl(d, "px", -1), ly = Fl(d, "py", -1);
             // A position is applied only on foot and outdoors, inside the map and on a spot where
             // Walk allows walking; the camera is snapped there to avoid a pan.
-            if (pcar == null && inside == null && lx > 0 && ly > 0 && lx < World.N * QF_DOCKER && ly < World.N * QF_DOCKER && Walk(lx, ly)) { px = lx; py = ly; camX = px; camY = py; }
+            if (pcar == null && inside == null && lx > 0 && ly > 0 && lx < World.N * 16 && ly < World.N * 16 && Walk(lx, ly)) { px = lx; py = ly; camX = px; camY = py; }
         }
 
         // Coffre de maison : sur le SERVEUR si le jeu est en ligne, coffre LOCAL sinon.
@@ -376,8 +376,8 @@ namespace GasyCity
                     if (h[i] > 0) list.Add(new ShopItem("Prendre 1 " + IT.Name[i] + "  (coffre : " + h[i] + ")", 0, () =>
                     {
                         // Taking an item not yet in the bag needs a free slot, and SlotsUsed()
-                        // reaching QF_DOCKER blocks it.
-                        if (inv[i] == 0 && SlotsUsed() >= QF_DOCKER) { Say("Ton sac est plein !", Color.Salmon); return false; }
+                        // reaching 16 blocks it.
+                        if (inv[i] == 0 && SlotsUsed() >= 16) { Say("Ton sac est plein !", Color.Salmon); return false; }
                         // Caps each bag item at 20, the same limit ProfileApply applies.
                         if (inv[i] >= 20) return false;
                         h[i]--; inv[i]++; return false;
@@ -427,7 +427,7 @@ namespace GasyCity
                     // the server agrees.
                     if (wchest[i] > 0) list.Add(new ShopItem("Prendre 1 " + IT.Name[i] + "  (coffre : " + wchest[i] + ")", 0, () =>
                     {
-                        if (inv[i] == 0 && SlotsUsed() >= QF_DOCKER) { Say("Ton sac est plein !", Color.Salmon); return false; }
+                        if (inv[i] == 0 && SlotsUsed() >= 16) { Say("Ton sac est plein !", Color.Salmon); return false; }
                         if (inv[i] >= 20) return false;
                         WorldChestMove(h, title, i, -1); return false;
                     }).Ic(i));

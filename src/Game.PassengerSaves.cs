@@ -261,9 +261,9 @@ internal partial class Game{
                 // is oldest, across all found folders.
                 if(File.Exists(f)){DateTime t=File.GetCreationTime(f);if(t<bt){bt=t;bestApp=f;}}}
             if(bestApp!=null){File.Copy(bestApp,Path.Combine(fixe,"appareil.txt"),true);
-                string yf=Path.Combine(Path.GetDirectoryName(bestApp),"achats.txt");
+                string buysFile=Path.Combine(Path.GetDirectoryName(bestApp),"achats.txt");
                 // This achats.txt replaces any achats.txt copied above from the save source.
-                if(File.Exists(yf))File.Copy(yf,Path.Combine(fixe,"achats.txt"),true);}
+                if(File.Exists(buysFile))File.Copy(buysFile,Path.Combine(fixe,"achats.txt"),true);}
             MigratedFrom=src;
         }
         // The marker is written even when nothing was found, so the disk search never runs again
@@ -407,7 +407,7 @@ internal partial class Game{
                 for(int i2=0;i2<10&&i2<p.Length;i2++)int.TryParse(p[i2],out ammo[i2]);}
             // A weapon index out of range or not owned resets the current weapon to 0.
             curW=In(d,"curW",0);if(curW<0||curW>=10||!hasW[curW])curW=0;
-            hasJet=In(d,"jet",0)==1;jetFuel=Math.Max(0,Math.Min(VOLA_MIN,In(d,"jetFuel",VOLA_MIN)));jetOn=false;jetAlt=0;
+            hasJet=In(d,"jet",0)==1;jetFuel=Math.Max(0,Math.Min(100,In(d,"jetFuel",100)));jetOn=false;jetAlt=0;
             stash=new int[21];
             if(d.TryGetValue("stash",out s)){string[] p=s.Split(',');
                 for(int i2=0;i2<21&&i2<p.Length;i2++){int.TryParse(p[i2],out stash[i2]);stash[i2]=Math.Max(0,stash[i2]);}}
@@ -417,7 +417,7 @@ internal partial class Game{
             // has values.
             InitStations(); // stocks par defaut : une ancienne sauvegarde n'en a pas
             if(d.TryGetValue("stfuel",out s)){string[] p=s.Split(',');
-                for(int i2=0;i2<stationFuel.Length&&i2<p.Length;i2++){int v2;if(int.TryParse(p[i2],out v2))stationFuel[i2]=Math.Max(0,Math.Min(VOLA_MIN,v2));}}
+                for(int i2=0;i2<stationFuel.Length&&i2<p.Length;i2++){int v2;if(int.TryParse(p[i2],out v2))stationFuel[i2]=Math.Max(0,Math.Min(100,v2));}}
             DouLoad(d); // metier Douanes : le type du coffre est sauvegarde
             BLoad(d); // metier Boxeur
             delCount=In(d,"delCount",0);delEarned=In(d,"delEarned",0);delOn=false; // pas de livraison en cours
@@ -425,8 +425,8 @@ internal partial class Game{
             mIdx=Math.Max(50f,Fl(d,"mIdx",1000));
             lastTick=-1;idxHist.Clear();balHist.Clear(); // graphes : repartent du compte charge
             pcOpen=false; // le PC est ferme au chargement
-            // If item QF_DOCKER is in neither the inventory nor the stash, one is given back.
-            if(inv[QF_DOCKER]==0 && stash[QF_DOCKER]==0)inv[QF_DOCKER]=1; // ancienne sauvegarde : l'objet manquant est rendu
+            // If item 16 is in neither the inventory nor the stash, one is given back.
+            if(inv[16]==0 && stash[16]==0)inv[16]=1; // ancienne sauvegarde : l'objet manquant est rendu
             bankMoney=In(d,"bank",0);robbedDay=In(d,"robbedDay",-1);
             contract=In(d,"contract",0)==1;
             totalSolved=In(d,"totalSolved",0);totalEarned=In(d,"totalEarned",0);totalErrors=In(d,"totalErrors",0);

@@ -33,7 +33,7 @@ namespace GasyCity
                     // loop.
                     for (int a = 6; a < 16; a += 5) FillR(x, y + a, 16, 1, U.C(105, 66, 34));
                     FillR(x + 5, y + 3, 1, 3, U.C(105, 66, 34));
-                    FillR(x + TANK, y + 8, 1, 3, U.C(105, 66, 34));
+                    FillR(x + 11, y + 8, 1, 3, U.C(105, 66, 34));
                     break;
                 case 2: // mur de briques
                     FillR(x, y, 16, 16, U.C(176, 72, 48));
@@ -63,8 +63,8 @@ namespace GasyCity
                     break;
                 case 5: // fenetre
                     FillR(x, y, 16, 16, U.C(150, 98, 52));
-                    FillR(x + 2, y + 3, 12, TANK, U.C(120, 190, 235));
-                    FillR(x + 7, y + 3, 2, TANK, U.C(150, 98, 52));
+                    FillR(x + 2, y + 3, 12, 11, U.C(120, 190, 235));
+                    FillR(x + 7, y + 3, 2, 11, U.C(150, 98, 52));
                     FillR(x + 2, y + 8, 12, 1, U.C(150, 98, 52));
                     FillR(x + 3, y + 4, 3, 2, U.C(220, 245, 255));
                     break;
@@ -309,11 +309,11 @@ namespace GasyCity
             if (char.IsLetter(c))
             {
                 // First letter (and, outside the chat, after a space/dash) forced in capital.
-                bool up = kbCaps || kd[QF_DOCKER] || s.Length == 0 || (!kbChat && (s.EndsWith(" ") || s.EndsWith("-")));
+                bool up = kbCaps || kd[16] || s.Length == 0 || (!kbChat && (s.EndsWith(" ") || s.EndsWith("-")));
                 // Field 3 is always uppercase, whatever the capital rules decide.
                 if (!up && kbCode != 3) c = char.ToLower(c); else c = char.ToUpper(c);
-                // kbCaps applies to a single letter unless kd[QF_DOCKER] is held.
-                if (kbCaps && !kd[QF_DOCKER]) kbCaps = false;
+                // kbCaps applies to a single letter unless kd[16] is held.
+                if (kbCaps && !kd[16]) kbCaps = false;
             }
             KbText = s + c;
         }
@@ -395,8 +395,8 @@ namespace GasyCity
             // ----- on-screen keyboard -----
             if (kbOpen) DrawKeyboard(g, s, dx, dy, dw, dh);
             // ----- help - pushed to the bottom (away from the board) -----
-            string hp = kbOpen ? "Fleches : choisir une touche   E / ENTREE : taper   Echap : fermer   (clavier du PC aussi)" : "Haut/Bas : choisir   Gauche/Droite : changer   E / ENTREE : valider   Echap : annuler";
-            Txt(g, hp, fS, Color.Silver, dx + dw / 2, dy + dh - 14 * s, 1);
+            string help = kbOpen ? "Fleches : choisir une touche   E / ENTREE : taper   Echap : fermer   (clavier du PC aussi)" : "Haut/Bas : choisir   Gauche/Droite : changer   E / ENTREE : valider   Echap : annuler";
+            Txt(g, help, fS, Color.Silver, dx + dw / 2, dy + dh - 14 * s, 1);
         }
         // == On-screen keyboard: letter rows + special keys, arrows to move, ENTER to type ==
         private void DrawKeyboard(System.Drawing.Graphics g, float s, int dx, int dy, int dw, int dh)
@@ -428,10 +428,10 @@ namespace GasyCity
                     using (var p = new Pen(sel ? Color.FromArgb(255, 255, 220, 60) : Color.FromArgb(110, 255, 255, 255), Math.Max(1, s * 0.7f))) g.DrawRectangle(p, x, y, w2, kh);
                     string lab = special ? KbSpecial[c] : KbRows[r][c].ToString();
                     // Shows letters in lowercase when TypeChar would lower them (name field only,
-                    // ignoring kd[QF_DOCKER]).
+                    // ignoring kd[16]).
                     if (!special && kbCode == 0 && char.IsLetter(lab[0]) && !kbCaps && KbText.Length > 0 && (kbChat || (!KbText.EndsWith(" ") && !KbText.EndsWith("-"))))
                         lab = lab.ToLower();  // shows the next letter in minuscule
-                    Txt(g, lab, special ? fS : fM, Color.White, x + w2 / 2, y + (kh - (special ? 8 : TANK) * s) / 2, 1);
+                    Txt(g, lab, special ? fS : fM, Color.White, x + w2 / 2, y + (kh - (special ? 8 : 11) * s) / 2, 1);
                 }
             }
         }

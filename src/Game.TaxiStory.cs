@@ -177,7 +177,7 @@ namespace GasyCity {
       }
       // A taxi with no waypoints that has almost stopped counts as arrived.
       bool stuck = ride.wp.Count == 0 && Math.Abs(ride.spd) < 8;
-      if (Hit(Keys.F) && Math.Abs(ride.spd) < GREN_VZ) { DropOff(false); return true; }
+      if (Hit(Keys.F) && Math.Abs(ride.spd) < 60f) { DropOff(false); return true; }
       if (stuck) DropOff(true);
       return true;
     }
@@ -196,7 +196,7 @@ namespace GasyCity {
       for (int pass = 0; pass < 2 && !done; pass++)
         for (int step = 0; step < 6 && !done; step++)
           foreach (float da in angs) {
-            float a = c.ang + da, d = NAME_MAX + step * 8;
+            float a = c.ang + da, d = 14 + step * 8;
             float nx = c.x + (float)Math.Cos(a) * d, ny = c.y + (float)Math.Sin(a) * d + 4;
             if (pass == 0 && World.IsRoad(w.At((int)(nx / 16), (int)(ny / 16)))) continue;
             if (Walk(nx, ny)) { px = nx; py = ny; done = true; break; }
@@ -252,9 +252,9 @@ namespace GasyCity {
       for (int i = 0; i < own.Count && posts.Count < 2; i++) {
         PointF pt = own[i];
         // Tries spots 12 px right of the pump, then 12 px left, then centred. Side spots sit 4 px
-        // lower, centred spots NAME_MAX lower. A spot is rejected if either probe point is solid.
-        foreach (float dy in new float[] { 12, -12, 0 }) {
-          float x = pt.X + dy, y = pt.Y + (dy == 0 ? NAME_MAX : 4);
+        // lower, centred spots 14 lower. A spot is rejected if either probe point is solid.
+        foreach (float dx in new float[] { 12, -12, 0 }) {
+          float x = pt.X + dx, y = pt.Y + (dx == 0 ? 14 : 4);
           if (w.SolidPx(x - 3, y - 2) || w.SolidPx(x + 3, y + 1)) continue;
           posts.Add(new PointF(x, y));
           break;
@@ -480,7 +480,7 @@ namespace GasyCity {
           if (d.resend <= 0) { d.resend = 1.5f; DropSend(0, d, 0); }
           // The owner can pick up their own drop on foot. This settles it locally with no claim
           // message.
-          if (here && overlayT <= 0 && U.Dist(d.x, d.y, px, py - 4) < PLOT_W && pcar == null) {
+          if (here && overlayT <= 0 && U.Dist(d.x, d.y, px, py - 4) < 12 && pcar == null) {
             d.winner = netId; d.keep = DROP_KEEP;
             money += d.amount;
             DropSend(2, d, 0);
@@ -495,7 +495,7 @@ namespace GasyCity {
         float cx = pcar != null ? pcar.x : px, cy = pcar != null ? pcar.y : py - 4;
         // Claims are only requests and are sent at most every 0.5 s. Money arrives with the
         // owner's kind 2 reply. In a car, the pickup radius is 18.
-        if (here && d.claimT <= 0 && U.Dist(d.x, d.y, cx, cy) < (pcar != null ? 18 : PLOT_W)) {
+        if (here && d.claimT <= 0 && U.Dist(d.x, d.y, cx, cy) < (pcar != null ? 18 : 12)) {
           d.claimT = 0.5f;
           DropSend(1, d, netId);
         }
@@ -511,7 +511,7 @@ namespace GasyCity {
         // drawn.
         if (d.winner != 0) continue;
         if (d.x < ox - 30 || d.x > ox + 480 + 30 || d.y < oy - 30 || d.y > oy + 270 + 30) continue;
-        Ring(d.x, d.y + 2, DROP_KEEP + (float)Math.Sin(gt * 5) * 1.5f, U.C(255, 220, 60));
+        Ring(d.x, d.y + 2, 10f + (float)Math.Sin(gt * 5) * 1.5f, U.C(255, 220, 60));
         Shadow(d.x, d.y + 2, 8, 2);
         float bob = (float)Math.Sin(gt * 5 + d.x) * 2;
         Blit(Art.Money, (int)d.x - 9 - ox, (int)(d.y - 5 + bob) - oy, false, 1f);

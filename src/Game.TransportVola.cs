@@ -252,7 +252,7 @@ namespace GasyCity
         // ---- Alefa vola / Mobile Money : envoi et r├йception d'argent ----
 
         // Frais : 1 % du montant, 10 Ar au minimum.
-        public static int VolaFee(int a) { return Math.Max(10, a / VOLA_MIN); }
+        public static int VolaFee(int a) { return Math.Max(10, a / 100); }
 
         // Ligne d'information du menu (inerte, sans confirmation).
         private static ShopItem VInfo(string s) { return new ShopItem(s, 0, delegate { return false; }); }
@@ -402,7 +402,7 @@ namespace GasyCity
             }
             // Gros montant : double confirmation, comme le d├йp├┤t en banque
             // (un tap accidentel ne doit pas envoyer 500 000 Ar).
-            if (amt >= MIN_DEPOSIT && !mmConfirm)
+            if (amt >= 100000 && !mmConfirm)
             {
                 mmConfirm = true;
                 Say("Gros montant : choisis encore la ligne CONFIRMER pour envoyer " + Fmt(amt) + " Ar a " + mmTo + ".", Color.Gold);
@@ -545,7 +545,7 @@ namespace GasyCity
             VolaUdpPacket(t);
             if (cash)
             {
-                AddBills(px, py - DROP_KEEP, p.x, p.y - DROP_KEEP);
+                AddBills(px, py - 10f, p.x, p.y - 10f);
                 Say("Tu tends " + Fmt(a) + " Ar a " + p.name + "...", Color.Silver);
             }
             else
@@ -611,7 +611,7 @@ namespace GasyCity
                     {
                         Say(fromName + " te donne " + Fmt(amt) + " Ar en billets !", Color.LightGreen);
                         VolaHist("Recu " + Fmt(amt) + " Ar (billets) de " + fromName);
-                        if (sender != null) AddBills(sender.x, sender.y - DROP_KEEP, px, py - DROP_KEEP);
+                        if (sender != null) AddBills(sender.x, sender.y - 10f, px, py - 10f);
                     }
                     else
                     {
