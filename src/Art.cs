@@ -179,18 +179,18 @@ namespace GasyCity
             // Slot 4 ends up in MakePerson's shirt position and slot 3 in its hat-colour position.
             // SetPlayer matches this, taking the rider shirt from slot 4 and the helmet from slot
             // 3.
-            int sk = SkinP[a[0]], hair = HairP[a[2]], sh = ClothP[a[3]], hat = ClothP[a[4]], pa = PantP[a[6]];
+            int sk = SkinP[a[0]], hair = HairP[a[2]], hatC = ClothP[a[3]], shirt = ClothP[a[4]], pa = PantP[a[6]];
             // Slot 7 is passed in MakePerson's lamba position and slot 5 in its dress position.
             // Slot 7 therefore adds the white wrap and slot 5 switches to the dress body.
-            bool lamba = a[5] == 1, hasHat = a[7] == 1;
+            bool dress = a[5] == 1, lamba = a[7] == 1;
             Sprite[][] r = new Sprite[3][];
             for (int d = 0; d < 3; d++)
             {
                 r[d] = new Sprite[4];
-                r[d][0] = MakePerson(d, 0, sk, hat, pa, a[1], sh, hasHat, hair, lamba);
-                r[d][1] = MakePerson(d, 1, sk, hat, pa, a[1], sh, hasHat, hair, lamba);
+                r[d][0] = MakePerson(d, 0, sk, shirt, pa, a[1], hatC, lamba, hair, dress);
+                r[d][1] = MakePerson(d, 1, sk, shirt, pa, a[1], hatC, lamba, hair, dress);
                 r[d][2] = r[d][0];
-                r[d][3] = MakePerson(d, 2, sk, hat, pa, a[1], sh, hasHat, hair, lamba);
+                r[d][3] = MakePerson(d, 2, sk, shirt, pa, a[1], hatC, lamba, hair, dress);
             }
             return r;
         }
@@ -534,11 +534,11 @@ namespace GasyCity
                 case 1:
                     // Type 1: a light and a dark column every 3 columns, then 3 + 2v random
                     // patches, so variant 0 has 3 patches and variant 1 has 5.
-                    for (int v3 = 0; v3 < 16; v3 += 3)
+                    for (int x = 0; x < 16; x += 3)
                         for (int y = 0; y < 16; y++)
                         {
-                            s.Set(v3, y, U.Sh(col, 1.2f));
-                            s.Set(v3 + 1, y, U.Sh(col, 0.85f));
+                            s.Set(x, y, U.Sh(col, 1.2f));
+                            s.Set(x + 1, y, U.Sh(col, 0.85f));
                         }
                     for (int i = 0; i < 3 + v * 2; i++)
                     {
@@ -564,12 +564,11 @@ namespace GasyCity
                     break;
                 default:
                     // Other types (only 4 in Build): a dark line every 3 rows, with 2-pixel marks
-                    // between them every 5 columns, offset by 2 on alternating lines. The inner
-                    // variable named y is used as the column here.
-                    for (int v3 = 0; v3 < 16; v3 += 3)
+                    // between them every 5 columns, offset by 2 on alternating lines.
+                    for (int y = 0; y < 16; y += 3)
                     {
-                        for (int x = 0; x < 16; x++) s.Set(x, v3, U.Sh(col, 0.7f));
-                        for (int y = v3 / 3 % 2 * 2; y < 16; y += 5) { s.Set(y, v3 + 1, U.Sh(col, 0.7f)); s.Set(y, v3 + 2, U.Sh(col, 0.7f)); }
+                        for (int x = 0; x < 16; x++) s.Set(x, y, U.Sh(col, 0.7f));
+                        for (int x = y / 3 % 2 * 2; x < 16; x += 5) { s.Set(x, y + 1, U.Sh(col, 0.7f)); s.Set(x, y + 2, U.Sh(col, 0.7f)); }
                     }
                     break;
             }
@@ -723,9 +722,8 @@ namespace GasyCity
                     // up. The six branches therefore fan upward from (12, 15), each 7 to 10 pixels
                     // long and capped with a leaf ellipse.
                     double[] ang = { -2.7, -2.25, -1.85, -1.3, -0.9, -0.45 };
-                    foreach (double an in ang)
+                    foreach (double a in ang)
                     {
-                        double a = an;
                         float l = 7 + rnd.Next(4);
                         float fx = 13 + (float)Math.Cos(a) * l, fy = 15 + (float)Math.Sin(a) * l;
                         s.Line(12, 15, fx, fy, U.Sh(bark, 0.85f), 2);
@@ -748,9 +746,8 @@ namespace GasyCity
                     }
                     int frond = U.C(60, 150, 60);
                     double[] ang2 = { -3.1, -2.5, -1.9, -1.3, -0.7, -0.1, 0.5, 2.6 };
-                    foreach (double an in ang2)
+                    foreach (double a in ang2)
                     {
-                        double a = an;
                         // Each frond is 11 points along its angle from (16, 10), sinking by
                         // 0.07·i² so it droops: 7 pixels at i = 10. Every point also gets a darker
                         // pixel below it.
@@ -932,8 +929,7 @@ namespace GasyCity
                     s.Set(3, 2, hair); s.Set(8, 2, hair); s.Set(3, 3, hair); s.Set(8, 3, hair);
                 }
                 // Hair highlight: the hair colour shaded by 2.2 and 1.6 on row 1.
-                int hl = U.Sh(hair, 2.2f);
-                s.Set(5, 1, hl); s.Set(6, 1, U.Sh(hair, 1.6f));
+                s.Set(5, 1, U.Sh(hair, 2.2f)); s.Set(6, 1, U.Sh(hair, 1.6f));
                 s.Set(4, 3, U.Sh(skinH, 1.12f)); s.Set(4, 4, U.Sh(skinH, 1.08f));
                 s.Set(3, 9, shS); s.Set(8, 9, U.Sh(shS, 0.85f));
                 if (dir == 0)
@@ -1113,7 +1109,7 @@ namespace GasyCity
             int[] bodies = { U.C(200, 40, 40), U.C(40, 80, 190), U.C(40, 140, 70), U.C(236, 236, 230), U.C(40, 40, 46), U.C(236, 190, 40) };
             int[] cream = { U.C(236, 236, 230), U.C(60, 140, 200), U.C(220, 200, 60) };
             // Sizes per type, with 24x13 as the fallback. With L = 24, the derived values below
-            // are greenLen = 10, gx = 15, hoodX = 17, wind = 15 and cab = 10.
+            // are secLen = 10, gx = 15, hoodX = 17, wind = 15 and cab = 10.
             if (type == 2) { L = 32; Wd = 15; }
             else if (type == 3) { L = 25; Wd = 13; }
             else if (type == 12) { L = 28; Wd = 15; }
@@ -1151,12 +1147,12 @@ namespace GasyCity
             {
                 s.Rect(1, Wd / 2, L - 6, 1, U.C(200, 40, 40));
                 s.Rect(3, 2, 21, Wd - 4, U.C(90, 60, 36));
-                Random jr = new Random(variant + 11);
-                int[] jack = { U.C(200, 60, 60), U.C(60, 100, 200), U.C(230, 200, 80), U.C(140, 100, 60), U.C(90, 160, 90), U.C(220, 220, 210) };
-                for (int x = 4; x < 23; x += 3 + jr.Next(2))
-                    for (int y = 3; y < Wd - 4; y += 3 + jr.Next(2))
+                Random lr = new Random(variant + 11);
+                int[] load = { U.C(200, 60, 60), U.C(60, 100, 200), U.C(230, 200, 80), U.C(140, 100, 60), U.C(90, 160, 90), U.C(220, 220, 210) };
+                for (int x = 4; x < 23; x += 3 + lr.Next(2))
+                    for (int y = 3; y < Wd - 4; y += 3 + lr.Next(2))
                     {
-                        int col = jack[jr.Next(jack.Length)];
+                        int col = load[lr.Next(load.Length)];
                         s.Rect(x, y, 3, 3, col);
                         s.Rect(x, y, 3, 1, U.Sh(col, 1.2f));
                         s.Rect(x + 2, y, 1, 3, U.Sh(col, 0.75f));
@@ -1171,12 +1167,12 @@ namespace GasyCity
                 // before it, a 3-wide band after it, and a lighter 5-column hood at L - 7. For L =
                 // 24 the section spans 5 to 14, the band after it starts at 15, and the hood
                 // starts at 17.
-                int axF = 3, axRw = 2, greenh = 5, greenLen = L - 14;
-                int gx = greenh + greenLen;
+                int axF = 3, axRw = 2, secX = 5, secLen = L - 14;
+                int gx = secX + secLen;
                 s.Rect(axF, 2, axRw, Wd - 4, tyre);
-                s.Rect(greenh, 2, greenLen, Wd - 4, bodyHi);
-                s.Rect(greenh, 2, greenLen, 1, U.Sh(bodyHi, 1.15f));
-                s.Rect(greenh, Wd - 3, greenLen, 1, U.Sh(bodyHi, 0.8f));
+                s.Rect(secX, 2, secLen, Wd - 4, bodyHi);
+                s.Rect(secX, 2, secLen, 1, U.Sh(bodyHi, 1.15f));
+                s.Rect(secX, Wd - 3, secLen, 1, U.Sh(bodyHi, 0.8f));
                 s.Rect(gx, 2, 3, Wd - 4, tyre);
                 s.Rect(gx, 2, 1, Wd - 4, tyreH);
                 int hoodX = L - 7;
@@ -1192,12 +1188,12 @@ namespace GasyCity
                 if (type == 12)
                 {
                     int x0 = 5;
-                    for (int x = x0 + 1; x < x0 + greenLen - 1; x += 3)
+                    for (int x = x0 + 1; x < x0 + secLen - 1; x += 3)
                     {
                         s.Rect(x, 3, 1, Wd - 6, U.C(60, 60, 66));
                     }
-                    s.Rect(5, 3, greenLen, 1, U.C(80, 80, 86));
-                    s.Rect(5, Wd - 4, greenLen, 1, U.C(80, 80, 86));
+                    s.Rect(5, 3, secLen, 1, U.C(80, 80, 86));
+                    s.Rect(5, Wd - 4, secLen, 1, U.C(80, 80, 86));
                     s.Rect(0, Wd / 2 - 2, 2, 5, U.C(24, 24, 28));
                     s.Set(0, Wd / 2, U.C(120, 120, 126));
                 }
@@ -1219,9 +1215,9 @@ namespace GasyCity
                 // variant is 2, plus a dark rear strip.
                 if (type == 14)
                 {
-                    int redCol = variant == 2 ? U.C(230, 30, 30) : U.C(245, 245, 245);
-                    s.Rect(1, Wd / 2 - 1, L - 2, 1, redCol);
-                    s.Rect(1, Wd / 2 + 1, L - 2, 1, redCol);
+                    int stripe = variant == 2 ? U.C(230, 30, 30) : U.C(245, 245, 245);
+                    s.Rect(1, Wd / 2 - 1, L - 2, 1, stripe);
+                    s.Rect(1, Wd / 2 + 1, L - 2, 1, stripe);
                     s.Rect(0, 1, 2, Wd - 2, U.C(30, 30, 34));
                 }
                 if (type == 15)
@@ -1389,39 +1385,39 @@ namespace GasyCity
 
         /// <summary>
         /// Builds a 62x54 top-down plane with the nose at the right (x = 55) and the wings and tail
-        /// mirrored about the fuselage. In the wing and fin loops the variable named x is a row
-        /// index while Rect's first argument is a column, so each pass draws one horizontal span.
+        /// mirrored about the fuselage. Each pass of the wing and fin loops draws one horizontal
+        /// span.
         /// </summary>
         static Sprite MakePlane()
         {
             Sprite s = new Sprite(62, 54);
             int cream = U.C(242, 242, 238), grey = U.C(170, 174, 184), red = U.C(200, 30, 40);
             int green = U.C(30, 140, 70), blk = U.C(40, 60, 90);
-            // Wing rows 3 to 23 and their mirrors 53 - x: t falls from 1 at row 3 to 0 at row 23.
+            // Wing rows 3 to 23 and their mirrors 53 - y: t falls from 1 at row 3 to 0 at row 23.
             // The span grows from columns 16–22 at the tip (width 7) to 24–35 at the root (width
             // 12), Max keeps at least 2 pixels, and the mirrored side is shaded 0.92.
-            for (int x = 3; x <= 23; x++)
+            for (int y = 3; y <= 23; y++)
             {
-                float t = (23 - x) / 20f;
-                int yTop = (int)(24f - t * 8);
-                int yBot = (int)(36f - t * 13);
-                s.Rect(yTop, x, Math.Max(2, yBot - yTop), 1, x == 3 ? grey : cream);
-                s.Rect(yTop, 53 - x, Math.Max(2, yBot - yTop), 1, x == 3 ? grey : U.Sh(cream, 0.92f));
+                float t = (23 - y) / 20f;
+                int x0 = (int)(24f - t * 8);
+                int x1 = (int)(36f - t * 13);
+                s.Rect(x0, y, Math.Max(2, x1 - x0), 1, y == 3 ? grey : cream);
+                s.Rect(x0, 53 - y, Math.Max(2, x1 - x0), 1, y == 3 ? grey : U.Sh(cream, 0.92f));
             }
             s.Rect(26, 11, 6, 4, grey);
             s.Rect(26, 39, 6, 4, grey);
             s.Rect(31, 12, 1, 2, U.C(60, 60, 66));
             s.Rect(31, 40, 1, 2, U.C(60, 60, 66));
             // tail fin
-            for (int x = 14; x <= 23; x++)
+            for (int y = 14; y <= 23; y++)
             {
                 // Fin rows 14 to 23: at row 14, t = 1 gives columns 3 to 6; at row 23, t = 0 gives
                 // columns 4 to 10.
-                float t = (23 - x) / 9f;
-                int wd = (int)(4f - t * 1);
-                int len = (int)(11f - t * 4);
-                s.Rect(wd, x, len - wd, 1, cream);
-                s.Rect(wd, 53 - x, len - wd, 1, U.Sh(cream, 0.92f));
+                float t = (23 - y) / 9f;
+                int x0 = (int)(4f - t * 1);
+                int x1 = (int)(11f - t * 4);
+                s.Rect(x0, y, x1 - x0, 1, cream);
+                s.Rect(x0, 53 - y, x1 - x0, 1, U.Sh(cream, 0.92f));
             }
             // Fuselage covers rows 23 to 30 across columns 3 to 54, with the nose ellipse at 55
             // and a dot every 3 columns on row 24 from 10 to 49.
@@ -1430,7 +1426,7 @@ namespace GasyCity
             s.Rect(3, 30, 52, 1, U.Sh(cream, 0.8f));
             s.Ell(55, 27, 5, 4, cream);
             s.Rect(56, 25, 2, 4, blk);
-            for (int y = 10; y < 52; y += 3) s.Set(y, 24, blk);
+            for (int x = 10; x < 52; x += 3) s.Set(x, 24, blk);
             // stripes
             s.Rect(3, 27, 50, 1, red);
             s.Rect(3, 28, 50, 1, green);
@@ -1722,21 +1718,20 @@ namespace GasyCity
                 }
                 Lying[l] = Person[l][0][0].Rot90();
             }
-            // Both teams share skin and hair and use hat style 0. The colour named hatc is passed
-            // in the trousers position, so it colours the legs.
+            // Both teams share skin and hair and use hat style 0.
             Team = new Sprite[2][][];
             for (int t = 0; t < 2; t++)
             {
                 Team[t] = new Sprite[3][];
                 int sh = t == 0 ? U.C(210, 40, 40) : U.C(40, 90, 200);
-                int hatc = t == 0 ? U.C(30, 140, 70) : U.C(240, 240, 240);
+                int pants = t == 0 ? U.C(30, 140, 70) : U.C(240, 240, 240);
                 for (int d = 0; d < 3; d++)
                 {
                     Team[t][d] = new Sprite[4];
-                    Team[t][d][0] = MakePerson(d, 0, U.C(110, 72, 50), sh, hatc, 0, 0, false, U.C(26, 20, 18), false);
-                    Team[t][d][1] = MakePerson(d, 1, U.C(110, 72, 50), sh, hatc, 0, 0, false, U.C(26, 20, 18), false);
+                    Team[t][d][0] = MakePerson(d, 0, U.C(110, 72, 50), sh, pants, 0, 0, false, U.C(26, 20, 18), false);
+                    Team[t][d][1] = MakePerson(d, 1, U.C(110, 72, 50), sh, pants, 0, 0, false, U.C(26, 20, 18), false);
                     Team[t][d][2] = Team[t][d][0];
-                    Team[t][d][3] = MakePerson(d, 2, U.C(110, 72, 50), sh, hatc, 0, 0, false, U.C(26, 20, 18), false);
+                    Team[t][d][3] = MakePerson(d, 2, U.C(110, 72, 50), sh, pants, 0, 0, false, U.C(26, 20, 18), false);
                 }
             }
             // Worker and Soldier differ only in their colours; both wear hat style 2.

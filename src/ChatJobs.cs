@@ -42,17 +42,17 @@ namespace GasyCity {
         /// <summary>The game and the mechanic a RepairJob reports through.</summary>
         private sealed class RepairTalk { public Game game; public Ped p; }
         private sealed class RepairJob {
-            public Game.RepairTalk outer;
+            public Game.RepairTalk talk;
             public Car c;
             public RepairJob() {
             }
             /// <summary>
-            /// outer and c must be assigned first; the result is always true.
+            /// talk and c must be assigned first; the result is always true.
             /// </summary>
             public bool Repair() {
                 // Restores full health by copying the base hp held in CT for this car's type.
                 c.hp = CT[c.type].hp;
-                outer.game.Say(string.Concat(outer.p.pname, " : \"Vita ! Mandeha tsara izao.\""), System.Drawing.Color.LightGreen);
+                talk.game.Say(string.Concat(talk.p.pname, " : \"Vita ! Mandeha tsara izao.\""), System.Drawing.Color.LightGreen);
                 return true;
             }
         }

@@ -145,11 +145,11 @@ namespace GasyCity
                     // tiles high) that gives y = 10, 20, 30 and 40.
                     Box(s, 0, 0, W, H, wood); s.Rect(2, 2, W - 4, H - 4, U.Sh(wood, 0.55f));
                     for (int y = 10; y < H - 2; y += 10) s.Rect(2, y, W - 4, 2, woodL);
-                    for (int img = 0; img < 3; img++)
+                    for (int row = 0; row < 3; row++)
                     {
                         // The three rows of books start at py = 3, 13 and 23. Each book starts at
                         // py + (7 - ph), so its bottom always ends at py + 7.
-                        int py = 3 + img * 10; int x = 3;
+                        int py = 3 + row * 10; int x = 3;
                         // Each book is 2-3 pixels wide and 5-6 tall, in a random PAL color with a
                         // top row of U.Sh(c2, 1.3f). x then advances by the book's width, plus a
                         // 2-pixel gap when rnd.Next(5) == 0 (chance 1 in 5). The loop stops once x
@@ -268,13 +268,13 @@ namespace GasyCity
                     for (int i = 0; i < W / 10; i++) { int bx = 3 + i * 10; s.Rect(bx, 5, 7, 2, U.C(40, 40, 46)); s.Rect(bx, 7, 2, 3, U.C(120, 80, 44)); s.Rect(bx + 5, 4, 2, 1, U.C(90, 92, 100)); }
                     break;
                 case 18: // sillón
-                    { int cup = U.C(222, 182, 60), red = U.C(170, 26, 40);
+                    { int gold = U.C(222, 182, 60), red = U.C(170, 26, 40);
                     // Fixed 32x32 layout. The inner Rect and the band below both use red, and the
                     // seat Box is drawn after the back.
-                    Box(s, 4, 0, 24, 22, cup); s.Rect(6, 2, 20, 18, red);
+                    Box(s, 4, 0, 24, 22, gold); s.Rect(6, 2, 20, 18, red);
                     s.Rect(8, 4, 16, 1, U.Sh(red, 1.3f));
-                    Box(s, 6, 18, 20, 10, cup); s.Rect(8, 19, 16, 7, red);
-                    s.Rect(6, 28, 3, 4, cup); s.Rect(23, 28, 3, 4, cup);
+                    Box(s, 6, 18, 20, 10, gold); s.Rect(8, 19, 16, 7, red);
+                    s.Rect(6, 28, 3, 4, gold); s.Rect(23, 28, 3, 4, gold);
                     s.Rect(14, 0, 4, 2, U.C(255, 230, 120)); s.Set(15, 0, U.C(220, 40, 60));
                     break; }
                 case 19: // acuario
@@ -367,11 +367,11 @@ namespace GasyCity
                     s.Rect(5, 11, 6, 1, ink);
                     break;
                 case 36: // máquina de café
-                    { int body = U.C(206, 202, 192), head = U.C(44, 44, 50), green = pal == 5 ? U.C(40, 160, 90) : U.C(50, 100, 180);
+                    { int body = U.C(206, 202, 192), head = U.C(44, 44, 50), screen = pal == 5 ? U.C(40, 160, 90) : U.C(50, 100, 180);
                     s.Rect(2, 12, 2, 4, U.C(90, 90, 96)); s.Rect(W - 4, 12, 2, 4, U.C(90, 90, 96)); // patas
                     Box(s, 0, 3, W, 10, body);
                     Box(s, 10, 0, 12, 9, head);           // cabezal
-                    s.Rect(11, 1, 10, 6, green);          // pantalla
+                    s.Rect(11, 1, 10, 6, screen);         // pantalla
                     s.Rect(12, 2, 4, 1, U.C(200, 230, 255)); s.Rect(12, 4, 6, 1, U.C(160, 200, 240));
                     s.Rect(15, 9, 2, 1, U.C(60, 60, 66));
                     s.Rect(11, 10, 10, 2, U.C(230, 230, 226)); s.Rect(11, 11, 10, 1, U.C(180, 180, 176));
@@ -529,18 +529,18 @@ namespace GasyCity
                     s.Rect(W - 3, H / 2, 2, 4, U.C(60, 64, 70)); s.Set(W - 2, H / 2 + 1, U.C(255, 220, 90)); } // boton
                     break;
                 case 55:
-                    { int horn = U.C(30,30,36);
+                    { int bezel = U.C(30,30,36);
                     s.Rect(2,13,2,3,U.C(20,20,24)); s.Rect(W-4,13,2,3,U.C(20,20,24));   // patitas
                     Box(s, 0, 4, W, 10, U.C(40,40,48));
                     // Row 12 cycles three colors in 4-pixel bands through i / 4 % 3: pixels 1-3
                     // take the first, 4-7 the second, 8-11 the third, and the cycle then repeats.
                     for(int i=1;i<W-1;i++) s.Set(i,12, i/4%3==0?U.C(255,40,160):i/4%3==1?U.C(60,200,255):U.C(140,70,255));
-                    Box(s, 2, 0, 12, 8, horn);
+                    Box(s, 2, 0, 12, 8, bezel);
                     s.Rect(3,1,10,3,U.C(70,150,240)); s.Rect(3,4,10,2,U.C(70,170,80));
                     s.Rect(6,2,2,2,U.C(250,220,60)); s.Set(10,3,U.C(240,60,60));
-                    Box(s, 14, 0, 12, 8, horn);
+                    Box(s, 14, 0, 12, 8, bezel);
                     s.Rect(15,1,10,5,U.C(40,20,70)); s.Rect(16,2,3,1,U.C(255,70,170)); s.Rect(16,4,6,1,U.C(90,220,255)); s.Rect(20,2,4,1,U.C(140,255,120));
-                    s.Rect(7,8,2,1,horn); s.Rect(19,8,2,1,horn);
+                    s.Rect(7,8,2,1,bezel); s.Rect(19,8,2,1,bezel);
                     Box(s, 26, 0, 6, 12, U.C(22,22,26));
                     s.Rect(27,1,4,10,U.C(50,40,70));
                     s.Set(28,3,U.C(255,60,170)); s.Set(29,3,U.C(255,60,170));
@@ -551,14 +551,14 @@ namespace GasyCity
                     s.Rect(5,9,14,2,U.C(22,22,26)); for(int i=6;i<18;i++) s.Set(i,9,PAL[i%PAL.Length]);
                     s.Rect(21,9,2,2,U.C(22,22,26)); s.Set(21,9,U.C(60,210,255)); break; }
                 case 56:
-                    { int body = U.C(28,28,32), cof = U.C(210,30,50);
+                    { int body = U.C(28,28,32), red = U.C(210,30,50);
                     s.Rect(7,13,2,1,U.C(80,80,86));
                     s.Set(3,15,body); s.Set(8,15,body); s.Set(12,15,body); s.Rect(4,14,8,1,U.C(60,60,66));
                     Box(s, 3, 0, 10, 8, body);
-                    s.Rect(5,1,1,6,cof); s.Rect(10,1,1,6,cof);
+                    s.Rect(5,1,1,6,red); s.Rect(10,1,1,6,red);
                     s.Rect(6,1,4,2,U.C(60,60,66));
                     Box(s, 2, 7, 12, 6, body);
-                    s.Rect(6,8,4,4,cof);
+                    s.Rect(6,8,4,4,red);
                     s.Rect(1,7,2,5,U.C(50,50,56)); s.Rect(13,7,2,5,U.C(50,50,56)); }
                     break;
                 case 57: // lampara de pie
@@ -586,10 +586,10 @@ namespace GasyCity
                 case 54:
                     {
                         // colores que rotan con la paleta
-                        int[] szC = { U.C(255,121,0), U.C(196,34,44), U.C(40,90,190), U.C(40,150,90), U.C(140,60,170), U.C(60,64,72) };
+                        int[] cols = { U.C(255,121,0), U.C(196,34,44), U.C(40,90,190), U.C(40,150,90), U.C(140,60,170), U.C(60,64,72) };
                         // pal wraps over the six entries. With pal 0 the first entry is used only
                         // for the square inside the dark box.
-                        int chosenClr = szC[pal % szC.Length];
+                        int chosenClr = cols[pal % cols.Length];
                         // pal==0: caja negra con recuadro de color; el resto, caja del color elegido
                         Box(s, 0, 3, W, H - 5, pal == 0 ? U.C(20, 20, 22) : chosenClr);                // caja principal
                         if (pal == 0) {
@@ -612,12 +612,12 @@ namespace GasyCity
                     s.Rect(7, 8, 2, 3, U.C(230, 200, 80)); s.Set(7, 10, U.C(60, 40, 20));
                     break;
                 case 33: // pancarta entre dos palos
-                    // woo and after are declared without braces, in the scope shared by the whole
+                    // pole and foot are declared without braces, in the scope shared by the whole
                     // switch.
-                    int woo = U.C(214, 176, 70), after = U.C(150, 120, 50);
-                    s.Rect(2, 4, 2, 11, woo); s.Rect(12, 4, 2, 11, woo);   // dos palos
+                    int pole = U.C(214, 176, 70), foot = U.C(150, 120, 50);
+                    s.Rect(2, 4, 2, 11, pole); s.Rect(12, 4, 2, 11, pole);   // dos palos
                     s.Ell(3, 4, 1.8f, 1.8f, U.C(240, 210, 110)); s.Ell(13, 4, 1.8f, 1.8f, U.C(240, 210, 110)); // extremos
-                    s.Rect(1, 14, 4, 2, after); s.Rect(11, 14, 4, 2, after); // pies
+                    s.Rect(1, 14, 4, 2, foot); s.Rect(11, 14, 4, 2, foot); // pies
                     // The banner follows half a sine wave: yy = 6 + (int)(sin((i - 3) / 10 * pi) *
                     // 3). i = 3 gives 6, i = 8 gives sin(pi / 2) = 1 and so 9, and i = 12 gives
                     // about 0.31 * 3, truncated to 0, so 6. A second pixel sits under each one.

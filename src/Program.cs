@@ -362,12 +362,12 @@ static class Program
         // code as key index, and a digit uses 48 + (ch - 48), which is also its character code:
         // '6' gives 54. After Enter, the same polling as in go waits for the server.
         g.paused = true; g.OpenRedeem();
-        { string ttyped = "GASYBATO6666"; foreach (char ch in ttyped) { int kk = (ch >= 'A' && ch <= 'Z') ? ch : 48 + (ch - 48); g.hit[kk] = true; Run(g, 0.02f); } }
-        string swrote = g.redeemText;
+        { string typed = "GASYBATO6666"; foreach (char ch in typed) { int kk = (ch >= 'A' && ch <= 'Z') ? ch : 48 + (ch - 48); g.hit[kk] = true; Run(g, 0.02f); } }
+        string entered = g.redeemText;
         g.hit[13] = true; Run(g, 0.02f);
         for (int i = 0; i < 300 && g.TestRedeemBusy(); i++) { g.Update(1f / 60f); Thread.Sleep(10); }
         g.Update(1f / 60f);
-        r += "PC : tape \"" + swrote + "\" + ENTREE -> " + g.redeemMsg + "\r\n";
+        r += "PC : tape \"" + entered + "\" + ENTREE -> " + g.redeemMsg + "\r\n";
         Game.HasKeyChars = false;
         g.menuPage = 0; g.paused = false;
         // New instances read what the redemptions saved in the folder, so premium and the title
