@@ -223,7 +223,7 @@ namespace GasyCity
                         l.Add(new ShopItem("Fermer", 0, null)); return l; });
                     break;
                 case 7: // Armurerie
-                    ShowDlg(lines.ToArray()); afterDlg = () => OpenShop("Armurerie", pn); break;
+                    ShowDlg(lines.ToArray()); afterDlg = () => OpenShop("Armurerie", GunShopItems); break;
                 case 8: // Taxi-brousse depart
                     ShowDlg(lines.ToArray());
                     // Most destinations go through OX/OY, which add 235 and 150, so Andasibe lands

@@ -17,17 +17,17 @@ namespace GasyCity {
 		/// <summary>
 		/// True for a ped without gPers that is either kind 3 or within 60 of the player.
 		/// </summary>
-		bool no(Ped p){ return !p.gPers && (p.kind == 3 || U.Dist(p.x, p.y, px, py) < 60f); }
-		static bool np(Car c){ return c.driver == 3 && !c.gPers; }
-		static bool ua(Pickup p){ return p.wt > 0 && p.wt != 10; }
-		static bool ub(Pickup p){ return p.wt > 0; }
+		bool CopOrNearPed(Ped p){ return !p.gPers && (p.kind == 3 || U.Dist(p.x, p.y, px, py) < 60f); }
+		static bool PoliceCar(Car c){ return c.driver == 3 && !c.gPers; }
+		static bool WeaponPickup(Pickup p){ return p.wt > 0 && p.wt != 10; }
+		static bool WeaponOrTreasurePickup(Pickup p){ return p.wt > 0; }
 
 		/// <summary>
 		/// Builds the shop list: each weapon 1 to 9 the player lacks can be bought, which also
 		/// loads its ammo and equips it. Owned weapons from index 2 up get an ammo refill. Owned
 		/// weapon 1 gets no entry. The jetpack is sold once, then offered as a refuel.
 		/// </summary>
-		List<ShopItem> pn(){   // boutique d'armes : armes, munitions, jetpack
+		List<ShopItem> GunShopItems(){   // boutique d'armes : armes, munitions, jetpack
 			List<ShopItem> L = new List<ShopItem>();
 			for(int i = 1; i < 10; i++){
 				// The copy is needed because a C# for loop shares one i across all iterations, so
