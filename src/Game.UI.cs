@@ -242,7 +242,7 @@ namespace GasyCity
             var A = new PointF((w.market.X + 7) * 16, (w.market.Y + 8) * 16);
             var r1 = Route(300001, A, new PointF(6544, 2016));   // -> Sambava
             var r2 = Route(300002, A, new PointF(3200, 5616));   // -> Manja
-            var r3 = Route(300003, A, new PointF(arenaPt().X, arenaPt().Y));
+            var r3 = Route(300003, A, new PointF(ArenaPt().X, ArenaPt().Y));
             return "route Tana->Sambava " + (r1 != null ? r1.Count + " noeuds" : "AUCUNE") +
                    ", Tana->Manja " + (r2 != null ? r2.Count + " noeuds" : "AUCUNE") +
                    ", Tana->campagne " + (r3 != null ? r3.Count + " noeuds" : "AUCUNE");
@@ -250,7 +250,7 @@ namespace GasyCity
         /// <summary>
         /// The arena entry point is the tile column of w.arena, eight tiles below its Y, in pixels.
         /// </summary>
-        System.Drawing.PointF arenaPt() { return new System.Drawing.PointF(w.arena.X * 16, (w.arena.Y + 8) * 16); }
+        System.Drawing.PointF ArenaPt() { return new System.Drawing.PointF(w.arena.X * 16, (w.arena.Y + 8) * 16); }
 
         // scenario combat de coqs rejoue de bout en bout + captures
         public string TestCockFight(Action<float> run, Action<string> shot)
