@@ -216,8 +216,6 @@ namespace GasyCity
                     }
                     foreach (var sg in w.stationSigns)
                         Icon(g, P(sg.X / 16f, sg.Y / 16f), "S", Color.White, Color.FromArgb(210, 40, 40), s);
-                    foreach (var pq in w.posts)
-                        Icon(g, P(pq.X, pq.Y), "$", Color.White, Color.FromArgb(40, 120, 60), s);
                     Icon(g, P(w.terminal.X + 10, w.terminal.Y + 2), "I", Color.White, Color.FromArgb(40, 140, 200), s);
                     PointF iv = P(w.terminal.X + 10, w.terminal.Y - 12);
                     Txt(g, "Aeroport Ivato", fS, Color.White, iv.X, iv.Y, 1);

@@ -134,15 +134,18 @@ namespace GasyCity
         }
 
         /// <summary>
-        /// Recreates the four HUD fonts only when the scale moves by 0.01 or more, so steady frames
-        /// reuse them. At s=2 the sizes are 13, 17, 60 and 80 pixels. At s=0.5 the Max floors hold
-        /// them at 6, 8, 16 and 20.
+        /// Recreates the four HUD fonts, disposing the old ones, only when the scale moves by 0.01 or
+        /// more, so steady frames reuse them. At s=2 the sizes are 13, 17, 60 and 80 pixels. At
+        /// s=0.5 the Max floors hold them at 6, 8, 16 and 20.
         /// </summary>
         private void Fonts(float s)
         {
             if (Math.Abs(s - fScale) < 0.01f) return;   // unchanged scale
             fScale = s;
-            if (fS != null) fS.Dispose(); if (fM != null) fM.Dispose(); if (fB != null) fB.Dispose(); if (fT != null) fT.Dispose();
+            if (fS != null) fS.Dispose();
+            if (fM != null) fM.Dispose();
+            if (fB != null) fB.Dispose();
+            if (fT != null) fT.Dispose();
             fS = new Font("Consolas", Math.Max(6f, 6.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fM = new Font("Consolas", Math.Max(8f, 8.5f * s), FontStyle.Bold, GraphicsUnit.Pixel);
             fB = TitleFont(Math.Max(16f, 30f * s), GraphicsUnit.Pixel);
@@ -327,7 +330,7 @@ namespace GasyCity
             Bar(g, cx + 30 * s, cy + 23 * s, 70 * s, 4 * s, hunger, Color.FromArgb(240, 150, 40), s);
             Txt(g, "Rano", fS, Color.FromArgb(120, 190, 255), cx, cy + 30 * s);
             Bar(g, cx + 30 * s, cy + 32 * s, 70 * s, 4 * s, thirst, Color.FromArgb(60, 150, 240), s);
-            Txt(g, DateStr() + "   [I] Sac (" + SlotsUsed() + "/" + 16 + ")", fS,
+            Txt(g, DateStr() + "   [I] Sac (" + SlotsUsed() + "/16)", fS,
                 Color.Silver, cx, cy + 40 * s);
             if (bankMoney > 0)
                 Txt(g, "Banky BRED : " + Fmt(bankMoney) + " Ar", fS,
